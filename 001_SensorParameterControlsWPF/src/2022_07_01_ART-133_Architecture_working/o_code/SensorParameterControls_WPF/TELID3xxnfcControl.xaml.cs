@@ -1,0 +1,15 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Windows.Controls;
+using EldeNex.GlobalSettings;
+
+namespace EldeNex.SensorParameterControls_WPF
+{
+    public partial class TELID3xxnfcControl : UserControl
+    {
+        public TELID3xxnfcControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

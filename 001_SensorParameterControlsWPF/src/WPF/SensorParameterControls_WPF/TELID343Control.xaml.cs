@@ -1,0 +1,108 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using caltatra.DevTools;
+using Xceed.Wpf.Toolkit;
+
+namespace EldeNex.SensorParameterControls_WPF
+{
+	public class TELID343Control : UserControl, IComponentConnector
+	{
+		internal GroupBox groupBox_341Params;
+
+		internal TextBlock textBlock_Internal;
+
+		internal DateTimeUpDown dateTimeUpDown_SampleTime;
+
+		private bool _contentLoaded;
+
+		public TimeSpan SampleTime
+		{
+			get
+			{
+				return new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour, dateTimeUpDown_SampleTime.Value.Value.Minute, dateTimeUpDown_SampleTime.Value.Value.Second);
+			}
+			set
+			{
+				DateTime? value2 = new DateTime(2013, 2, 1, value.Hours, value.Minutes, value.Seconds);
+				dateTimeUpDown_SampleTime.Value = value2;
+			}
+		}
+
+		public TELID343Control()
+		{
+			InitializeComponent();
+			textBlock_Internal.Visibility = Visibility.Collapsed;
+		}
+
+		private void dateTimeUpDown_SampleTime_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+		{
+			if (SampleTime.TotalSeconds < 10.0)
+			{
+				if (Platform.IsLORREVEXComputer)
+				{
+					if (textBlock_Internal.Visibility != Visibility.Visible)
+					{
+						textBlock_Internal.Visibility = Visibility.Visible;
+					}
+				}
+				else
+				{
+					SampleTime = TimeSpan.FromSeconds(10.0);
+				}
+			}
+			else if (textBlock_Internal.Visibility != Visibility.Collapsed)
+			{
+				textBlock_Internal.Visibility = Visibility.Collapsed;
+			}
+			if (SampleTime.TotalSeconds < 1.0)
+			{
+				SampleTime = TimeSpan.FromSeconds(1.0);
+			}
+			else if (SampleTime.TotalMinutes > 255.0)
+			{
+				SampleTime = TimeSpan.FromMinutes(255.0);
+			}
+		}
+
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[DebuggerNonUserCode]
+		public void InitializeComponent()
+		{
+			if (!_contentLoaded)
+			{
+				_contentLoaded = true;
+				Uri resourceLocator = new Uri("/SensorParameterControls_WPF;component/telid343control.xaml", UriKind.Relative);
+				Application.LoadComponent(this, resourceLocator);
+			}
+		}
+
+		[DebuggerNonUserCode]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		void IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId)
+			{
+			case 1:
+				groupBox_341Params = (GroupBox)target;
+				break;
+			case 2:
+				textBlock_Internal = (TextBlock)target;
+				break;
+			case 3:
+				dateTimeUpDown_SampleTime = (DateTimeUpDown)target;
+				dateTimeUpDown_SampleTime.ValueChanged += dateTimeUpDown_SampleTime_ValueChanged;
+				break;
+			default:
+				_contentLoaded = true;
+				break;
+			}
+		}
+	}
+}
