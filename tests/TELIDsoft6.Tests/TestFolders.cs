@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+
+namespace TELIDsoft6.Tests
+{
+    /// <summary>
+    /// Points the user folders (settings, documents) of the whole test run at one temporary folder.
+    /// </summary>
+    internal static class TestFolders
+    {
+        public static readonly string Root;
+
+        static TestFolders()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "TELIDsoft6.Tests." + Environment.ProcessId);
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("HOME", Root);
+        }
+
+        /// <summary>
+        /// A new empty folder below the root.
+        /// </summary>
+        public static string NewFolder()
+        {
+            string path = Path.Combine(Root, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path + Path.DirectorySeparatorChar;
+        }
+    }
+}
