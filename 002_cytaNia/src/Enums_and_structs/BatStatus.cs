@@ -10,6 +10,10 @@ namespace caltatra.DevTools.Communication.InterfaceControl
         /// </summary>
         UNKNOWN = 0x0000,
         /// <summary>
+        /// No battery status was read (the reader gives none)
+        /// </summary>
+        NOSUPPORT = UNKNOWN,
+        /// <summary>
         /// Battery OK, using device without battery
         /// </summary>
         PERFECT = 0x0001,

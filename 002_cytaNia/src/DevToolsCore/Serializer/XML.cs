@@ -81,7 +81,7 @@ namespace caltatra.DevTools.Serializer
                 return SaveToXML(GetPath<T>(_appSubFolder), _obj);
             }
 
-            private static string GetPath<T>(string _appSubFolder)
+            internal static string GetPath<T>(string _appSubFolder)
             {
                 return Folder.SpecialFolders.CaltatraSettings + _appSubFolder + "\\" + typeof(T).Name + ".xml";
             }

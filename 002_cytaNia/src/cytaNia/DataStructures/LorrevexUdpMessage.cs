@@ -120,6 +120,7 @@ namespace caltatra.DevTools.DataStructures
 			SenderPortStr = _portLocal.ToString();
 			ReceiverPortStr = _portRemote.ToString();
 			CmdStr = _cmd;
+			PacketLengthStr = _data.Length.ToString();
 			UDP_DataStr = _data;
 			TimestampStr = Record.ToRecordTimeStr(_time);
 		}
@@ -132,6 +133,7 @@ namespace caltatra.DevTools.DataStructures
 			SenderPortStr = _portLocal.ToString();
 			ReceiverPortStr = _portRemote.ToString();
 			CmdStr = _cmd;
+			PacketLengthStr = _data.Length.ToString();
 			UDP_DataStr = _data;
 			TimestampStr = Record.ToRecordTimeStr(_time);
 		}

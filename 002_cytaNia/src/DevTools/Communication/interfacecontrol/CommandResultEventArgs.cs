@@ -51,10 +51,10 @@ namespace caltatra.DevTools.Communication.InterfaceControl {
     /// <param name="_result">The card result.</param>
     /// <param name="_data">The answer data.</param>
     /// <param name="_rawAnswer">The raw answer.</param>
-    /// <param name="_resultCompare">On verify commands, this value should be true.</param>
+    /// <param name="compareSuccessful">On verify commands, this value should be true.</param>
     /// <param name="_receiveTime">The receive time. From the moment, when the receipt timeout timer is started until an answer is received.</param>
-    public CommandResultEventArgs(int _index, string _operation, int _result, byte[] _data, byte[] _rawAnswer, bool _resultCompare, TimeSpan _receiveTime) 
-      : this(_index, _operation, _result, "", _data, _rawAnswer, _resultCompare, _receiveTime) {
+    public CommandResultEventArgs(int _index, string _operation, int _result, byte[] _data, byte[] _rawAnswer, bool compareSuccessful, TimeSpan _receiveTime) 
+      : this(_index, _operation, _result, "", _data, _rawAnswer, compareSuccessful, _receiveTime) {
     
     }
 

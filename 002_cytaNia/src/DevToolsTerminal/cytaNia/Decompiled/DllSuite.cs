@@ -1719,7 +1719,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl
 			return ProtocolCommands.get2000Command(_CMDbyte, _params, IsBTDevice);
 		}
 
-		public byte[] get3000Command(byte _CMDbyte, byte[] _params)
+		public byte[] get3000Command(byte _CMDbyte, params byte[] _params)
 		{
 			if (ConnectionSettings.IsUdpReader || ConnectionSettings.IsTcpReader)
 			{

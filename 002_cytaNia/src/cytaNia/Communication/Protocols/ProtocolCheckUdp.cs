@@ -145,7 +145,7 @@ namespace caltatra.DevTools.Communication.Protocols
         #endregion
         #region "Command Check": Ok
 
-        public static byte[] GetAnswer(byte[] _data, Boolean _skipSeqCheck, Boolean _crcNotPresent, String _localIpAddr, Int32 _localPort, String _remoteIpAddr, Int32 _remotePort, UInt32 _localPCanAddr, UInt32 _remotePCanAddr)
+        public static byte[] GetAnswer(byte[] _data, Boolean answerIsEcho, Boolean echoInAnswer, String _localIpAddr, Int32 _localPort, String _remoteIpAddr, Int32 _remotePort, UInt32 _localPCanAddr, UInt32 _remotePCanAddr)
         {
             try
             {
@@ -156,7 +156,7 @@ namespace caltatra.DevTools.Communication.Protocols
                 if (GetDestinationPort(_data) != _localPort) { return null; }
 
                 byte[] pCanBytes = GetPCanCommandBytes(_data);
-                return ProtocolCheckPCan.GetAnswer(pCanBytes, _skipSeqCheck, _crcNotPresent, _localPCanAddr, _remotePCanAddr);
+                return ProtocolCheckPCan.GetAnswer(pCanBytes, answerIsEcho, echoInAnswer, _localPCanAddr, _remotePCanAddr);
             }
             catch { }
             return null;

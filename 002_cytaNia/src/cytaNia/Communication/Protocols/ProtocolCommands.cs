@@ -8,7 +8,7 @@ namespace caltatra.DevTools.Communication.Protocols
     public class ProtocolCommands
     {
         #region "Common Communication": Ok
-        public static byte[] get2000Command(byte _CMDbyte, byte[] _params, Boolean _isBT)
+        public static byte[] get2000Command(byte _CMDbyte, byte[] _params, Boolean isBtReader)
         {
             List<byte> result = new List<byte>() { 0x01, _CMDbyte };
             if( _params != null)
@@ -18,11 +18,11 @@ namespace caltatra.DevTools.Communication.Protocols
             }else { result.Add(0x00); }
             result.AddRange(Checksum.GetMOD256(result.ToArray()));
 
-            if (_isBT) { result.Add(0x22); }
+            if (isBtReader) { result.Add(0x22); }
             return result.ToArray();
         }
 
-        public static byte[] get3000Command(byte _CMDbyte, byte[] _params, Boolean _isBT)
+        public static byte[] get3000Command(byte _CMDbyte, byte[] _params, Boolean isBtReader)
         {
             List<byte> result = new List<byte>() { 0x01, _CMDbyte };
             if (_params != null)
@@ -33,7 +33,7 @@ namespace caltatra.DevTools.Communication.Protocols
             else { result.Add(0x00); }
             result.AddRange(Checksum.GetCRC16(result.ToArray()));
 
-            if (_isBT) { result.Add(0x33); }
+            if (isBtReader) { result.Add(0x33); }
             return result.ToArray();
         }
 

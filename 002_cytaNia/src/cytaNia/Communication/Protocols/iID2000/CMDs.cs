@@ -5,13 +5,13 @@ namespace caltatra.DevTools.Communication.Protocols.iID2000
 {
     public class CMDs
     {
-        public static byte[] Reader_ReadReaderID(Boolean _addBTSeqNum)
+        public static byte[] Reader_ReadReaderID(Boolean isBtCommand)
         {
-            return ProtocolCommands.get2000Command(0x99, null, _addBTSeqNum);
+            return ProtocolCommands.get2000Command(0x99, null, isBtCommand);
         }
-        public static byte[] Reader_SetAutoOff(byte _value, Boolean _addBTSeqNum)
+        public static byte[] Reader_SetAutoOff(byte _value, Boolean isBtCommand)
         {
-            return ProtocolCommands.get2000Command(0xa5, new byte[] { _value }, _addBTSeqNum);
+            return ProtocolCommands.get2000Command(0xa5, new byte[] { _value }, isBtCommand);
         }
     }
 }
