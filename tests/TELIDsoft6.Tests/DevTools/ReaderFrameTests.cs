@@ -4,6 +4,7 @@ using caltatra.DevTools;
 using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.Protocols;
 using caltatra.DevTools.Communication.SerialPort;
+using caltatra.DevTools.DataStructures;
 using Xunit;
 
 namespace TELIDsoft6.Tests.DevTools
@@ -89,6 +90,14 @@ namespace TELIDsoft6.Tests.DevTools
             ProtocolCheckPCan.Update_SeqNum_PcanAddr(request, 5, 6);
             Assert.Equal(new byte[] { 0, 0, 0, 5, 0, 0, 0, 6 }, request.Take(8).ToArray());
             Assert.Equal(new byte[] { 0, 0 }, Checksum.GetCRC16(ProtocolCheckPCan.GetCommandBytes(request.ToArray())));
+        }
+
+        [Fact]
+        public void LorrevexUdpMessage_PacketCarriesItsLength()
+        {
+            LorrevexUdpMessage message = new LorrevexUdpMessage("127.0.0.1", "127.0.0.2", 1029, 20301, "CC", "011B88", new System.DateTime(2013, 5, 30, 13, 18, 4, 875));
+
+            Assert.Equal("127.0.0.1;127.0.0.2;1029;20301;CC;6;011B88;2013-05-30T13:18:04:875", message.ToPacketString());
         }
 
         [Fact]
