@@ -242,7 +242,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
 
                     case CmdNameSearchIso14443A:
                         {
-                            m_NfcTagType = (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2;
+                            m_NfcTagType = NfcTagTypes.TagType2;
                             Clear();
 
                             m_LastTagId = e.Data.ToArray();
@@ -258,7 +258,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
 
                     case CmdNameSearchIso15693:
                         {
-                            m_NfcTagType = (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_5;
+                            m_NfcTagType = NfcTagTypes.TagType5;
                             Clear();
 
                             m_LastTagId = e.Data.ToArray();
@@ -383,10 +383,10 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
                                 int numBytesWritten = m_MaxBlockWritten * m_TagBlockLength;
                                 switch (m_NfcTagType)
                                 {
-                                    case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2:
+                                    case NfcTagTypes.TagType2:
                                         numBytesWritten -= (4 * 3); //3 Blocks of 4 bytes not used
                                         break;
-                                    case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_5:
+                                    case NfcTagTypes.TagType5:
                                         numBytesWritten -= 4 * 1; //1 Block of 4 bytes not used (no I2C)
                                         break;
                                     default:
@@ -443,7 +443,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
 
             switch (m_NfcTagType)
             {
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2:
+                case NfcTagTypes.TagType2:
                     {
                         if ((NextBlockToRead & 0xFF00) != ((NextBlockToRead - 1) & 0xFF00))
                         {
@@ -477,7 +477,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
                     }
                     break;
 
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_5:
+                case NfcTagTypes.TagType5:
                     if (!m_OptionSetIso15693)
                     {
                         newIntControlColl.Add(new Command(CmdNameSetOptionIso15693, m_IntControl.get3000Command((byte)Communication.Protocols.iID3000Pro.CMDbytes.Reader_SetOption,
@@ -502,11 +502,11 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
         {
             switch (m_NfcTagType)
             {
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2:
+                case NfcTagTypes.TagType2:
                     m_TagBlockLength = 4;
                     break;
 
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_5:
+                case NfcTagTypes.TagType5:
                     m_TagBlockLength = _byteArray.Length;
                     break;
 
@@ -564,7 +564,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
 
             int currentBlockNum = 1; // starts at block 1 because of CC block!
             int tagBlockLength = m_TagBlockLength;
-            if (m_NfcTagType == (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2)
+            if (m_NfcTagType == NfcTagTypes.TagType2)
             {
                 currentBlockNum = 4;
             }
@@ -787,7 +787,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
             List<Command> retList = new List<Command>();
             switch (m_NfcTagType)
             {
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_2:
+                case NfcTagTypes.TagType2:
                     {
                         if (NextBlockToRead > 0xFF)
                         {
@@ -814,7 +814,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
                     }
                     break;
 
-                case (int)NdefManager.NdefManager.NfcTagTypeName.Nfc_Type_5:
+                case NfcTagTypes.TagType5:
                     {
                         retList.Add(new Command(CmdNameWriteBytes, m_IntControl.get3000Command((byte)Communication.Protocols.iID3000Pro.CMDbytes.ISO15693_WriteBlock,
                                             _paramBytes.ToArray())));
