@@ -1,4 +1,5 @@
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
 using System.Collections.Generic;
 
@@ -499,7 +500,7 @@ namespace TELIDProtocol.Communication
         /// <param name="_dataToWrite"></param>
         /// <param name="_cmdName"></param>
         /// <returns></returns>
-        public static List<Command> Get_TELID64_WriteBlock(InterfaceControl _intControl, int _blockAddr, byte[] _dataToWrite, string _cmdName, bool _ignoreErrors)
+        public static List<Command> Get_TELID64_WriteBlock(InterfaceControl _intControl, int _blockAddr, byte[] _dataToWrite, string _cmdName, bool _ignoreErrors = false)
         {
             if (_dataToWrite.Length < 64) { throw new ArgumentException("Not enough bytes to write!"); }
 
@@ -597,7 +598,7 @@ namespace TELIDProtocol.Communication
         /// <param name="_numBlocks"></param>
         /// <param name="_cmdNames"></param>
         /// <returns></returns>
-        public static List<Command> Get_TELID128_ReadBlocks(InterfaceControl _intControl, TelidInfo _telidInfo, int _firstBlockAddr, int _numBlocks, string[] _cmdNames)
+        public static List<Command> Get_TELID128_ReadBlocks(InterfaceControl _intControl, TelidInfo _telidInfo, int _firstBlockAddr, int _numBlocks, params string[] _cmdNames)
         {
             if (_numBlocks < 0)
             {
@@ -674,7 +675,7 @@ namespace TELIDProtocol.Communication
         /// <param name="_dataToWrite"></param>
         /// <param name="_cmdName"></param>
         /// <returns></returns>
-        public static List<Command> Get_TELID128_WriteBlock(InterfaceControl _intControl, TelidInfo _telidInfo, int _blockAddr, byte[] _dataToWrite, string _cmdName, bool _ignoreErrors, bool _performWakeUpAndCheck)
+        public static List<Command> Get_TELID128_WriteBlock(InterfaceControl _intControl, TelidInfo _telidInfo, int _blockAddr, byte[] _dataToWrite, string _cmdName, bool _ignoreErrors = false, bool _performWakeUpAndCheck = false)
         {
             if (_dataToWrite.Length < 128) { throw new ArgumentException("Not enough bytes to write!"); }
 

@@ -4,7 +4,7 @@ using System.Linq;
 
 using caltatra.DevTools;
 
-using SupportedTELIDConstants;
+using static TELIDProtocol.SupportedTELIDConstants;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.DataStructures;
 using TELIDProtocol.TELID.Helpers;

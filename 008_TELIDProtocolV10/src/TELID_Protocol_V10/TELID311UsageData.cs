@@ -1,6 +1,7 @@
 using caltatra.DevTools;
 using System;
 using System.Collections.Generic;
+using Converter = caltatra.DevTools.Converter;
 
 namespace TELIDProtocol.TELID
 {

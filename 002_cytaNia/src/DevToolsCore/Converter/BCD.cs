@@ -72,7 +72,7 @@ namespace caltatra.DevTools.Converter
         /// <summary>
         /// 3 BCD bytes [day, month, year] to a date.
         /// </summary>
-        public static DateTime ArrayToDate(byte[] _data)
+        public static DateTime ArrayToDate(this byte[] _data)
         {
             if (_data == null || _data.Length < 3) { throw new ArgumentException("3 BCD bytes expected"); }
             return new DateTime(2000 + ToByte(_data[2]), ToByte(_data[1]), ToByte(_data[0]));

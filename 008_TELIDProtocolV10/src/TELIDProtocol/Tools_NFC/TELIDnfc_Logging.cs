@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 
-namespace TELIDProtocol.TELID
+namespace TELIDProtocol.TELID.MemMapNfc
 {
-    public class TELIDnfcLogging
+    public class HfNfc_LoggingFunctions
     {
-        public static int GetRawMeasurementsReadCount(caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NDEF_Message.NDEF_Record[] _ndefRecords)
+        public static int GetRawMeasurementsReadCount(NdefMessageTlv.NDEF_Record[] _ndefRecords)
         {
             if (_ndefRecords != null)
             {
@@ -32,7 +32,7 @@ namespace TELIDProtocol.TELID
                 {
                     throw new System.ArgumentException("Not enough bytes!");
                 }
-                else if (TELIDnfcResponse.GetResponseType(_payloadBytes) != TELIDnfcResponseType.GET_MEASUREMENTS)
+                else if (HfNfc_ResponseFunctions.GetResponseType(_payloadBytes) != HfNfc_ResponseType.GET_MEASUREMENTS)
                 {
                     throw new System.ArgumentException("Format of data is wrong (first byte != 0x46)");
                 }
@@ -51,6 +51,16 @@ namespace TELIDProtocol.TELID
             {
                 throw new System.ArgumentNullException();
             }
+        }
+
+        /// <summary>
+        /// Offset (number of measurements skipped) of the measurements in a GET_MEASUREMENTS answer, as the request gave it.
+        /// </summary>
+        public static int GetMeasurementsOffset(NdefMessageTlv.NDEF_Record[] _ndefRecords)
+        {
+            byte[] payload = _ndefRecords[0].PayloadBytes;
+            GetRawMeasurementsReadCount(payload);
+            return payload[2] + (payload[3] * 256);
         }
 
         public static byte[] GetMeasurementBytes(byte[] _payloadBytes)

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 using caltatra.DevTools.Communication.Protocols;
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
+using iIDv4 = caltatra.DevTools.Communication.Protocols.iIDv4;
 
 namespace TELIDProtocol.Communication
 {

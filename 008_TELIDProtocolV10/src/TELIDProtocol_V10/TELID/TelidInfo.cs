@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using caltatra.DevTools.DataStructures.ISO15459;
-using caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
+using static caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
 using caltatra.DevTools.Converter;
 
 using TELIDProtocol.TELID.MemMapHf001v1;
 using TELIDProtocol.TELID.MemMapHf001v2;
-using TELIDProtocol.TELID.MemMapHf001v2.TELIDBlockHelpers;
 using TELIDProtocol.TELID.MemMapPRO;
 using TELIDProtocol.TELID.MemMapNfc;
 
@@ -521,7 +520,7 @@ namespace TELIDProtocol.TELID {
       }
 
       public void SetHfv1_Block0General( List<Byte> _readData ) {
-         this.Hfv1_Block0General = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_Block0General( _readData.ToArray(), this, this.CalibrationDecoded != null ? ( ( TELID311CalibrationDataset ) this.CalibrationDecoded ) : null, this.T311_pt1000_Initial );
+         this.Hfv1_Block0General = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_Block0General( _readData.ToArray(), this, this.CalibrationDecoded as TELID311CalibrationDataset, this.T311_pt1000_Initial );
       }
       public void SetHfv1_BlockFEStatus( List<Byte> _readData ) {
          try {
@@ -530,7 +529,7 @@ namespace TELIDProtocol.TELID {
             }
          }
          catch { }
-         this.Hfv1_BlockFEStatus = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_BlockFEStatus( _readData.ToArray(), this, this.CalibrationDecoded != null ? ( (TELID311CalibrationDataset)this.CalibrationDecoded ) : null, this.T311_pt1000_Initial );
+         this.Hfv1_BlockFEStatus = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_BlockFEStatus( _readData.ToArray(), this, this.CalibrationDecoded as TELID311CalibrationDataset, this.T311_pt1000_Initial );
       }
       public void SetHfv2_Block0General( List<Byte> _readData ) {
          this.Hfv2_Block0General = new TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block0General( _readData.ToArray() );
@@ -587,7 +586,7 @@ namespace TELIDProtocol.TELID {
          return "";
       }
 
-      internal static TelidInfo InitFromTelid001( int serialNumber ) {
+      public static TelidInfo InitFromTelid001( int serialNumber ) {
          return new TelidInfo() { TelidSerNo001 = new TelidId001( serialNumber ) };
       }
       public static TelidInfo InitFromTelidDinSerial( String _dinSerial25S ) {

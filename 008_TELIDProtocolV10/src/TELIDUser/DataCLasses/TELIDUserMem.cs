@@ -47,7 +47,7 @@ namespace TELIDProtocol
             Tracer.WriteLine("TELIDUserMem initialized");
         }
 
-        public TELIDUserMem(TelidInfo _TELID, int _userMemSizeBlocks, byte _optionBits, string _userText, bool _crcEnable)
+        public TELIDUserMem(TelidInfo _TELID, int _userMemSizeBlocks, byte _optionBits, string _userText, bool _crcEnable = false)
         {
             m_TELID = _TELID;
             m_numUserBlocks = _userMemSizeBlocks;

@@ -535,7 +535,7 @@ namespace TELIDProtocol.TELID.DataStructures
         }
 
         /// <param name="_datasetNumber">Datatset number; auto counter by firmware.</param>
-        public TELIDValue(uint _datasetNumber, DateTime _logTime, Value[] _values)
+        public TELIDValue(uint _datasetNumber, DateTime _logTime, params Value[] _values)
         {
             this.DatasetNumber = _datasetNumber;
 

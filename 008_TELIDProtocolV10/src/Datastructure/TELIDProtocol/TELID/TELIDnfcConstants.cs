@@ -1,10 +1,15 @@
 namespace TELIDProtocol.TELID
 {
-    public class TELIDnfcConstants
+    public class HfNfc_Constants
     {
         public const string
                 //usually used as NDEF external type
                 NdefExternT3x2nfc = "caltatra.de:25SQCMICSN"
         ;
+
+        /// <summary>
+        /// Password of a password protected TELID.nfc (firmware 05 and later); the programs set it from their settings.
+        /// </summary>
+        public static byte[] DefaultPwdBytes = new byte[4];
     }
 }

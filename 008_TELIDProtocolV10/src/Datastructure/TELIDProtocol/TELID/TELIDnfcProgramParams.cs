@@ -1,10 +1,11 @@
 using TELIDProtocol.TELID.Helpers;
+using TELIDProtocol.TELID.MemMapNfc;
 
 namespace TELIDProtocol.TELID
 {
-    public class TELIDnfcProgramParams
+    public class HfNfc_ProgramParams
     {
-        private TELID_PC_VC m_TELIDInfo;
+        private TelidInfo m_TELIDInfo;
 
         private System.DateTime _TimeProgram
         {
@@ -33,7 +34,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (m_TELIDInfo.IsNfcFwVersion02)
+                if (m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     byte[] bytesTemp = new byte[4];
                     bytesTemp[0] = m_Bytes[6];
@@ -49,7 +50,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (m_TELIDInfo.IsNfcFwVersion02)
+                if (m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     byte[] bytesTemp = TimeConvert.GetByteArrayUnixEpochSecondsFromDateTime(value, true);
                     for (int i = 0; i < bytesTemp.Length; i++)
@@ -63,7 +64,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (m_TELIDInfo.IsNfcFwVersion02)
+                if (m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     byte[] bytesTemp = new byte[4];
                     bytesTemp[0] = m_Bytes[10];
@@ -79,7 +80,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (m_TELIDInfo.IsNfcFwVersion02)
+                if (m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     byte[] bytesTemp = TimeConvert.GetByteArrayUnixEpochSecondsFromDateTime(value, true);
                     for (int i = 0; i < bytesTemp.Length; i++)
@@ -93,7 +94,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     return System.TimeSpan.FromSeconds((double)(this.m_Bytes[14] + this.m_Bytes[15] * 256));
                 }
@@ -104,7 +105,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     int num = (int)value.TotalSeconds;
                     if (num > 65535)
@@ -138,7 +139,7 @@ namespace TELIDProtocol.TELID
             {
                 double result;
                 int test;
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     test = (int)(this.m_Bytes[16] + this.m_Bytes[17] * 256);
                     if (test >= 32768)
@@ -162,7 +163,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     int num = (int)(Helpers.Calculations.GetTemperature_Celsius(value) * 10.0);
                     if (num > 65535)
@@ -188,7 +189,7 @@ namespace TELIDProtocol.TELID
             {
                 double result;
                 int test;
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     test = (int)(this.m_Bytes[18] + this.m_Bytes[19] * 256);
                     if (test >= 32768)
@@ -212,7 +213,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     int num = (int)(Helpers.Calculations.GetTemperature_Celsius(value) * 10.0);
                     if (num > 65535)
@@ -236,7 +237,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     return this.m_Bytes[21];
                 }
@@ -244,7 +245,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     this.m_Bytes[21] = value;
                 }
@@ -254,7 +255,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     return (int)(this.m_Bytes[24] + this.m_Bytes[25] * 256);
                 }
@@ -262,7 +263,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.IsNfcFwVersion02)
+                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
                 {
                     this.m_Bytes[24] = (byte)(value & 255);
                     this.m_Bytes[25] = (byte)((value & 65280) >> 8);
@@ -282,14 +283,14 @@ namespace TELIDProtocol.TELID
 
         #region Constructor
 
-        public TELIDnfcProgramParams(TELID_PC_VC _TELID)
+        public HfNfc_ProgramParams(TelidInfo _TELID)
         {
             m_TELIDInfo = _TELID;
 
             this.m_Bytes = new System.Collections.Generic.List<byte>();
             this.m_Bytes.Add(73);
             this.m_Bytes.Add(0);
-            if (m_TELIDInfo.IsNfcFwVersion02)
+            if (m_TELIDInfo.HfNfc_IsFwVersion02)
             {
                 for (int i = this.m_Bytes.Count; i < 26; i++)
                 {
@@ -304,7 +305,7 @@ namespace TELIDProtocol.TELID
                 }
             }
         }
-        public TELIDnfcProgramParams(TELID_PC_VC _TELID, System.DateTime _startTime,
+        public HfNfc_ProgramParams(TelidInfo _TELID, System.DateTime _startTime,
             System.DateTime _stopTime, 
             System.TimeSpan _sampleTime,
             float _limitMin, float _limitMax, byte _shockThreshold, int _physicalSizes)
@@ -314,7 +315,7 @@ namespace TELIDProtocol.TELID
             this.m_Bytes = new System.Collections.Generic.List<byte>();
             this.m_Bytes.Add(73);
             this.m_Bytes.Add(0);
-            if (m_TELIDInfo.IsNfcFwVersion02)
+            if (m_TELIDInfo.HfNfc_IsFwVersion02)
             {
                 for (int i = this.m_Bytes.Count; i < 26; i++)
                 {
@@ -349,10 +350,10 @@ namespace TELIDProtocol.TELID
             string text = "";
 
             bool IsHumidity = false;
-            switch (SupportedTELID.GetTelidEnum(m_TELIDInfo))
+            switch (m_TELIDInfo.EnumType)
             {
-                case SupportedTELIDs.T312nfc:
-                case SupportedTELIDs.T315mini_p:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T312nfc:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T315mini_p:
                     IsHumidity = true;
                     break;
             }
@@ -380,7 +381,7 @@ namespace TELIDProtocol.TELID
         {
             string returnString = "";
 
-            if(m_TELIDInfo.IsNfcFwVersion02)
+            if(m_TELIDInfo.HfNfc_IsFwVersion02)
             {
                 returnString += sStartTime + ":";
                 returnString += TimeStart.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss");
@@ -401,7 +402,7 @@ namespace TELIDProtocol.TELID
             if (_setConfigPayloadBytes.Length < 2)
                 throw new System.ArgumentException("Not enough bytes!");
 
-            if (TELIDnfcResponse.GetResponseType(_setConfigPayloadBytes) != TELIDnfcResponseType.SET_CONFIG)
+            if (HfNfc_ResponseFunctions.GetResponseType(_setConfigPayloadBytes) != HfNfc_ResponseType.SET_CONFIG)
                 throw new System.ArgumentException("Format of data is wrong (first byte != 0x49)");
             if (_setConfigPayloadBytes[1] != 0x00)
                 throw new System.ArgumentException("Payload doesn't represent a request!");
@@ -426,6 +427,19 @@ namespace TELIDProtocol.TELID
             retVal[4] = 0x00;
             retVal[5] = 0x00;
             return retVal;
+        }
+
+        /// <summary>
+        /// Request that unlocks a password protected TELID.nfc.
+        /// </summary>
+        public static byte[] GetSetPwdPayloadBytes(byte[] _pwdBytes)
+        {
+            System.Collections.Generic.List<byte> retList = new System.Collections.Generic.List<byte>();
+            retList.Add(0x53);
+            retList.Add(0x00);
+            retList.Add((byte)_pwdBytes.Length);
+            retList.AddRange(_pwdBytes);
+            return retList.ToArray();
         }
 
         public static byte[] GetSetRemarksPayloadBytes(byte[] _remarkBytes)

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using caltatra.DevTools.Converter;
 using caltatra.DevTools;
 
-namespace TELIDProtocol.TELID.MemMapHf001v2
+namespace TELIDProtocol.TELID.MemMapPRO
 {
-    public class Hf001v2_Block1Programmed
+    public class Hfpro_Block1Program
     {
+        private readonly byte[] m_ByteArray;
         public byte MeasMode;
         public byte LoggingMode;
         public byte StartMode;
@@ -66,8 +67,9 @@ namespace TELIDProtocol.TELID.MemMapHf001v2
             set { if (value) LoggingMode |= 0b0000_1000; else LoggingMode = (byte)(LoggingMode & ~0b0000_1000); }
         }
 
-        public Hf001v2_Block1Programmed(byte[] _readData)
+        public Hfpro_Block1Program(byte[] _readData)
         {
+            m_ByteArray = _readData;
             List<byte> data = new List<byte>();
             data.AddRange(_readData);
 
@@ -115,6 +117,26 @@ namespace TELIDProtocol.TELID.MemMapHf001v2
                 Tracer.WriteLine(HEXString.FromByteArray(data.GetRange(39, /* Length */ 7).ToArray(), " "));
                 TimeStop = new DateTime(2099, 12, 31, 0, 0, 0);
             }
+        }
+
+        /// <summary>
+        /// Sets the logging modes of a new programming.
+        /// </summary>
+        public void SetProgramParameters(bool _compressModeEnabled, bool _outOfLimitModeEnabled)
+        {
+            IsLoggingCompressedEnabled = _compressModeEnabled;
+            IsLoggingOnlyOverLimitEnabled = _outOfLimitModeEnabled;
+        }
+
+        /// <summary>
+        /// The 128 bytes of the block as read, with the logging mode set.
+        /// </summary>
+        public byte[] ToArray()
+        {
+            byte[] dataOut = (byte[])m_ByteArray.Clone();
+            dataOut[16] = LoggingMode;
+            Tracer.WriteLine("TELIDpro Program Parameters ToArray");
+            return dataOut;
         }
     }
 }

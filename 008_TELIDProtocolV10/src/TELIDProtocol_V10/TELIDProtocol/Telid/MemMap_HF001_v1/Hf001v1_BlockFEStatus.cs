@@ -2,7 +2,6 @@ using caltatra.DevTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TELIDProtocol.TELID.BlockAccess;
 using TELIDProtocol.TELID.Helpers;
 using TELIDProtocol.TELIDSensor;
 

@@ -29,7 +29,7 @@ namespace TELIDProtocol.TELID.Helpers
         {
             switch (_pGroup)
             {
-                case TelidFields.GROUPCODE_SPECIAL: /// ---------------------------- GROUP RFID
+                case SupportedTELIDConstants.ProductGroups_DIN.ProductGroupStr_Telid001: /// ---------------------------- GROUP RFID
                     switch (_pCode)
                     {
                         case "11": /// ------------- CODE PROPRIETES

@@ -273,6 +273,11 @@ namespace TELIDProtocol.TELID.Helpers
             }
         }
 
+        internal static string GetUnit(int _index, int _format)
+        {
+            return GetUnit(_index, _format, "", "", "");
+        }
+
         internal static string GetUnit(int _index, int _format, string _pg, string _pc, string _vc)
         {
             switch (_format)
@@ -591,7 +596,7 @@ namespace TELIDProtocol.TELID.Helpers
 
 
 
-        internal static double GetValueHfv2(int _index, int _format, byte[] _data, TelidInfo _telidInfo)
+        internal static double GetValueHfv2(int _index, int _format, byte[] _data, TelidInfo _telidInfo = null)
         {        
             double rtnValue = 0.0F;
             ushort xWerte;
