@@ -231,7 +231,7 @@ namespace TELIDProtocol
                                     Tracer.WriteLine("TELIDLogging: Stopped by user");
                                     return null;
                                 }
-                                if (hexIndex > _dataRead.Length)
+                                if (hexIndex + 1 >= _dataRead.Length)
                                 {
                                     Tracer.WriteLine("TELIDLogging: Not enough data to continue converting");
                                     break;
@@ -297,7 +297,7 @@ namespace TELIDProtocol
                                     Tracer.WriteLine("TELIDLogging: Stopped by user");
                                     return null;
                                 }
-                                if (hexIndex2 > _dataRead.Length)
+                                if (hexIndex2 + 7 >= _dataRead.Length)
                                 {
                                     Tracer.WriteLine("TELIDLogging: Not enough data to continue converting");
                                     break;

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using caltatra.DevTools.Converter;
+using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
+using TELIDProtocol;
+using TELIDProtocol.TELID;
+using TELIDProtocol.TELIDSensor;
+using Xunit;
+using static TELIDProtocol.SupportedTELIDConstants;
+
+namespace TELIDsoft6.Tests.Protocol
+{
+    [Collection("TELIDProtocol")]
+    public class TelidInfoTests
+    {
+        /// <summary>
+        /// TELID v1 status block FE: log pointers from 0x4000, mode, sample time, start time (reversed BCD).
+        /// </summary>
+        private static byte[] V1Status(byte _mode, int _byteCounter)
+        {
+            byte[] block = new byte[64];
+            TelidBlocks.Put(block, 0, 0x44, 0x00);                                           // max. log pointer: 1024 bytes
+            TelidBlocks.Put(block, 16, (byte)(0x40 + (_byteCounter >> 8)), (byte)_byteCounter);
+            block[19] = _mode;
+            block[21] = 5;                                                                  // 5 min
+            byte[] start = BCD.DateTimeToArray(TelidBlocks.Start, true);
+            Array.Reverse(start);
+            TelidBlocks.Put(block, 25, start);
+            return block;
+        }
+
+        [Fact]
+        public void Telid001_UidAndStatusBlock()
+        {
+            TelidInfo info = TelidInfo.InitFromTelid001(4711);
+            info.SetPcPv001(0x11, 0x10, 0x00);
+            info.SetHfv1_BlockFEStatus(new List<byte>(V1Status(0x01, 32)));
+
+            Assert.Equal(SupportedTELID_Enum.T311, info.EnumType);
+            Assert.Equal(TelidTechnologyType.Hf001_v1, info.TelidTechno);
+            Assert.Equal("4711", info.SerialNumberString);
+            Assert.True(info.IsLogging);
+            Assert.Equal(16u, info.DataSets_TotalNumber);
+            Assert.Equal(1u, info.NumberOfDataBlocksToRead);
+            Assert.Equal(TimeSpan.FromMinutes(5), info.SampleTime);
+            Assert.Equal(TelidBlocks.Start, info.TimeStart);
+            Assert.Equal(TelidBlocks.Start.AddMinutes(512 * 5), info.TimeStop);
+        }
+
+        [Fact]
+        public void Telid001_T343WithCalibration_ReadsItsStatusBlock()
+        {
+            TelidInfo info = TelidInfo.InitFromTelid001(12);
+            info.SetPcPv001(0x50, 0x31, 0x00);
+            info.AddCalibrationBytes(new byte[] { 0xD1, 0x14, 0x3F, 0x80, 0, 0, 0x40, 0, 0, 0, 0xFB, 0, 0x0A, 0 });
+
+            info.SetHfv1_BlockFEStatus(new List<byte>(V1Status(0x00, 16)));
+
+            Assert.Equal(SupportedTELID_Enum.T343, info.EnumType);
+            Assert.IsType<TELID343CalibrationDataset>(info.CalibrationDecoded);
+            Assert.Equal(new DateTime(2026, 2, 5), info.CalibrationDecoded.CalibrationDate);
+            Assert.Equal(TimeSpan.FromMinutes(5), info.SampleTime);
+        }
+
+        [Fact]
+        public void V2_BlockSet_0_5_6()
+        {
+            TelidInfo info = TelidInfo.InitFromTelid001(815);
+            info.SetPcPv001(0x12, 0x03, 0x00);
+            byte[] general = TelidBlocks.Block128(0, 1);
+            TelidBlocks.Put(general, 64, 0x01, 0x02, 0x03);
+            info.SetHfv2_Block0General(new List<byte>(general));
+            info.SetHfv2_Block5Status(new List<byte>(TelidBlocks.V2Status(2, 300)));
+            info.SetHfv2_Block6Sensor(new List<byte>(TelidBlocks.T312Sensor()));
+
+            Assert.Equal(SupportedTELID_Enum.T312, info.EnumType);
+            Assert.Equal(TelidTechnologyType.Hf001_v2, info.TelidTechno);
+            Assert.Equal(0x010203, info.Hfv2_Block0General.ReaderID);
+            Assert.True(info.IsLogging);
+            Assert.Equal(TelidBlocks.Start, info.TimeStart);
+            Assert.Equal(2u, info.DataSets_TotalNumber);
+            Assert.Equal(3u, info.NumberOfDataBlocksToRead);
+            Assert.Equal(TimeSpan.FromMinutes(5), info.SampleTime);
+            TELID312_Parameters sensor = Assert.IsType<TELID312_Parameters>(info.Hfv2_Block6Sensor);
+            Assert.Equal(2, sensor.LimitMin);
+            Assert.Equal(8, sensor.LimitMax);
+        }
+
+        /// <summary>
+        /// A TELID.pro block as the pass-through answer brings it: 10 info bytes, then the 128 block bytes.
+        /// </summary>
+        private static List<byte> ProBlock(byte[] _block)
+        {
+            List<byte> answer = new List<byte>(new byte[10]);
+            answer.AddRange(_block);
+            return answer;
+        }
+
+        [Fact]
+        public void Pro_BlockSet()
+        {
+            TelidInfo info = TelidInfo.InitFromTelidDinSerial("25SQCMICSOL100001234");
+            byte[] general = new byte[128];
+            TelidBlocks.Put(general, 82, 0x00, 0x20);
+            general[103] = 0x06;
+            byte[] program = TelidBlocks.Block128(1, 2);
+            program[16] = 0x01;
+            byte[] sensor = new byte[128];
+            TelidBlocks.Put(sensor, 0x1B, BCD.TimeSpanToArray(TimeSpan.FromSeconds(30)));
+            sensor[0x70] = 0x01;
+            byte[] status = new byte[128];
+            TelidBlocks.Put(status, 3, BCD.DateTimeToArray(TelidBlocks.Start, true));
+            TelidBlocks.Put(status, 106, 0, 0, 7);
+            TelidBlocks.Put(status, 109, 0, 0x01, 0x00);
+
+            info.SetHfpro_Block0General(ProBlock(general));
+            info.SetHfpro_Block1Program(ProBlock(program));
+            info.SetHfpro_Block2Sensor(ProBlock(sensor));
+            info.SetHfpro_Block3Status(ProBlock(status));
+
+            Assert.Equal(SupportedTELID_Enum.T311pro, info.EnumType);
+            Assert.Equal(TelidTechnologyType.HfPro, info.TelidTechno);
+            Assert.Equal(0x1234, info.SerialNumber);
+            Assert.Equal(32, info.Hfpro_Block0General.Memory_LogSize);
+            Assert.True(info.Hfpro_Block0General.Feature_IsLogOutOfLimitsSupported);
+            Assert.True(info.Hfpro_Block0General.Feature_IsLogCompressedSupported);
+            Assert.Equal(TelidBlocks.Start, info.TimeStart);
+            Assert.Equal(7u, info.DataSets_TotalNumber);
+            Assert.Equal(256u, info.ByteCounter);
+            Assert.Equal(3u, info.NumberOfDataBlocksToRead);
+            Assert.Equal(TimeSpan.FromSeconds(30), info.SampleTime);
+
+            info.Hfpro_Block1Program.SetProgramParameters(true, true);
+            byte[] written = info.Hfpro_Block1Program.ToArray();
+            Assert.Equal(0x01 | 0x04 | 0x08, written[16]);
+            Assert.Equal(program.Where((b, i) => i != 16), written.Where((b, i) => i != 16));
+        }
+
+        [Fact]
+        public void Nfc_StatusPayload()
+        {
+            TelidInfo info = TelidInfo.InitFromTelidDinSerial("25SQCMICSNK000000042");
+            byte[] version = { 0x02, 0x01, 0, 0, 0, 0, 0, 0, 0x01, 0x00, 0x02, 0x00 };
+            byte[] config = new byte[36];
+            config[0] = 0x48;
+            config[1] = 0x01;
+            TelidBlocks.Put(config, 14, BitConverter.GetBytes((uint)(TelidBlocks.Start - DateTime.UnixEpoch).TotalSeconds));
+            TelidBlocks.Put(config, 22, 60, 0);                  // 60 s
+            TelidBlocks.Put(config, 26, 20, 0, 250, 0);          // 2.0 and 25.0 °C
+            TelidBlocks.Put(config, 30, 9, 0);
+            NdefMessageTlv.NDEF_Record[] records =
+            {
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", version),
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", ASCII.ToByteArray("cold chain")),
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", config)
+            };
+
+            info.SetHfnfc_Status(records);
+
+            Assert.Equal(SupportedTELID_Enum.T312nfc, info.EnumType);
+            Assert.Equal(TelidTechnologyType.Nfc, info.TelidTechno);
+            Assert.True(info.HfNfc_IsFwVersion02);
+            Assert.Equal("cold chain", info.RemarksText);
+            Assert.Equal(TelidBlocks.Start, info.TimeStart);
+            Assert.Equal(TimeSpan.FromSeconds(60), info.SampleTime);
+            Assert.Equal(9u, info.DataSets_TotalNumber);
+            Assert.Equal(2.0, info.Hfnfc_Status.LimitMin);
+            Assert.Equal(25.0, info.Hfnfc_Status.LimitMax);
+        }
+    }
+}
