@@ -1,5 +1,3 @@
-using TELIDProtocol_V10;
-
 namespace GlobalSettings
 {
     public enum Sortings     // OverviewList - choose Tags - sorting choice

@@ -1,14 +1,21 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace TELIDsoft6.Tests
 {
     /// <summary>
-    /// Points the user folders (settings, documents) of the whole test run at one temporary folder.
+    /// Points the user folders (settings, documents) of the whole test run at one temporary folder, before any test runs.
     /// </summary>
     internal static class TestFolders
     {
         public static readonly string Root;
+
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            _ = Root;
+        }
 
         static TestFolders()
         {

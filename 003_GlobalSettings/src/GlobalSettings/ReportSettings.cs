@@ -59,27 +59,8 @@ namespace GlobalSettings
         #endregion
 
         //Input data from TELIDReport
-        /// <summary>
-        /// Enum do show which sorting is used
-        /// </summary>
-        public enum Sortings
-        {
-            SN_up,
-            SN_down,
-            StartTime_up,
-            StartTime_down,
-            StopTime_up,
-            StopTime_down,
-            DeltaTime_up,
-            DeltaTime_down
-        }
         public Sortings SelectedSorting;
 
-        public enum LV_Sortings
-        {
-            SaveTime_up,
-            SaveTime_down
-        }
         public LV_Sortings LV_SelectedSorting;
 
         //Final log information

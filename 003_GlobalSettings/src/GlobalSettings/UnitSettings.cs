@@ -25,7 +25,7 @@ namespace GlobalSettings
         public UnitSettings()
         {
             // setup default values 
-            TemperatureUnit = TemperatureUnits.Celsius;
+            TemperatureUnit = TemperatureUnits.GradCelsius;
             PressureUnit = PressureUnits.mbar;
         }
 

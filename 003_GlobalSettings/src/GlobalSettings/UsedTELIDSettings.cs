@@ -23,26 +23,26 @@ namespace GlobalSettings
         {
             // setup default values 
             ListUsedTELIDs = new List<SupportedTELIDConstants.SupportedTELID_Enum>();
-            LastUsedTELID = SupportedTELIDConstants.SupportedTELID_Enum.Invalid;
+            LastUsedTELID = SupportedTELIDConstants.SupportedTELID_Enum.Unknown;
         }
 
         public void SetLastUsedTELIDAndAddList(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum _used)
         {
-            if (_used == SupportedTELIDConstants.SupportedTELID_Enum.Invalid) return;
+            if (_used == SupportedTELIDConstants.SupportedTELID_Enum.Unknown) return;
 
             // get correct TELID850 type
-            if (_used == SupportedTELIDConstants.SupportedTELID_Enum.TELID850HF)
+            if (_used == SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK)
             {
-                if (ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.TELID850LF_Reva) >= 0)
+                if (ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.T343_1024) >= 0)
                 {
-                    _used = SupportedTELIDConstants.SupportedTELID_Enum.TELID850LF_Reva;
+                    _used = SupportedTELIDConstants.SupportedTELID_Enum.T343_1024;
                 }
             }
-            else if (_used == SupportedTELIDConstants.SupportedTELID_Enum.TELID850LF_Reva)
+            else if (_used == SupportedTELIDConstants.SupportedTELID_Enum.T343_1024)
             {
-                if (ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.TELID850HF) >= 0)
+                if (ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK) >= 0)
                 {
-                    _used = SupportedTELIDConstants.SupportedTELID_Enum.TELID850HF;
+                    _used = SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK;
                 }
             }
 
@@ -51,9 +51,9 @@ namespace GlobalSettings
             if (ListUsedTELIDs.FindIndex(x => x == _used) == -1)
             {
                 // check if TELID850-Type reference has not been inserted yet
-                if (_used == SupportedTELIDConstants.SupportedTELID_Enum.TELID850HF)
+                if (_used == SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK)
                 {
-                    int _index = ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.TELID850LF_Reva);
+                    int _index = ListUsedTELIDs.FindIndex(x => x == SupportedTELIDConstants.SupportedTELID_Enum.T343_1024);
                 }
 
                 // add used TELID in list

@@ -103,7 +103,6 @@ namespace TELIDsoft6.Tests.DevTools
         [Fact]
         public void ReaderConnectionSettings_SaveAndLoad()
         {
-            _ = TestFolders.Root;
             ReaderConnectionSettings settings = new ReaderConnectionSettings
             {
                 PortType = (byte)ReaderConnectionSettings.PORT_TYPE.TCP,

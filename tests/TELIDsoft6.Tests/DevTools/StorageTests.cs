@@ -33,7 +33,6 @@ namespace TELIDsoft6.Tests.DevTools
         [Fact]
         public void SaveSettings_RoundTrip_UnderCaltatraSettings()
         {
-            _ = TestFolders.Root;
             string sub = "TELIDsoft6Tests";
 
             Assert.True(XML.SaveSettings.Save(sub, new Sample { Name = "settings", Count = 7 }));
@@ -66,7 +65,6 @@ namespace TELIDsoft6.Tests.DevTools
         [Fact]
         public void Tracer_LineReachesItsFile()
         {
-            _ = TestFolders.Root;
             Tracer.Initialize("TELIDsoft6Tests");
             Tracer.WriteLine("hello trace");
             Tracer.WriteCMD_Result(63, "Read block");
