@@ -115,13 +115,13 @@ namespace EldeNex.SensorParameterControls_WPF
             try
             {
                 //Set Limits
-                integerUpDown_Max.Minimum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC);
-                integerUpDown_Max.Maximum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC);
-                integerUpDown_Min.Minimum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC);
-                integerUpDown_Min.Maximum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC);
+                integerUpDown_Max.Minimum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco);
+                integerUpDown_Max.Maximum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco);
+                integerUpDown_Min.Minimum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco);
+                integerUpDown_Min.Maximum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco);
                 //Range for comp band
-                integerUpDown_CompBand.Maximum = (TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC)
-                                                   - TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310ecoAC)) / 2;
+                integerUpDown_CompBand.Maximum = (int)(TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco)
+                                                   - TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco)) / 2;
             }
             catch
             {

@@ -115,13 +115,13 @@ namespace EldeNex.SensorParameterControls_WPF
             try
             {
                 //Set Limits
-                integerUpDown_Max.Minimum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC);
-                integerUpDown_Max.Maximum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC);
-                integerUpDown_Min.Minimum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC);
-                integerUpDown_Min.Maximum = TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC);
+                integerUpDown_Max.Minimum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro);
+                integerUpDown_Max.Maximum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro);
+                integerUpDown_Min.Minimum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro);
+                integerUpDown_Min.Maximum = (int)TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro);
                 //Range for comp band
-                integerUpDown_CompBand.Maximum = (TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC)
-                                                   - TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID310proAC)) / 2;
+                integerUpDown_CompBand.Maximum = (int)(TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro)
+                                                   - TELIDProtocol.TELID.MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro)) / 2;
             }
             catch
             {

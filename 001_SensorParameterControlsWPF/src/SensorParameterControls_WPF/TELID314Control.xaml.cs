@@ -66,10 +66,10 @@ namespace EldeNex.SensorParameterControls_WPF
             try
 			{
 				//Set Limits
-				integerUpDown_Max.Minimum = TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMinimumAllowedTemperature();
-				integerUpDown_Max.Maximum = TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMaximumAllowedTemperature();
-				integerUpDown_Min.Minimum = TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMinimumAllowedTemperature();
-				integerUpDown_Min.Maximum = TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMaximumAllowedTemperature();
+				integerUpDown_Max.Minimum = (int)TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMinimumAllowedTemperature();
+				integerUpDown_Max.Maximum = (int)TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMaximumAllowedTemperature();
+				integerUpDown_Min.Minimum = (int)TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMinimumAllowedTemperature();
+				integerUpDown_Min.Maximum = (int)TELIDProtocol.TELIDSensor.TELID310ac_Parameters.GetMaximumAllowedTemperature();
 			}
 			catch
 			{

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using TELIDProtocol;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.Helpers;
+using MemMapPRO = TELIDProtocol.TELID.MemMapPRO;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
@@ -83,11 +84,11 @@ namespace EldeNex.SensorParameterControls_WPF
             catch { }
             try
             {
-                integerUpDown_Max.Minimum = MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin);
-                integerUpDown_Max.Maximum = MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin);
-                integerUpDown_Min.Minimum = MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin);
-                integerUpDown_Min.Maximum = MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin);
-                integerUpDown_CompBand.Maximum = (MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin) - MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.B310acecoUmin)) / 2;
+                integerUpDown_Max.Minimum = (int)MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac);
+                integerUpDown_Max.Maximum = (int)MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac);
+                integerUpDown_Min.Minimum = (int)MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac);
+                integerUpDown_Min.Maximum = (int)MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac);
+                integerUpDown_CompBand.Maximum = (int)(MemMapPRO.Hfpro_Block2Sensor.GetDefaultMaximumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac) - MemMapPRO.Hfpro_Block2Sensor.GetDefaultMinimumAllowedTemperatureLimit(SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac)) / 2;
             }
             catch { }
         }

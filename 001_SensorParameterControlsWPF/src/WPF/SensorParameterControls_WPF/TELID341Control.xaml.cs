@@ -11,16 +11,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
-	public class TELID341Control : UserControl, IComponentConnector
+	public partial class TELID341Control : UserControl
 	{
-		internal GroupBox groupBox_341Params;
-
-		internal TextBlock textBlock_Internal;
-
-		internal DateTimeUpDown dateTimeUpDown_SampleTime;
-
-		private bool _contentLoaded;
-
 		public TimeSpan SampleTime
 		{
 			get
@@ -67,41 +59,6 @@ namespace EldeNex.SensorParameterControls_WPF
 			else if (SampleTime.TotalMinutes > 255.0)
 			{
 				SampleTime = TimeSpan.FromMinutes(255.0);
-			}
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/SensorParameterControls_WPF;component/telid341control.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[DebuggerNonUserCode]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				groupBox_341Params = (GroupBox)target;
-				break;
-			case 2:
-				textBlock_Internal = (TextBlock)target;
-				break;
-			case 3:
-				dateTimeUpDown_SampleTime = (DateTimeUpDown)target;
-				dateTimeUpDown_SampleTime.ValueChanged += dateTimeUpDown_SampleTime_ValueChanged;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
 			}
 		}
 	}

@@ -10,14 +10,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
-	public class TELID342Control : UserControl, IComponentConnector
+	public partial class TELID342Control : UserControl
 	{
-		internal GroupBox groupBox_312Params;
-
-		internal IntegerUpDown integerUpDown_SampleTime;
-
-		private bool _contentLoaded;
-
 		public TimeSpan SampleTime
 		{
 			get
@@ -34,37 +28,6 @@ namespace EldeNex.SensorParameterControls_WPF
 		public TELID342Control()
 		{
 			InitializeComponent();
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/SensorParameterControls_WPF;component/telid342control.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				groupBox_312Params = (GroupBox)target;
-				break;
-			case 2:
-				integerUpDown_SampleTime = (IntegerUpDown)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 	}
 }

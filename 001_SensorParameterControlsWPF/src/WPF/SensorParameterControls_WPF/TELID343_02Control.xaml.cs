@@ -13,36 +13,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
-	public class TELID343_02Control : UserControl, IComponentConnector
+	public partial class TELID343_02Control : UserControl
 	{
-		internal GroupBox groupBox_343_02Params;
-
-		internal ColumnDefinition colDefLimits;
-
-		internal TextBlock textBlock_TitleSampleTime;
-
-		internal TextBlock textBlock_Internal;
-
-		internal DateTimeUpDown dateTimeUpDown_SampleTime;
-
-		internal RowDefinition rowDef_CompressBand1;
-
-		internal RowDefinition rowDef_CompressBand2;
-
-		internal CheckBox checkBoxLimitMax;
-
-		internal IntegerUpDown integerUpDown_Max;
-
-		internal CheckBox checkBoxLimitMin;
-
-		internal IntegerUpDown integerUpDown_Min;
-
-		internal TextBlock textBlock_CompressTitle;
-
-		internal IntegerUpDown integerUpDown_CompBand;
-
-		private bool _contentLoaded;
-
 		public TimeSpan SampleTime
 		{
 			get
@@ -187,75 +159,6 @@ namespace EldeNex.SensorParameterControls_WPF
 			if (sender == checkBoxLimitMin)
 			{
 				integerUpDown_Min.IsEnabled = (sender as CheckBox).IsChecked.Value;
-			}
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/SensorParameterControls_WPF;component/telid343_02control.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				groupBox_343_02Params = (GroupBox)target;
-				break;
-			case 2:
-				colDefLimits = (ColumnDefinition)target;
-				break;
-			case 3:
-				textBlock_TitleSampleTime = (TextBlock)target;
-				break;
-			case 4:
-				textBlock_Internal = (TextBlock)target;
-				break;
-			case 5:
-				dateTimeUpDown_SampleTime = (DateTimeUpDown)target;
-				dateTimeUpDown_SampleTime.ValueChanged += DateTimeUpDown_SampleTime_ValueChanged;
-				break;
-			case 6:
-				rowDef_CompressBand1 = (RowDefinition)target;
-				break;
-			case 7:
-				rowDef_CompressBand2 = (RowDefinition)target;
-				break;
-			case 8:
-				checkBoxLimitMax = (CheckBox)target;
-				checkBoxLimitMax.Checked += CheckBox_Checked;
-				checkBoxLimitMax.Unchecked += CheckBox_Checked;
-				break;
-			case 9:
-				integerUpDown_Max = (IntegerUpDown)target;
-				break;
-			case 10:
-				checkBoxLimitMin = (CheckBox)target;
-				checkBoxLimitMin.Checked += CheckBox_Checked;
-				checkBoxLimitMin.Unchecked += CheckBox_Checked;
-				break;
-			case 11:
-				integerUpDown_Min = (IntegerUpDown)target;
-				break;
-			case 12:
-				textBlock_CompressTitle = (TextBlock)target;
-				break;
-			case 13:
-				integerUpDown_CompBand = (IntegerUpDown)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
 			}
 		}
 	}

@@ -10,14 +10,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
-	public class TELID352Control : UserControl, IComponentConnector
+	public partial class TELID352Control : UserControl
 	{
-		internal GroupBox groupBox_312Params;
-
-		internal IntegerUpDown integerUpDown_SampleTime;
-
-		private bool _contentLoaded;
-
 		public TimeSpan SampleTime
 		{
 			get
@@ -34,37 +28,6 @@ namespace EldeNex.SensorParameterControls_WPF
 		public TELID352Control()
 		{
 			InitializeComponent();
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/SensorParameterControls_WPF;component/telid352control.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				groupBox_312Params = (GroupBox)target;
-				break;
-			case 2:
-				integerUpDown_SampleTime = (IntegerUpDown)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 	}
 }

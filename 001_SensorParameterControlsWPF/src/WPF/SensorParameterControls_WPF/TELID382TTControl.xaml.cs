@@ -11,30 +11,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
-	public class TELID382TTControl : UserControl, IComponentConnector
+	public partial class TELID382TTControl : UserControl
 	{
-		internal GroupBox groupBox_382Parameters;
-
-		internal GroupBox groupBox_EventSampleTime;
-
-		internal TextBlock textBlock_Internal;
-
-		internal DateTimeUpDown dateTimeUpDown_EventSampleTime;
-
-		internal GroupBox groupBox_SampleRate;
-
-		internal ComboBox comboBox_SampleRate;
-
-		internal GroupBox groupBox_Range;
-
-		internal ComboBox comboBox_Range;
-
-		internal GroupBox groupBox_Bandwidth;
-
-		internal ComboBox comboBox_Bandwidth;
-
-		private bool _contentLoaded;
-
 		public TimeSpan EventSampleTime
 		{
 			get
@@ -112,62 +90,6 @@ namespace EldeNex.SensorParameterControls_WPF
 			if (EventSampleTime.TotalSeconds < 1.0)
 			{
 				EventSampleTime = TimeSpan.FromSeconds(1.0);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri uriResource = new Uri("/SensorParameterControls_WPF;component/telid382ttcontrol.xaml", UriKind.Relative);
-				Application.LoadComponent(this, uriResource);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				groupBox_382Parameters = (GroupBox)target;
-				break;
-			case 2:
-				groupBox_EventSampleTime = (GroupBox)target;
-				break;
-			case 3:
-				textBlock_Internal = (TextBlock)target;
-				break;
-			case 4:
-				dateTimeUpDown_EventSampleTime = (DateTimeUpDown)target;
-				dateTimeUpDown_EventSampleTime.ValueChanged += dateTimeUpDown_EventSampleTime_ValueChanged;
-				break;
-			case 5:
-				groupBox_SampleRate = (GroupBox)target;
-				break;
-			case 6:
-				comboBox_SampleRate = (ComboBox)target;
-				break;
-			case 7:
-				groupBox_Range = (GroupBox)target;
-				break;
-			case 8:
-				comboBox_Range = (ComboBox)target;
-				break;
-			case 9:
-				groupBox_Bandwidth = (GroupBox)target;
-				break;
-			case 10:
-				comboBox_Bandwidth = (ComboBox)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
 			}
 		}
 	}

@@ -29,11 +29,11 @@ namespace EldeNex.SensorParameterControls_WPF
             #region set limits depending if DB is available
             try
             {
-                this.integerUpDown_Max.Minimum = (int)TELID343_02_Parameters.GetMinimumAllowedPressure();
-                this.integerUpDown_Max.Maximum = (int)TELID343_02_Parameters.GetMaximumAllowedPressure();
-                this.integerUpDown_Min.Minimum = (int)TELID343_02_Parameters.GetMinimumAllowedPressure();
-                this.integerUpDown_Min.Maximum = (int)TELID343_02_Parameters.GetMaximumAllowedPressure();
-                this.integerUpDown_CompBand.Maximum = (int)((TELID343_02_Parameters.GetMaximumAllowedPressure() - TELID343_02_Parameters.GetMinimumAllowedPressure()) / 2);
+                this.integerUpDown_Max.Minimum = (int)TELID343_02_Parameters.GetMinimumAllowedPressure(null);
+                this.integerUpDown_Max.Maximum = (int)TELID343_02_Parameters.GetMaximumAllowedPressure(null);
+                this.integerUpDown_Min.Minimum = (int)TELID343_02_Parameters.GetMinimumAllowedPressure(null);
+                this.integerUpDown_Min.Maximum = (int)TELID343_02_Parameters.GetMaximumAllowedPressure(null);
+                this.integerUpDown_CompBand.Maximum = (int)((TELID343_02_Parameters.GetMaximumAllowedPressure(null) - TELID343_02_Parameters.GetMinimumAllowedPressure(null)) / 2);
             }
             catch
             {

@@ -1,7 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Resources;
 using System.Windows.Controls;
-using EldeNex.GlobalSettings;
+using GlobalSettings;
 
 namespace EldeNex.SensorParameterControls_WPF
 {
