@@ -14,13 +14,13 @@ using GlobalSettings;
 using caltatra.DevTools;
 using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
+using Protocols = caltatra.DevTools.Communication.Protocols;
 using caltatra.DevTools.Converter;
-using caltatra.DevTools.Converter.Structures;
 using caltatra.DevTools.DataStructures;
 using caltatra.DevTools.DataStructures.NFC;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 using caltatra.DevTools.DataStructures.ISO15459;
-using caltatra.DevTools.DataStructures.HLI_File;
 
 using TELIDProtocol;
 using TELIDProtocol.TELID;
@@ -29,7 +29,7 @@ using TELIDProtocol.Communication;
 
 
 using EldeNex.WorkFlowControl_WPF;
-using EldeNex.TELIDState_WPF.SecondaryWindows;
+using EldeNex.TELIDSensorInit_WPF.SecondaryWindows;
 using TELIDProtocol.TELID.MemMapNfc;
 using System.Windows.Shell;
 using System.ComponentModel;
@@ -285,7 +285,7 @@ namespace EldeNex.TELIDState_WPF
         void TELID_PcVcRead001()
         {
             Tracer.WriteLine("PCVCRead EventHandler");
-            if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.NOT_SUPPORTED)
+            if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
             {
                 Tracer.WriteLine("TELID not supported");
                 m_loggingForm.SetOperationFailed(FindResource("strLF_TELIDNotSupported").ToString());
@@ -315,7 +315,7 @@ namespace EldeNex.TELIDState_WPF
 
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.HFv1:
+                    case TelidTechnologyType.Hf001_v1:
                         Tracer.WriteLine("Is OLD TELID");
 
                         m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, false);
@@ -323,8 +323,8 @@ namespace EldeNex.TELIDState_WPF
                         //Set TELID EEPROM & I2C speed in standard
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002_BLACK:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                                 lstReaderCommands.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 164, false));
                                 break;
                             default:
@@ -334,17 +334,17 @@ namespace EldeNex.TELIDState_WPF
 
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID392_R1:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID392IO:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393BC:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393BC_BLACK:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393TC:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID394BT:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
                                 //+Read Block 236+237 Calibration
                                 lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 236, "TELID read calibration block "));
                                 lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 237, "TELID read calibration block "));
                                 break;
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID375BT:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
                                 lstReaderCommands.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 3 })));
                                 lstReaderCommands.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 4 })));
                                 lstReaderCommands.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 5 })));
@@ -354,11 +354,11 @@ namespace EldeNex.TELIDState_WPF
                                 lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 236, "TELID read calibration block "));
                                 lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 237, "TELID read calibration block "));
                                 break;
-                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID320T:
-                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID320P:
-                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID320:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002_BLACK:
+                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343:
+                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
+                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                                 //+Read Block 254 Offset
                                 lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 254, "TELID read calibration block "));
                                 break;
@@ -367,13 +367,13 @@ namespace EldeNex.TELIDState_WPF
                         }
 
                         lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0, "Read Block: TELIDv1 general block"));
-                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         lstReaderCommands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, Const001.STATUS_BLOCK_NUMBER, "Read Block: TELIDv1 status block"));
-                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                         break;
 
-                    case TelidTechnologyType.HFv2:
+                    case TelidTechnologyType.Hf001_v2:
                         Tracer.WriteLine("Is NEW TELID");
 
                         //Set TELID EEPROM & I2C speed in standard
@@ -382,7 +382,7 @@ namespace EldeNex.TELIDState_WPF
                         lstReaderCommands.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 160, true));
 
                         //Workaround: Zusätzliche Initialization Blöcke auslesen
-                        if ((m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.TELID343_02) && m_UserSettings.T343_UseAmplificationOffset)
+                        if ((m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK) && m_UserSettings.T343_UseAmplificationOffset)
                         {
                             lstReaderCommands.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 3 })));
                             lstReaderCommands.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 4 })));
@@ -393,7 +393,7 @@ namespace EldeNex.TELIDState_WPF
 
                         //Read out General Block 0
                         lstReaderCommands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 0, "Read Block: TELIDv2 general block"));
-                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                             //+Read Block 3 Calibration
                             lstReaderCommands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 3, "TELID read calibration block "));
@@ -404,11 +404,11 @@ namespace EldeNex.TELIDState_WPF
                         
                         //Read out status block
                         lstReaderCommands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, Const001v2.STATUS_BLOCK_NUMBER, "Read Block: TELIDv2 status block"));
-                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         //Read out sensor block
                         lstReaderCommands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, Const001v2.SENSOR_BLOCK_NUMBER, "Read Block: TELIDv2 sensor block"));
-                        m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                         break;
 
                     default: break;
@@ -419,10 +419,10 @@ namespace EldeNex.TELIDState_WPF
                 {
 
                     lstReaderCommands.Add(new Command("FILL UI WITH PARAMETERS"));
-                    m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                    m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                     //Update Step ID String in Status Bar
-                    m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                    m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                     m_RFIDReader.StartSendingCommands(lstReaderCommands);
 
                 }
@@ -444,7 +444,7 @@ namespace EldeNex.TELIDState_WPF
 
             m_TelidInfo = TelidInfo.InitFromTelidDinSerial(_tag);
 
-            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.NOT_SUPPORTED)
+            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
             {
                 isSupported = true;
             }
@@ -493,11 +493,11 @@ namespace EldeNex.TELIDState_WPF
                 cmdCollection.Add(new Command("FILL UI WITH PARAMETERS"));
 
                 //Update Step ID String in Status Bar
-                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
-                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
-                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
-                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmdCollection.AddRange(Cmds.Get_ReaderTurnOffAntennaAndLED(m_RFIDReader));
                 cmdCollection.Add(new Command("COMPLETED"));
@@ -521,7 +521,7 @@ namespace EldeNex.TELIDState_WPF
 
             m_TelidInfo = TelidInfo.InitFromTelidDinSerial(_tag);
 
-            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.NOT_SUPPORTED)
+            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
             {
                 isSupported = true;
             }
@@ -556,20 +556,20 @@ namespace EldeNex.TELIDState_WPF
                 cmdCollection.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 4, "TELID read calibration block "));
 
                 cmdCollection.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, Const001v2.SENSOR_BLOCK_NUMBER, "Read Block: TELIDv2 sensor block"));
-                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmdCollection.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 0, "Read Block: TELIDv2 general block"));
-                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadProgramParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmdCollection.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 5, "Read Block: TELIDv2 status block"));
-                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                
                 cmdCollection.Add(new Command("FILL UI WITH PARAMETERS"));
 
                 //Update Step ID String in Status Bar
-                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
-                m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 m_loggingForm.SetStepRUNNING("TELID_SENSOR", sRunning, "----");
 
@@ -603,7 +603,7 @@ namespace EldeNex.TELIDState_WPF
                         if (serNum.StartsWith("25SQCMICS"))
                         {
                             m_TelidInfo = TelidInfo.InitFromTelidDinSerial(serNum);
-                            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.NOT_SUPPORTED)
+                            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
                             {
                                 isSupported = true;
                             }
@@ -641,7 +641,7 @@ namespace EldeNex.TELIDState_WPF
                 lstReaderCommands.Add(new Command("FILL UI WITH PARAMETERS"));
 
                 //Update Step ID String in Status Bar
-                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                m_loggingForm.AddControl("SW_FILL_UI", FindResource("strLF_DescriptionFillingUI").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
 
                 if (lstReaderCommands.Count > 0)
@@ -674,7 +674,7 @@ namespace EldeNex.TELIDState_WPF
 
                 if (_NDEFrecords.Length >= 1)
                 {
-                    if (HfNfc_ResponseFunctions.GetResponseType(_NDEFrecords[0].PayloadBytes) == HfNfc_ResponseType.ShockEventResponse)
+                    if (HfNfc_ResponseFunctions.GetResponseType(_NDEFrecords[0].PayloadBytes) == HfNfc_ResponseType.GET_SHOCK_EVENTS)
                     {
                         HfNfc_ShockEvent shockEventInfo = new HfNfc_ShockEvent(_NDEFrecords[0].PayloadBytes);
                         if (shockEventInfo.NumberShockEvents > 0)
@@ -912,7 +912,7 @@ namespace EldeNex.TELIDState_WPF
 
                                 UpdateTelidSerialNumber(m_TelidInfo.SerialNumberString);
 
-                                m_loggingForm.AddControl("TELID_iID-L_SETTINGS", FindResource("strLF_DescriptionSearchingTELIDSettings").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                                m_loggingForm.AddControl("TELID_iID-L_SETTINGS", FindResource("strLF_DescriptionSearchingTELIDSettings").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                                 m_RFIDReader.StartSendingCommands(Cmds.Get_TELID_HfProductInfo(m_RFIDReader, true, true));
 
@@ -1238,7 +1238,7 @@ namespace EldeNex.TELIDState_WPF
                         case "FILL UI WITH PARAMETERS":
                             switch (m_TelidInfo.TelidTechno)
                             {
-                                case TelidTechnologyType.HFv1:
+                                case TelidTechnologyType.Hf001_v1:
                                         if (!FillDialogWithParameters_Hf001v1(m_TelidInfo.Hfv1_Block0General, m_TelidInfo.Hfv1_BlockFEStatus))
                                         {
                                             m_loggingForm.SetOperationFailed(FindResource("strLF_ErrorParameters").ToString());
@@ -1267,8 +1267,8 @@ namespace EldeNex.TELIDState_WPF
 
                                         break;
 
-                                case TelidTechnologyType.HFv2:
-                                case TelidTechnologyType.RETRO_W:
+                                case TelidTechnologyType.Hf001_v2:
+                                case TelidTechnologyType.Uhf:
                                         if (!FillDialogWithParameters_Hf001v2(m_TelidInfo.Hfv2_Block0General, m_TelidInfo.Hfv2_Block5Status, m_TelidInfo.Hfv2_Block6Sensor))
                                         {
                                             m_loggingForm.SetOperationFailed(FindResource("strLF_ErrorParameters").ToString());
@@ -1304,7 +1304,7 @@ namespace EldeNex.TELIDState_WPF
                                         m_RFIDReader.StartSendingCommands(CommandsReadRemarks_v2);
                                         break;
 
-                                case TelidTechnologyType.HFnfc:
+                                case TelidTechnologyType.Nfc:
                                         if (!FillDialogWithParametersNfc(m_TelidInfo.Hfnfc_Status))
                                         {
                                             m_loggingForm.SetOperationFailed(FindResource("strLF_ErrorParameters").ToString());
@@ -1322,14 +1322,14 @@ namespace EldeNex.TELIDState_WPF
                                         List<Command> CommandsReadRemarks_nfc = new List<Command>();
                                         switch (m_TelidInfo.EnumType)
                                         {
-                                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID315T:
+                                            case SupportedTELIDConstants.SupportedTELID_Enum.T315mini_p:
                                                 CommandsReadRemarks_nfc.Add(new Command("AutoOff = 0xFF", m_RFIDReader.get3000Command(0xF5, new byte[] { 0xFF })));
                                                 CommandsReadRemarks_nfc.Add(new Command("Turn on field to charge", m_RFIDReader.get3000Command(0xC8, null), null, null, new CommandInfo.Compare(m_T300nfcUid)));
                                                 CommandsReadRemarks_nfc.Add(new Command("COMPLETED with FIELD ON"));
-                                                m_loggingForm.AddControl("CHARGE TELID315.mini", FindResource("strLF_DescriptionChargingBat").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                                                m_loggingForm.AddControl("CHARGE TELID315.mini", FindResource("strLF_DescriptionChargingBat").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                                                 break;
 
-                                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID322:
+                                            case SupportedTELIDConstants.SupportedTELID_Enum.T392nfc:
                                                 DateTime startTime = m_TelidInfo.TimeStart;
                                                 if (startTime.Year == 2099)
                                                 {
@@ -1345,7 +1345,7 @@ namespace EldeNex.TELIDState_WPF
                                                     m_NfcTlvDecoder.Clear();
 
                                                     CommandsReadRemarks_nfc.AddRange(Cmds.Get_TELIDnfc_StartReadNdef(m_RFIDReader, true, m_NfcTlvDecoder.NextBlockToRead, m_NfcTlvDecoder.StillToRead, "Get T392.nfc SHOCK EVENTS", ReaderID.SupportsNewTransparent));
-                                                    m_loggingForm.AddControl("READ TELID392.nfc SHOCK", FindResource("strLF_DescriptionReadingShockEvents").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+                                                    m_loggingForm.AddControl("READ TELID392.nfc SHOCK", FindResource("strLF_DescriptionReadingShockEvents").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
                                                 } 
                                                 break;
 
@@ -1357,7 +1357,7 @@ namespace EldeNex.TELIDState_WPF
                                         m_RFIDReader.StartSendingCommands(CommandsReadRemarks_nfc);
                                         break;
 
-                                case TelidTechnologyType.HFpro:
+                                case TelidTechnologyType.HfPro:
                                     if (!FillDialogWithParameters_Hfpro(m_TelidInfo.Hfpro_NdefStatus, m_TelidInfo.Hfpro_Block0General, m_TelidInfo.Hfpro_Block1Program, m_TelidInfo.Hfpro_Block2Sensor, m_TelidInfo.Hfpro_Block3Status, m_TelidInfo.Hfpro_Block4Limits))
                                     {
                                         m_loggingForm.SetOperationFailed(FindResource("strLF_ErrorParameters").ToString());
@@ -1460,13 +1460,13 @@ namespace EldeNex.TELIDState_WPF
                 {
                     switch (m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.HFv1:
+                        case TelidTechnologyType.Hf001_v1:
                             Tracer.WriteLine("Waiting 70ms");
                             Thread.Sleep(70);
                             break;
 
-                        case TelidTechnologyType.HFv2:
-                        case TelidTechnologyType.RETRO_W:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
                             Tracer.WriteLine("Waiting 40ms");
                             Thread.Sleep(40);
 
@@ -1616,8 +1616,8 @@ namespace EldeNex.TELIDState_WPF
                     case "Set TELID EEPROM Address":
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID393_002_BLACK:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                                 break;
                             default:
                                 m_loggingForm.SetStepOKAY_NextRUNNING("TELID_EEPROM_ADDR_SET", string.Format(FindResource("strLF_OperationFailedStringFormat").ToString(), e.Result), sRunning, "");
@@ -1752,7 +1752,7 @@ namespace EldeNex.TELIDState_WPF
 
             //Update Step ID String in Status Bar
             m_loggingForm.AddControl("TELID_SEARCH", FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, false);
-            m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.PRIMARY, sWaiting, false);
+            m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
             Tracer.WriteLine("Steps added into logging [WorkFlowWindow]");
 
             List<Command> commands = new List<Command>();
@@ -1904,10 +1904,10 @@ namespace EldeNex.TELIDState_WPF
                         Tracer.WriteLine("Setting battery status into UI");
                         switch (_v1Status.BatteryState)
                         {
-                            case BatteryState.Normal:
+                            case BatteryState.PERFECT:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_4_4");
                                 break;
-                            case BatteryState.Low:
+                            case BatteryState.OK:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_3_4");
                                 break;
                             default:
@@ -2008,15 +2008,15 @@ namespace EldeNex.TELIDState_WPF
                         switch (m_TelidInfo.EnumType)
                         {
                             
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID320:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID320P:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID320T:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T521:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                                 temp = ((TELIDProtocol.TELIDSensor.TELID322_Parameters)_v2Sensor).Abtastrate;
                                 break;
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TELID375BT:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
                                 temp = ((TELIDProtocol.TELIDSensor.TELID322_BE_Parameters)_v2Sensor).Abtastrate;
                                 break;
-                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TELID425BT:
+                            case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T382i:
                                 temp = 3;
                                 break;
                             default:
@@ -2092,10 +2092,10 @@ namespace EldeNex.TELIDState_WPF
                         Tracer.WriteLine("Setting battery status into UI");
                         switch (_v2Status.BatteryState)
                         {
-                            case BatteryState.Normal:
+                            case BatteryState.PERFECT:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_4_4");
                                 break;
-                            case BatteryState.Low:
+                            case BatteryState.OK:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_3_4");
                                 break;
                             default:
@@ -2193,13 +2193,13 @@ namespace EldeNex.TELIDState_WPF
                             int MaxMeasures = 2224;
                             switch (m_TelidInfo.EnumType)
                             {
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID360BT:
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID315mini_S:
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID320A:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T312nfc_3T:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T392nfc_ADXL:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T391_l_nfc:
                                     MaxMeasures = 2224 / 3;
                                     break;
 
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID320T:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T332nfc:
                                     MaxMeasures = 2224 / 2;
                                     break;
                                 default:
@@ -2268,13 +2268,13 @@ namespace EldeNex.TELIDState_WPF
                         Tracer.WriteLine("Setting battery status into UI");
                         switch (_tNfcParams.GetBatteryState())
                         {
-                            case BatteryState.Normal:
+                            case BatteryState.PERFECT:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_4_4");
                                 break;
-                            case BatteryState.Low:
+                            case BatteryState.OK:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_3_4");
                                 break;
-                            case BatteryState.Critical:
+                            case BatteryState.EMTPY:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_1_4");
                                 break;
                             default:
@@ -2406,10 +2406,10 @@ namespace EldeNex.TELIDState_WPF
                         Tracer.WriteLine("Setting battery status into UI");
                         switch (_ndefStatus.BatteryState)
                         {
-                            case BatteryState.Normal:
+                            case BatteryState.PERFECT:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_4_4");
                                 break;
-                            case BatteryState.Low:
+                            case BatteryState.OK:
                                 pictureBox_Bat.Source = (ImageSource)FindResource("Bat_3_4");
                                 break;
                             default:
