@@ -16,8 +16,8 @@ using caltatra.DevTools.Converter;
 using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.SerialPort;
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
-using caltatra.DevTools.Communication.Protocols.iID_3000;
 using caltatra.DevTools.Serializer;
 using caltatra.DevTools.DataStructures;
 using caltatra.DevTools.DataStructures.ISO15459;
@@ -318,7 +318,7 @@ namespace EldeNex.TELIDReadLog_WPF
             {
                 m_TelidInfo.SetPcPv001(_PC, _VC, _SVC);
 
-                if(m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID)
+                if(m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
                 {
                     Tracer.WriteLine("TELID not supported");
 
@@ -353,65 +353,65 @@ namespace EldeNex.TELIDReadLog_WPF
 
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.RFID_TRW1:
+                    case TelidTechnologyType.Hf001_v1:
 
                         Tracer.WriteLine("Is OLD TELID");
 
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3D:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T4D:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                                 cmds.AddRange(Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA4, false));
                                 break;
                             default:
                                 cmds.AddRange(Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true));
                                 break;
                         }
-                        m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TWP:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3E:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3P:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3A:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TWD:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.TWA:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T349:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
                                 cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xEC, "TELID read calibration block "));
                                 cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xED, "TELID read calibration block "));
                                 break;
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T4E:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
                                 cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x03 })));
                                 cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x04 })));
                                 cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x05 })));
                                 cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xEC, "TELID read calibration block "));
                                 cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xED, "TELID read calibration block "));
                                 break;
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T4D:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3D:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T4A:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T464:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T49X:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343:
                                 cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xFE, "TELID read calibration block "));
                                 break;
                         }
                         cmds.Add(new Command("calibration/initialization read"));
-                        m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0x00, "Read Block: TELIDv1 general block"));
-                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xFE, "Read Block: TELIDv1 status block"));
-                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         break;
-                    case TelidTechnologyType.RFID_TRW2:
+                    case TelidTechnologyType.Hf001_v2:
 
                         Tracer.WriteLine("Is NEW TELID");
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true));
-                        m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 3, "TELID read calibration block "));
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 4, "TELID read calibration block "));
@@ -419,7 +419,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T343:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
 
                                 if (m_UserSettings.T343_UseAmplificationOffset)
                                 {
@@ -429,7 +429,7 @@ namespace EldeNex.TELIDReadLog_WPF
                                     cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x06 })));
                                 }
                                 break;
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_S:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T382i:
 
                                 cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x03 })));
                                 cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(0xA3, new byte[] { 0x04 })));
@@ -439,22 +439,22 @@ namespace EldeNex.TELIDReadLog_WPF
                         }
 
                         cmds.Add(new Command("calibration/initialization read"));
-                        m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block0General, "Read Block: TELIDv2 general block"));
-                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block5Status, "Read Block: TELIDv2 status block"));
-                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block6Sensor, "Read Block: TELIDv2 sensor block"));
-                        m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         break;
                 }
 
                 cmds.Add(new Command("decode status parameters"));
-                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 m_RFIDReader.StartSendingCommands(cmds);
                 Tracer.WriteLine("Start reading TELID Parameters");
@@ -483,7 +483,7 @@ namespace EldeNex.TELIDReadLog_WPF
             bool aFoundTelid = false;
             m_TelidInfo = TelidInfo.InitFromTelidDinSerial(_tag);
 
-            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID) { aFoundTelid = true; }
+            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown) { aFoundTelid = true; }
             if (!aFoundTelid)
             {
                 Dispatcher.Invoke(
@@ -527,17 +527,17 @@ namespace EldeNex.TELIDReadLog_WPF
                 cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
                 cmds.AddRange(Communication.Cmds.Get_ReaderTurnOnLED(m_RFIDReader));
                 cmds.AddRange(Communication.Cmds.Get_TELIDpro_EnableProcess(m_RFIDReader, _tag.UIDString, false, null));
-                m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.running, sRunning, false);
+                m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, false);
 
                 cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlocks(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfpro_Block0General, 5,
                     "Read Block: TELIDpro general block", "Read Block: TELIDpro programming data", "Read Block: TELIDpro sensor block", "Read Block: TELIDpro status block", "Read Block: TELID limit data"));
-                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
-                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
-                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
 
                 cmds.Add(new Command("decode status parameters"));
-                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 m_RFIDReader.StartSendingCommands(cmds);
                 Tracer.WriteLine("Start reading UHF TELID parameters");
@@ -566,7 +566,7 @@ namespace EldeNex.TELIDReadLog_WPF
                 if (_tagUID.ProductGroup.ToString() == "M")
                 {
                     m_TelidInfo = TelidInfo.InitFromTelidDinSerial(_tagUID);
-                    if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID) { aFoundTelid = true; }
+                    if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown) { aFoundTelid = true; }
                 }
                 if (!aFoundTelid)
                 {
@@ -590,7 +590,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
                 List<Command> cmds = new List<Command>();
 
-                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID)
+                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
                 {
                     Tracer.WriteLine("TELID not supported");
 
@@ -619,19 +619,19 @@ namespace EldeNex.TELIDReadLog_WPF
                 cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 4, "TELID read calibration block "));
 
                 cmds.Add(new Command("calibration/initialization read"));
-                m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_CALIBRATION and/or INIT", FindResource("strLF_DescriptionReadCalib_Init").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block0General, "Read Block: TELIDv2 general block"));
-                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_GENERAL", FindResource("strLF_DescriptionReadGeneralParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block5Status, "Read Block: TELIDv2 status block"));
-                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block6Sensor, "Read Block: TELIDv2 sensor block"));
-                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_DescriptionReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmds.Add(new Command("decode status parameters"));
-                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
 
                 m_RFIDReader.StartSendingCommands(cmds);
@@ -676,7 +676,7 @@ namespace EldeNex.TELIDReadLog_WPF
                             UID_QCMICS uid = new UID_QCMICS(aReceivedUID);
 
                             m_TelidInfo = TelidInfo.InitFromTelidDinSerial(uid);
-                            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID) { aFoundTelid = true; }
+                            if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown) { aFoundTelid = true; }
                         }
                     }
                 }
@@ -707,7 +707,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
             List<Command> cmds = new List<Command>();
 
-            if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID)
+            if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
             {
                 Tracer.WriteLine("TELID not supported");
 
@@ -738,10 +738,10 @@ namespace EldeNex.TELIDReadLog_WPF
                 cmds.AddRange(Communication.Cmds.Get_TELIDnfc_StartReadNdef(m_RFIDReader, false,
                     m_NfcTlvDecoder.NextBlockToRead, m_NfcTlvDecoder.StillToRead, "TELIDnfc_NDEF Read TELID.nfc Status", ReaderID.SupportsNewTransparent));
 
-                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_DescriptionReadTELIDState").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 cmds.Add(new Command("decode status parameters"));
-                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("SW_DECODE_STATUS", FindResource("strLF_DescriptionDecodeStatus").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 if (cmds.Count > 0)
                 {
@@ -801,7 +801,7 @@ namespace EldeNex.TELIDReadLog_WPF
             int resultCount = -1;
             try
             {
-                resultCount = HfNfc_LoggingFunctions.GetMeasurementsReadCount(_records, m_TelidInfo);
+                resultCount = HfNfc_LoggingFunctions.GetRawMeasurementsReadCount(_records);
             }
             catch
             {
@@ -916,8 +916,8 @@ namespace EldeNex.TELIDReadLog_WPF
             int measurementOffset = -1;
             try
             {
-                resultCount = HfNfc_LoggingFunctions.GetMeasurementsReadCount(_records, m_TelidInfo);
-                measurementOffset = HfNfc_LoggingFunctions.GetMeasurementsOffset(_records, m_TelidInfo);
+                resultCount = HfNfc_LoggingFunctions.GetRawMeasurementsReadCount(_records);
+                measurementOffset = HfNfc_LoggingFunctions.GetMeasurementsOffset(_records);
             }
             catch
             {
@@ -1066,25 +1066,25 @@ namespace EldeNex.TELIDReadLog_WPF
 
                     Tracer.WriteLine("No data logged!!");
 
-                    m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.running, sRunning, false);
+                    m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, false);
 
                     switch (m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.RFID_TRW1:
+                        case TelidTechnologyType.Hf001_v1:
                             cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 
                             cmds.Add(new Command("WAIT", new CommandInfo.FixedWaitTime(100)));
                             cmds.AddRange(Communication.Cmds.Get_TELID64_WriteBlock(m_RFIDReader, 0x00, m_TelidInfo.Hfv1_Block0General.ToArray(ReaderID.ReaderIDInt), "Write Block: TELID general"));
                             break;
-                        case TelidTechnologyType.RFID_TRW2:
-                        case TelidTechnologyType.RFID_PRO:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
 
                             cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
                             cmds.Add(new Command("WAIT", new CommandInfo.FixedWaitTime(100)));
                             cmds.AddRange(Communication.Cmds.Get_TELID128_WriteBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block0General, m_TelidInfo.Hfv2_Block0General.ToArray(ReaderID.ReaderIDInt), "Write Block: TELID general"));
 
                             break;
-                        case TelidTechnologyType.RFID_NFC:
+                        case TelidTechnologyType.Nfc:
                         default:
                             break;
                     }
@@ -1104,12 +1104,12 @@ namespace EldeNex.TELIDReadLog_WPF
 
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.RFID_TRW1:
+                    case TelidTechnologyType.Hf001_v1:
                         Tracer.WriteLine("Remarks present!");
                         cmds.AddRange(Communication.Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xF1, "get remarks"));
 
                         cmds.Add(new Command("REMARKS read Completed"));
-                        m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.running, sRunning, true);
+                        m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, true);
 
 
                         int currentBlockNumber = m_TelidInfo.Hfv1_BlockFEStatus.LoggingStartAddress;
@@ -1132,7 +1132,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
                         cmds.Add(new Command("LOG read completed"));
 
-                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, true);
+                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, true);
 
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
@@ -1140,13 +1140,13 @@ namespace EldeNex.TELIDReadLog_WPF
                         cmds.Add(new Command("WAIT", new CommandInfo.FixedWaitTime(100)));
                         cmds.AddRange(Communication.Cmds.Get_TELID64_WriteBlock(m_RFIDReader, 0x00, m_TelidInfo.Hfv1_Block0General.ToArray(ReaderID.ReaderIDInt), "Write Block: TELID general"));
 
-                        m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntennaAndLED(m_RFIDReader));
 
                         break;
-                    case TelidTechnologyType.RFID_TRW2:
-                    case TelidTechnologyType.RFID_PRO:
+                    case TelidTechnologyType.Hf001_v2:
+                    case TelidTechnologyType.Uhf:
 
                         if (m_TelidInfo.Hfv2_Block0General.Memory_UserSize > 0)
                         {
@@ -1165,7 +1165,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
                             cmds.Add(new Command("REMARKS read Completed"));
 
-                            m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.running, sRunning, true);
+                            m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, true);
                         }
 
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlocks(m_RFIDReader, m_TelidInfo,
@@ -1173,23 +1173,23 @@ namespace EldeNex.TELIDReadLog_WPF
                             (int)m_TelidInfo.NumberOfDataBlocksToRead));
 
                         cmds.Add(new Command("LOG read completed"));
-                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), m_TelidInfo.Hfv2_Block0General.Memory_UserSize > 0 ? WorkFlowControl.OperationStates.waiting : WorkFlowControl.OperationStates.running, sWaiting, true);
+                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), m_TelidInfo.Hfv2_Block0General.Memory_UserSize > 0 ? WorkFlowControl.OperationStates.WAITING : WorkFlowControl.OperationStates.RUNNING, sWaiting, true);
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
                         cmds.Add(new Command("WAIT", new CommandInfo.FixedWaitTime(100)));
                         cmds.AddRange(Communication.Cmds.Get_TELID128_WriteBlock(m_RFIDReader, m_TelidInfo, TELID128_Blocks.Hfv2_Block0General, m_TelidInfo.Hfv2_Block0General.ToArray(0, 0, ReaderID.ReaderIDInt), "Write Block: TELID general"));
 
-                        m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                        m_loggingForm.AddControl("TELID_WRITE_READER_ID", FindResource("strLF_DescriptionWriteReaderID").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntennaAndLED(m_RFIDReader));
 
                         break;
-                    case TelidTechnologyType.RFID_NFC:
+                    case TelidTechnologyType.Nfc:
                         m_logBlockCounter = 0;
 
                         if (!m_TelidInfo.HfNfc_IsFwVersion01)
                         {
-                            m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.success, sSuccess, false);
+                            m_loggingForm.AddControl("TELID_REMARKS", FindResource("strLF_DescriptionReadRemarks").ToString(), WorkFlowControl.OperationStates.SUCCESS, sSuccess, false);
                         }
 
                         if (m_TelidInfo.HfNfc_IsFwVersion05)
@@ -1198,7 +1198,7 @@ namespace EldeNex.TELIDReadLog_WPF
                             {
                                 NdefMessageTlv setPwdNdefMessageTlv = new NdefMessageTlv();
 
-                                setPwdNdefMessageTlv.AddRecord(NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_RequestFunctions.GetPayloadBytes_SetPwd(HfNfc_Constants.DefaultPwdBytes)));
+                                setPwdNdefMessageTlv.AddRecord(NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_ProgramParams.GetSetPwdPayloadBytes(HfNfc_Constants.DefaultPwdBytes)));
 
                                 cmds.AddRange(Communication.Cmds.Get_TELIDnfc_StartWriteNdef(m_RFIDReader, m_NfcTlvDecoder, 
                                     setPwdNdefMessageTlv, "Info_TELID.nfc SETPWD written", ReaderID.SupportsNewTransparent));
@@ -1221,15 +1221,15 @@ namespace EldeNex.TELIDReadLog_WPF
                             cmds.AddRange(GetTnfcReadLogCommands(m_NfcTlvDecoder, 0));
                         }
 
-                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.running, sRunning, true);
+                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, true);
                         break;
-                    case TelidTechnologyType.RFID_PRO_IBS:
+                    case TelidTechnologyType.HfPro:
                         cmds.AddRange(Communication.Cmds.Get_TELID128_ReadBlocks(m_RFIDReader, m_TelidInfo, 
                             TELID128_Blocks.Hfv2_Block5Status, 0));
 
                         cmds.Add(new Command("LOG read completed"));
 
-                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.running, sRunning, true);
+                        m_loggingForm.AddControl("TELID_LOG_DATA", FindResource("strLF_DescriptionReadLogData").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning, true);
 
 
                         cmds.AddRange(Communication.Cmds.Get_ReaderTurnOffAntennaAndLED(m_RFIDReader));
@@ -1239,8 +1239,8 @@ namespace EldeNex.TELIDReadLog_WPF
                 }
 
                 cmds.Add(new Command("Start conversion"));
-                m_loggingForm.AddControl("SW_CONVERT", FindResource("strLF_DescriptionConvertData").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, true);
-                m_loggingForm.AddControl("SW_SAVE", FindResource("strLF_DescriptionSaveDataToFile").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+                m_loggingForm.AddControl("SW_CONVERT", FindResource("strLF_DescriptionConvertData").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, true);
+                m_loggingForm.AddControl("SW_SAVE", FindResource("strLF_DescriptionSaveDataToFile").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 if (cmds.Count > 0)
                 {
@@ -1468,11 +1468,14 @@ namespace EldeNex.TELIDReadLog_WPF
                             {
                                 SetTaskbarProgressBar_Error();
 
-                                MessageBox.Show(this,
-                                    FindResource("strMessageBox_ReaderFreischaltung").ToString(),
-                                    FindResource("strMessageBox_WarningCaption").ToString(),
-                                    MessageBoxButton.OK,
-                                    MessageBoxImage.Warning);
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    MessageBox.Show(this,
+                                        FindResource("strMessageBox_ReaderFreischaltung").ToString(),
+                                        FindResource("strMessageBox_WarningCaption").ToString(),
+                                        MessageBoxButton.OK,
+                                        MessageBoxImage.Warning);
+                                }));
 
                                 m_loggingForm.SetOperationFailed(FindResource("strLF_ReaderFreischaltung").ToString());
 
@@ -1489,11 +1492,14 @@ namespace EldeNex.TELIDReadLog_WPF
                             {
                                 SetTaskbarProgressBar_Error();
 
-                                MessageBox.Show(this,
-                                    FindResource("strMessageBox_ReaderFreischaltung").ToString(),
-                                    FindResource("strMessageBox_WarningCaption").ToString(),
-                                    MessageBoxButton.OK,
-                                    MessageBoxImage.Warning);
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    MessageBox.Show(this,
+                                        FindResource("strMessageBox_ReaderFreischaltung").ToString(),
+                                        FindResource("strMessageBox_WarningCaption").ToString(),
+                                        MessageBoxButton.OK,
+                                        MessageBoxImage.Warning);
+                                }));
 
                                 m_loggingForm.SetOperationFailed(FindResource("strLF_ReaderFreischaltung").ToString());
 
@@ -1922,8 +1928,8 @@ namespace EldeNex.TELIDReadLog_WPF
 
                                 switch(m_TelidInfo.TelidTechno)
                                 {
-                                    case TelidTechnologyType.RFID_TRW2:
-                                    case TelidTechnologyType.RFID_PRO:
+                                    case TelidTechnologyType.Hf001_v2:
+                                    case TelidTechnologyType.Uhf:
 
                                         if (m_TelidInfo.Hfv2_Block0General.Memory_UserSize > 1)
                                         {
@@ -1996,12 +2002,12 @@ namespace EldeNex.TELIDReadLog_WPF
                                     
                                     switch(m_TelidInfo.TelidTechno)
                                     {
-                                        case TelidTechnologyType.RFID_TRW2:
-                                        case TelidTechnologyType.RFID_PRO:
+                                        case TelidTechnologyType.Hf001_v2:
+                                        case TelidTechnologyType.Uhf:
                                             Tracer.WriteLine("Wrong block read. First bytes: " + HEXString.FromByteArray(e.Data.GetRange(0, 2).ToArray()));
                                             WrongBlockErrorLogger.LogError(m_TelidInfo.ProductName, HEXString.FromByteArray(e.Data.GetRange(0, 2).ToArray()), e.OperationName.Substring(e.OperationName.LastIndexOf("0x") + 2));
                                             break;
-                                        case TelidTechnologyType.RFID_PRO_IBS:
+                                        case TelidTechnologyType.HfPro:
                                             Tracer.WriteLine("Wrong block read. First bytes: " + HEXString.FromByteArray(e.Data.GetRange(0, 4).ToArray()));
                                             WrongBlockErrorLogger.LogError(m_TelidInfo.ProductName, HEXString.FromByteArray(e.Data.GetRange(0, 4).ToArray()), e.OperationName.Substring(e.OperationName.LastIndexOf("0x") + 2));
                                             break;
@@ -2041,12 +2047,12 @@ namespace EldeNex.TELIDReadLog_WPF
                     {
                         switch (m_TelidInfo.TelidTechno)
                         {
-                            case TelidTechnologyType.RFID_TRW1:
+                            case TelidTechnologyType.Hf001_v1:
                                 Tracer.WriteLine("Waiting 70ms");
                                 Thread.Sleep(70);
                                 break;
-                            case TelidTechnologyType.RFID_TRW2:
-                            case TelidTechnologyType.RFID_PRO:
+                            case TelidTechnologyType.Hf001_v2:
+                            case TelidTechnologyType.Uhf:
                                 Tracer.WriteLine("Waiting 40ms");
                                 Thread.Sleep(40);
                                 break;
@@ -2145,8 +2151,8 @@ namespace EldeNex.TELIDReadLog_WPF
                     {
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T3D:
-                            case SupportedTELIDConstants.SupportedTELID_Enum.T4D:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+                            case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                                 break;
                             default:
                                 m_loggingForm.SetStepOKAY_NextRUNNING("TELID_EEPROM_ADDR_SET", string.Format(FindResource("strLF_OperationFailedStringFormat").ToString(), e.Result), sRunning);
@@ -2260,7 +2266,7 @@ namespace EldeNex.TELIDReadLog_WPF
             }
 
             DateTime aStartTime = m_TelidInfo.TimeStart;
-            if (m_TelidInfo.TelidTechno == TelidTechnologyType.RFID_TRW1)
+            if (m_TelidInfo.TelidTechno == TelidTechnologyType.Hf001_v1)
             {
                 if (m_TelidInfo.Hfv1_BlockFEStatus.MemOffset > 0)
                 {
@@ -2495,11 +2501,11 @@ namespace EldeNex.TELIDReadLog_WPF
             uint aNUM = 0;
             switch (m_TelidInfo.EnumType)
             {
-                case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TEP:
-                case SupportedTELIDConstants.SupportedTELID_Enum.T3F:
-                case SupportedTELIDConstants.SupportedTELID_Enum.T4F:
-                case SupportedTELIDConstants.SupportedTELID_Enum.T449:
-                case SupportedTELIDConstants.SupportedTELID_Enum.T4EP:
+                case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T521:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                     aNUM = (uint)m_headerList.Count;
                     break;
                 default:
@@ -2529,21 +2535,21 @@ namespace EldeNex.TELIDReadLog_WPF
 
             switch (m_TelidInfo.TelidTechno)
             {
-                case TelidTechnologyType.RFID_TRW1:
+                case TelidTechnologyType.Hf001_v1:
                     aTELIDLogContents.T_BatStatus = m_TelidInfo.Hfv1_BlockFEStatus.BatteryState.ToString();
                     break;
-                case TelidTechnologyType.RFID_TRW2:
-                case TelidTechnologyType.RFID_PRO:
+                case TelidTechnologyType.Hf001_v2:
+                case TelidTechnologyType.Uhf:
                     aTELIDLogContents.T_BatStatus = m_TelidInfo.Hfv2_Block5Status.BatteryState.ToString();
                     break;
-                case TelidTechnologyType.RFID_NFC:
+                case TelidTechnologyType.Nfc:
                     aTELIDLogContents.T_BatStatus = m_TelidInfo.Hfnfc_Status.GetBatteryState().ToString();
                     break;
-                case TelidTechnologyType.RFID_PRO_IBS:
+                case TelidTechnologyType.HfPro:
                     aTELIDLogContents.T_BatStatus = m_TelidInfo.Hfpro_NdefStatus.BatteryState.ToString();
                     break;
                 default:
-                    aTELIDLogContents.T_BatStatus = BatteryState.ExtracteError.ToString();
+                    aTELIDLogContents.T_BatStatus = BatteryState.UNKNOWN.ToString();
                     break;
             }
 
@@ -2634,7 +2640,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
             string errorstring = "";
 
-            if (!Serializer.XML.SaveToXML<TELIDLogContents>(aPath + aFilename, aTELIDLogContents, true, out errorstring))
+            if (!XML.SaveToXML<TELIDLogContents>(aPath + aFilename, aTELIDLogContents, true, out errorstring))
             {
                 Dispatcher.Invoke(
                     new Action(() =>
@@ -2923,18 +2929,18 @@ namespace EldeNex.TELIDReadLog_WPF
 
                                     aLogLineString = string.Format("{0}", aHeader.DatasetNumber) + actualCsvSeparator + StringHelper.GetCsvFieldText(aFullValue.LogTime.ToLocalTime().ToString(m_settings.CsvDate_StrFormat + m_settings.CsvSeparator_Date_Time + m_settings.CsvTime_StrFormat + actualCsvDecimalSeparator + m_settings.CsvMillis_StrFormat), actualCsvSeparator);
 
-                                    foreach (var aValue in aFullValue.Values)
+                                    foreach (var aSingleValue in aFullValue.Values)
                                     {
-                                        if (aValue.value == Double.MaxValue)
+                                        if (aSingleValue.value == Double.MaxValue)
                                         {
                                             aLogLineString += actualCsvSeparator;
                                         }
                                         else
                                         {
-                                            aLogLineString += actualCsvSeparator + ValueStrConvert.GetValueStrForCsv(aValue.value, actualCsvDecimalSeparator, actualCsvSeparator);
+                                            aLogLineString += actualCsvSeparator + ValueStrConvert.GetValueStrForCsv(aSingleValue.value, actualCsvDecimalSeparator, actualCsvSeparator);
                                         }
 
-                                        aLogLineString += actualCsvSeparator + StringHelper.GetCsvFieldText(aValue.unit, actualCsvSeparator);
+                                        aLogLineString += actualCsvSeparator + StringHelper.GetCsvFieldText(aSingleValue.unit, actualCsvSeparator);
                                     }
 
                                     aLogLineString += actualCsvSeparator+ aHeader.Status.ToString();
@@ -3152,10 +3158,10 @@ namespace EldeNex.TELIDReadLog_WPF
 
             Tracer.WriteLine(string.Format("Selected Output path: {0}", m_settings.SavePath));
 
-            m_loggingForm.AddControl("OPEN_PORT", FindResource("strLF_DescriptionOpenPort").ToString(), WorkFlowControl.OperationStates.running, FindResource("strLF_OpeningPort").ToString(), false);
-            m_loggingForm.AddControl("READER_CHECK", FindResource("strLF_DescriptionCheckReader").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
-            m_loggingForm.AddControl("TELID_SEARCH", FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
-            m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.waiting, sWaiting, false);
+            m_loggingForm.AddControl("OPEN_PORT", FindResource("strLF_DescriptionOpenPort").ToString(), WorkFlowControl.OperationStates.RUNNING, FindResource("strLF_OpeningPort").ToString(), false);
+            m_loggingForm.AddControl("READER_CHECK", FindResource("strLF_DescriptionCheckReader").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+            m_loggingForm.AddControl("TELID_SEARCH", FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+            m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
             if (!m_RFIDReader.IsOpen)
             {
@@ -3216,6 +3222,7 @@ namespace EldeNex.TELIDReadLog_WPF
                     }
 
                     m_PostReadProcess = new Process();
+                    m_PostReadProcess.StartInfo.UseShellExecute = true;
                     m_PostReadProcess.StartInfo.FileName = "TELIDReport.exe";
 
                     if (aPathSplit[aPathSplit.Count - 1] == "Debug" || aPathSplit[aPathSplit.Count - 1] == "Release")
@@ -3236,7 +3243,7 @@ namespace EldeNex.TELIDReadLog_WPF
                     }
                     else
                     {
-                        m_PostReadProcess.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
+                        m_PostReadProcess.StartInfo.WorkingDirectory = AppContext.BaseDirectory;
 
                         Tracer.WriteLine("Initialized Report path");
                     }
@@ -3244,6 +3251,7 @@ namespace EldeNex.TELIDReadLog_WPF
                 else
                 {
                     m_PostReadProcess = new Process();
+                    m_PostReadProcess.StartInfo.UseShellExecute = true;
                     int aLastIndexOf = textBox_StartOtherPath.Text.LastIndexOf(@"\");
                     m_PostReadProcess.StartInfo.FileName = textBox_StartOtherPath.Text.Substring(aLastIndexOf + 1);
                     m_PostReadProcess.StartInfo.WorkingDirectory = textBox_StartOtherPath.Text.Substring(0, aLastIndexOf + 1);
@@ -3452,7 +3460,7 @@ namespace EldeNex.TELIDReadLog_WPF
             }
 
             NdefMessageTlv getMeasurementsNdefMessageTlv = new NdefMessageTlv();
-            getMeasurementsNdefMessageTlv.AddRecord(NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_RequestFunctions.GetPayloadBytes_GetMeasurements(_measReadCount)));
+            getMeasurementsNdefMessageTlv.AddRecord(NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_LoggingFunctions.GetRequestPayloadBytes(_measReadCount)));
 
             aNewDecoder.NfcTlvList.Add(new NFC_TLV(getMeasurementsNdefMessageTlv));
 
@@ -3536,7 +3544,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            TELIDReadLog_WPF.SecondaryWindows.SelectEpcWindow aDialog = new TELIDReadLog_WPF.SecondaryWindows.SelectEpcWindow(tagList.ToArray());
+                            TELIDSensorInit_WPF.SecondaryWindows.SelectEpcWindow aDialog = new TELIDSensorInit_WPF.SecondaryWindows.SelectEpcWindow(tagList.ToArray());
                             aDialog.Owner = this;
 
                             if(aDialog.ShowDialog().Value)

@@ -39,6 +39,24 @@ namespace TELIDsoft6.Tests.Protocol
         }
 
         [Fact]
+        public void LogContents_SavedToTheDatabankXml_AndReadBack()
+        {
+            TELIDHeader[] headers = TELIDLogging.GetValues(T312(1), TemperatureUnits.GradCelsius, PressureUnits.mbar, TelidBlocks.V2Log(0x1900, 0x1A00));
+            TELIDLogContents contents = new TELIDLogContents { T_SerialNum = "815", T_BatStatus = BatteryState.PERFECT.ToString() };
+            contents.Headers.AddRange(headers);
+            string file = TestFolders.NewFolder() + "TELID_815_20260314.1.xml_new";
+
+            Assert.True(caltatra.DevTools.Serializer.XML.SaveToXML(file, contents, true, out string error), error);
+            Assert.True(caltatra.DevTools.Serializer.XML.LoadFromXML(file, out TELIDLogContents back));
+
+            Assert.Equal("815", back.T_SerialNum);
+            TELIDValue second = back.Headers.Single().LoggedValues[1];
+            Assert.Equal(26.0, second.Values[0].value);
+            Assert.Equal("°C", second.Values[0].unit);
+            Assert.Equal(TelidBlocks.Start.AddMinutes(5), second.LogTime.ToUniversalTime());
+        }
+
+        [Fact]
         public void V2Log_InFahrenheit()
         {
             TELIDHeader[] headers = TELIDLogging.GetValues(T312(1), TemperatureUnits.GradFahrenheit, PressureUnits.mbar, TelidBlocks.V2Log(0x1900, 0xFF00));
