@@ -22,7 +22,6 @@ using TELIDProtocol.TELID.DataStructures;
 using TELIDProtocol.TELID.Helpers;
 using TELIDReport.CustomControls;
 using TELIDReport.PDF;
-using TELIDReport.UserControls;
 
 namespace TELIDReport
 {
@@ -77,9 +76,9 @@ namespace TELIDReport
 
 
             
-            button_SortSN.Tag = Sortings.None;
-            button_SortLastSaved.Tag = Sortings.None;
-            button_SortTELIDType.Tag = Sortings.None;
+            button_SortSN.Tag = Sortings.NONE;
+            button_SortLastSaved.Tag = Sortings.NONE;
+            button_SortTELIDType.Tag = Sortings.NONE;
             
         }
 
@@ -312,7 +311,7 @@ namespace TELIDReport
                 MessageBoxResult dialogResult = MessageBox.Show(this, FindResource("strMessageBox_OpenFile").ToString(), "", MessageBoxButton.YesNo);
 
                 if (dialogResult == MessageBoxResult.Yes)
-                    Process.Start(m_LogSettings.SavePath + _fileName);
+                    Process.Start(new ProcessStartInfo(m_LogSettings.SavePath + _fileName) { UseShellExecute = true });
             }
             else
             {
@@ -328,30 +327,30 @@ namespace TELIDReport
         {
             Sortings lastSort = (Sortings)(sender as Button).Tag;
 
-            if (lastSort == Sortings.SerialNumber_Asc)
-                SortUsingSorting(Sortings.SerialNumber_Desc);
+            if (lastSort == Sortings.SN_up)
+                SortUsingSorting(Sortings.SN_down);
             else
-                SortUsingSorting(Sortings.SerialNumber_Asc);
+                SortUsingSorting(Sortings.SN_up);
         }
 
         private void Button_SortLastSaved_Click(object sender, RoutedEventArgs e)
         {
             Sortings lastSort = (Sortings)(sender as Button).Tag;
 
-            if (lastSort == Sortings.LastSaved_Asc)
-                SortUsingSorting(Sortings.Lastsaved_Desc);
+            if (lastSort == Sortings.LastSaved_up)
+                SortUsingSorting(Sortings.LastSaved_down);
             else
-                SortUsingSorting(Sortings.LastSaved_Asc);
+                SortUsingSorting(Sortings.LastSaved_up);
         }
 
         private void Button_SortTELIDType_Click(object sender, RoutedEventArgs e)
         {
             Sortings lastSort = (Sortings)(sender as Button).Tag;
 
-            if (lastSort == Sortings.TELIDType_Asc)
-                SortUsingSorting(Sortings.TELIDType_Desc);
+            if (lastSort == Sortings.TELIDType_up)
+                SortUsingSorting(Sortings.TELIDType_down);
             else
-                SortUsingSorting(Sortings.TELIDType_Asc);
+                SortUsingSorting(Sortings.TELIDType_up);
         }
         #endregion
         #region OtherControls
@@ -407,24 +406,24 @@ namespace TELIDReport
             switch(tag)
             {
                 case "SaveTime":
-                    if (m_settings.LV_SelectedSorting == LV_Sortings.SaveTime_Asc)
-                        m_settings.LV_SelectedSorting = LV_Sortings.SaveTime_Desc;
+                    if (m_settings.LV_SelectedSorting == LV_Sortings.SaveTime_up)
+                        m_settings.LV_SelectedSorting = LV_Sortings.SaveTime_down;
                     else
-                        m_settings.LV_SelectedSorting = LV_Sortings.SaveTime_Asc;
+                        m_settings.LV_SelectedSorting = LV_Sortings.SaveTime_up;
                     break;
 
                 case "StartTime":
-                    if (m_settings.LV_SelectedSorting == LV_Sortings.StartTime_Asc)
-                        m_settings.LV_SelectedSorting = LV_Sortings.StartTime_Desc;
+                    if (m_settings.LV_SelectedSorting == LV_Sortings.StartTime_up)
+                        m_settings.LV_SelectedSorting = LV_Sortings.StartTime_down;
                     else
-                        m_settings.LV_SelectedSorting = LV_Sortings.StartTime_Asc;
+                        m_settings.LV_SelectedSorting = LV_Sortings.StartTime_up;
                     break;
 
                 case "NumOfSamples":
-                    if (m_settings.LV_SelectedSorting == LV_Sortings.NumOfSamples_Asc)
-                        m_settings.LV_SelectedSorting = LV_Sortings.NumOfSamples_Desc;
+                    if (m_settings.LV_SelectedSorting == LV_Sortings.NumOfSamples_up)
+                        m_settings.LV_SelectedSorting = LV_Sortings.NumOfSamples_down;
                     else
-                        m_settings.LV_SelectedSorting = LV_Sortings.NumOfSamples_Asc;
+                        m_settings.LV_SelectedSorting = LV_Sortings.NumOfSamples_up;
                     break;
             }
 
@@ -438,44 +437,44 @@ namespace TELIDReport
         {
             switch (_sort)
             {
-                case Sortings.SerialNumber_Asc:
+                case Sortings.SN_up:
                     button_SortSN.Tag = _sort;
                     image_ButtonSerialNumber.Source = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.SerialNumber_Desc:
+                case Sortings.SN_down:
                     button_SortSN.Tag = _sort;
                     image_ButtonSerialNumber.Source = (ImageSource)FindResource("down");
                     break;
 
-                case Sortings.LastSaved_Asc:
+                case Sortings.LastSaved_up:
                     button_SortLastSaved.Tag = _sort;
                     image_ButtonLastSaved.Source = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.Lastsaved_Desc:
+                case Sortings.LastSaved_down:
                     button_SortLastSaved.Tag = _sort;
                     image_ButtonLastSaved.Source = (ImageSource)FindResource("down");
                     break;
 
-                case Sortings.TELIDType_Asc:
+                case Sortings.TELIDType_up:
                     button_SortTELIDType.Tag = _sort;
                     image_ButtonTelidType.Source = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.TELIDType_Desc:
+                case Sortings.TELIDType_down:
                     button_SortTELIDType.Tag = _sort;
                     image_ButtonTelidType.Source = (ImageSource)FindResource("down");
                     break;
 
-                case Sortings.None:
+                case Sortings.NONE:
                 default:
                     image_ButtonLastSaved.Source = (ImageSource)FindResource("none");
-                    button_SortSN.Tag = Sortings.None;
+                    button_SortSN.Tag = Sortings.NONE;
                     image_ButtonSerialNumber.Source = (ImageSource)FindResource("none");
-                    button_SortLastSaved.Tag = Sortings.None;
+                    button_SortLastSaved.Tag = Sortings.NONE;
                     image_ButtonTelidType.Source = (ImageSource)FindResource("none");
-                    button_SortTELIDType.Tag = Sortings.None;
+                    button_SortTELIDType.Tag = Sortings.NONE;
                     break;
             }
         }
@@ -488,36 +487,36 @@ namespace TELIDReport
                 sortedList.Add(control);
             }
 
-            SetSortButtonImages(Sortings.None);
+            SetSortButtonImages(Sortings.NONE);
 
             switch (_sort)
             {
-                case Sortings.SerialNumber_Asc:
+                case Sortings.SN_up:
                     sortedList.Sort(TELIDInfoUserControl.CompareBySerialNumber);
                     _ = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.SerialNumber_Desc:
+                case Sortings.SN_down:
                     sortedList.Sort(TELIDInfoUserControl.CompareBySerialNumberDesc);
                     _ = (ImageSource)FindResource("down");
                     break;
 
-                case Sortings.LastSaved_Asc:
+                case Sortings.LastSaved_up:
                     sortedList.Sort(TELIDInfoUserControl.CompareBySavedTime);
                     _ = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.Lastsaved_Desc:
+                case Sortings.LastSaved_down:
                     sortedList.Sort(TELIDInfoUserControl.CompareBySavedTimeDesc);
                     _ = (ImageSource)FindResource("down");
                     break;
 
-                case Sortings.TELIDType_Asc:
+                case Sortings.TELIDType_up:
                     sortedList.Sort(TELIDInfoUserControl.CompareByTELIDType);
                     _ = (ImageSource)FindResource("up");
                     break;
 
-                case Sortings.TELIDType_Desc:
+                case Sortings.TELIDType_down:
                     sortedList.Sort(TELIDInfoUserControl.CompareByTELIDTypeDesc);
                     _ = (ImageSource)FindResource("down");
                     break;
@@ -614,7 +613,7 @@ namespace TELIDReport
                         //old logs before Version 5.00 has no sensor parameters
                     }
 
-                    using (StreamWriter sw = new StreamWriter(File.Open(_path+_filename, FileMode.Create), Encoding.UTF8))
+                    using (StreamWriter sw = new StreamWriter(System.IO.File.Open(_path+_filename, FileMode.Create), Encoding.UTF8))
                     {
                         sw.AutoFlush = true;
 

@@ -13,7 +13,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Threading;
-using caltatra.DevTools.Folder;
+using static caltatra.DevTools.Folder;
 using caltatra.DevTools;
 using File = caltatra.DevTools.File;
 

@@ -4,17 +4,20 @@ using System.Windows;
 using System.Globalization;
 using System.Collections.Generic;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using System.Diagnostics;
 using System.IO;
 using TELIDProtocol;
 using TELIDProtocol.TELID.DataStructures;
 using caltatra.DevTools;
 using GlobalSettings;
-using VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment;
+using VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment;
 
 namespace TELIDReport.PDF
 {
@@ -864,6 +867,14 @@ namespace TELIDReport.PDF
             return timespanFormatString;
         }
 
+        /// <summary>An image file, found beside the exe unless the path is rooted</summary>
+        static ImageSource.IImageSource ImageFile(string _file)
+        {
+            if (ImageSource.ImageSourceImpl == null)
+                ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
+            return ImageSource.FromFile(Path.Combine(AppContext.BaseDirectory, _file));
+        }
+
         static void AddLegendImage(TELIDLogContents _contents, int _valueQuantity, Paragraph _paragraph)
         {
             switch (_contents.T_LoggerType)
@@ -875,12 +886,12 @@ namespace TELIDReport.PDF
                 case "TELID® 322.3D BE":
                 case "TELID® 322":
                     if (_valueQuantity > 1)
-                    { _paragraph.AddImage("Legend_322.png"); }
+                    { _paragraph.AddImage(ImageFile("Legend_322.png")); }
                     break;
                 case "TELID® 332":
                     if (_valueQuantity == 3)
-                    { _paragraph.AddImage("Legend_332_HTI.png"); }
-                    else { _paragraph.AddImage("Legend_332_HI.png"); }
+                    { _paragraph.AddImage(ImageFile("Legend_332_HTI.png")); }
+                    else { _paragraph.AddImage(ImageFile("Legend_332_HI.png")); }
                     break;
                 case "TELID® 341":
                 case "TELID® 342":
@@ -888,32 +899,32 @@ namespace TELIDReport.PDF
                 case "TELID® 343.HTK":
                 case "TELID® 343.eco":
                     if (_valueQuantity > 0)
-                    { _paragraph.AddImage("Legend_341.png"); }
+                    { _paragraph.AddImage(ImageFile("Legend_341.png")); }
                     break;
                 case "TELID® 352.5K":
-                    _paragraph.AddImage("Legend_352_5K.png");
+                    _paragraph.AddImage(ImageFile("Legend_352_5K.png"));
                     break;
                 case "TELID® 382.i":
                 case "TELID® 382i":
                     if (_valueQuantity > 0)
-                    { _paragraph.AddImage("Legend_382.png"); }
+                    { _paragraph.AddImage(ImageFile("Legend_382.png")); }
                     break;
                 case "TELID® 521":
                 case "TELID® BAST":
                     if (_valueQuantity > 0)
-                    { _paragraph.AddImage("Legend_521.png"); }
+                    { _paragraph.AddImage(ImageFile("Legend_521.png")); }
                     break;
                 case "TELID® 312.3sens.nfc":
-                    _paragraph.AddImage("Legend_312_TTT.png");
+                    _paragraph.AddImage(ImageFile("Legend_312_TTT.png"));
                     break;
                 case "TELID® 332.nfc":
-                    _paragraph.AddImage("Legend_332_HT.png");
+                    _paragraph.AddImage(ImageFile("Legend_332_HT.png"));
                     break;
                 case "TELID® 392.nfc":
-                    _paragraph.AddImage("Legend_3x2_THP.png");
+                    _paragraph.AddImage(ImageFile("Legend_3x2_THP.png"));
                     break;
                 case "TELID® 391.l.nfc":
-                    _paragraph.AddImage("Legend_391_l.png");
+                    _paragraph.AddImage(ImageFile("Legend_391_l.png"));
                     break;
                 default:
                     break;
@@ -1976,7 +1987,7 @@ namespace TELIDReport.PDF
 
             // Add logo image
             Tracer.WriteLine("Add logo");
-            Image logo = section.Headers.Primary.AddImage("msslogo_blue_1772x381.png");
+            Image logo = section.Headers.Primary.AddImage(ImageFile("msslogo_blue_1772x381.png"));
             logo.Height = "1cm";
             logo.LockAspectRatio = true;
             logo.RelativeHorizontal = RelativeHorizontal.Margin;
@@ -2141,7 +2152,7 @@ namespace TELIDReport.PDF
             imageHolder.Width = "18cm";
             imageHolder.MarginTop = "1cm";
             imageHolder.MarginTop = Unit.FromCentimeter(0.5);
-            imageHolder.AddImage(tempFile);
+            imageHolder.AddImage(ImageFile(tempFile));
 
             if (Settings.Report_DatasetsInNewPage)
             {
@@ -2172,7 +2183,7 @@ namespace TELIDReport.PDF
                         imageHolder.Width = "18cm";
                         imageHolder.MarginTop = "1cm";
                         imageHolder.MarginTop = Unit.FromCentimeter(0.5);
-                        imageHolder.AddImage(tempFile);
+                        imageHolder.AddImage(ImageFile(tempFile));
 
                         AddValueTables(section, subContents, valuesInDataset, true, 45);
                     }
@@ -2227,12 +2238,12 @@ namespace TELIDReport.PDF
             // ...and start a viewer.
             PDFEvent?.Invoke(new object(), new PDFProgressEventArgs("Opening PDF..."));
             Tracer.WriteLine("Open PDF Viewer");
-            Process.Start(_filenameAndPath);
+            Process.Start(new ProcessStartInfo(_filenameAndPath) { UseShellExecute = true });
 
             try
             {
                 Tracer.WriteLine("Delete temp Graph file");
-                File.Delete(tempFile);
+                System.IO.File.Delete(tempFile);
             }
             catch (Exception exc)
             {

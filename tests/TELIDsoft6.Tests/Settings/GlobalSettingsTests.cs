@@ -48,7 +48,7 @@ namespace TELIDsoft6.Tests.Settings
         public void Defaults_WhenNoFileExists_AndACorruptFile()
         {
             string file = Folder.SpecialFolders.CaltatraSettings + "TELID®soft_6\\NewsSettings.xml";
-            System.IO.File.Delete(file);
+            if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
             Assert.False(NewsSettings.Load().DoNotShowNewsTELIDpro);
             Assert.True(System.IO.File.Exists(file));
 

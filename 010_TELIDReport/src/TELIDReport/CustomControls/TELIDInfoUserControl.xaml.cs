@@ -45,7 +45,7 @@ namespace TELIDReport.CustomControls
             FolderName = _folderName;
 
             ShowOnlyNew = _showOnlyNew;
-            SetSorting(GlobalSettings.LV_Sortings.SavedTimeDesc);
+            SetSorting(GlobalSettings.LV_Sortings.SaveTime_down);
         }
 
         public ObservableCollection<ListViewData> DataCollection { get { return m_dataCollection; } }
@@ -542,27 +542,27 @@ namespace TELIDReport.CustomControls
 
                 switch (_sorting)
                 {
-                    case GlobalSettings.LV_Sortings.NumOfSamplesDesc:
+                    case GlobalSettings.LV_Sortings.NumOfSamples_down:
                         image_columnHeadNumOfMeas.Source = (ImageSource)(FindResource("down"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("NumOfSamples", ListSortDirection.Descending));
                         break;
-                    case GlobalSettings.LV_Sortings.NumOfSamplesAsc:
+                    case GlobalSettings.LV_Sortings.NumOfSamples_up:
                         image_columnHeadNumOfMeas.Source = (ImageSource)(FindResource("up"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("NumOfSamples", ListSortDirection.Ascending));
                         break;
-                    case GlobalSettings.LV_Sortings.SavedTimeDesc:
+                    case GlobalSettings.LV_Sortings.SaveTime_down:
                         image_columnHeadSaveTime.Source = (ImageSource)(FindResource("down"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("SaveTime", ListSortDirection.Descending));
                         break;
-                    case GlobalSettings.LV_Sortings.SavedTimeAsc:
+                    case GlobalSettings.LV_Sortings.SaveTime_up:
                         image_columnHeadSaveTime.Source = (ImageSource)(FindResource("up"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("SaveTime", ListSortDirection.Ascending));
                         break;
-                    case GlobalSettings.LV_Sortings.StartTimeDesc:
+                    case GlobalSettings.LV_Sortings.StartTime_down:
                         image_columnHeadStartTime.Source = (ImageSource)(FindResource("down"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("StartTime", ListSortDirection.Descending));
                         break;
-                    case GlobalSettings.LV_Sortings.StartTimeAsc:
+                    case GlobalSettings.LV_Sortings.StartTime_up:
                         image_columnHeadStartTime.Source = (ImageSource)(FindResource("up"));
                         listView_Logs.Items.SortDescriptions.Add(new SortDescription("StartTime", ListSortDirection.Ascending));
                         break;
