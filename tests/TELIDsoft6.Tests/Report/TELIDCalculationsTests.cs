@@ -56,15 +56,16 @@ namespace TELIDsoft6.Tests.Report
         }
 
         [Fact]
-        public void ValueList_LeavesOutEventDatasets_CountKeepsDatasetsWithoutValues()
+        public void ValueList_KeepsCompressedAndLeavesOutEventDatasets_CountKeepsDatasetsWithoutValues()
         {
             TELIDHeader secure = Dataset(5, DatasetFormats.Format_Secure, 999.0);
             TELIDHeader empty = new TELIDHeader { Time = Start.AddMinutes(6) };
-            TELIDLogContents log = Log(Dataset(0, DatasetFormats.Format_312, 20.0, 21.0), secure, empty);
+            TELIDHeader compressed = Dataset(3, (byte)TypesInfo.DataFormats.Logging_Cur_List, 22.0);
+            TELIDLogContents log = Log(Dataset(0, DatasetFormats.Format_312, 20.0, 21.0), compressed, secure, empty);
 
-            Assert.Equal(2, TELIDCalculations.GetValueList(log).Count);
-            Assert.Equal(3, TELIDCalculations.GetValueList(log, Start.ToLocalTime(), Start.AddMinutes(5).ToLocalTime()).Count);
-            Assert.Equal(4, TELIDCalculations.GetNumberOfTotalValues(log));
+            Assert.Equal(3, TELIDCalculations.GetValueList(log).Count);
+            Assert.Equal(4, TELIDCalculations.GetValueList(log, Start.ToLocalTime(), Start.AddMinutes(5).ToLocalTime()).Count);
+            Assert.Equal(5, TELIDCalculations.GetNumberOfTotalValues(log));
         }
 
         [Fact]
