@@ -11,16 +11,14 @@ using caltatra.DevTools.Communication.SerialPort;
 using caltatra.DevTools.Communication.InterfaceControl;
 
 using EldeNex.WorkFlowControl_WPF;
-using EldeNex.WorkFlowControl_WPF.WorkFlowControl;
+using static EldeNex.WorkFlowControl_WPF.WorkFlowControl;
 using EldeNex.TELIDSensorInit_WPF.Commands;
-using TELIDProtocol.SupportedTELIDConstants;
-using TELIDProtocol.Communication.Cmd00_Special;
+using static TELIDProtocol.SupportedTELIDConstants;
 using caltatra.DevTools.DataStructures;
 using caltatra.DevTools.DataStructures.ISO15459;
 using System.Windows.Shell;
 using TELIDProtocol.TELID.Helpers;
 using TELIDProtocol;
-using TELIDProtocol.SupportedTELIDConstants.Fabia_26988;
 using GlobalSettings;
 using TELIDProtocol.TELID;
 
@@ -61,7 +59,7 @@ namespace EldeNex.TELIDSensorInit_WPF
 
         private void SetComboBoxSelectedItem(SupportedTELID_Enum _telid)
         {
-            if (_telid == SupportedTELID_Enum.unknown)
+            if (_telid == SupportedTELID_Enum.Unknown)
             {
                 return;
             }

@@ -21,22 +21,22 @@ namespace EldeNex.TELIDSensorInit_WPF
             {
                 switch (_telidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.telidTechnoST:
+                    case TelidTechnologyType.Hf001_v1:
                         if (_telidInfo.Hfv1_Block0General == null)
                         {
                             m_loggingForm.SetOperationFailed(FindResource("strLF_EventHandlerException").ToString());
                             Tracer.WriteLine("Sensor Parameters are NULL!!");
                         }
                         break;
-                    case TelidTechnologyType.telidTechnoLF384:
-                    case TelidTechnologyType.telidTechnoLF512:
+                    case TelidTechnologyType.Hf001_v2:
+                    case TelidTechnologyType.Uhf:
                         if (_telidInfo.Hfv2_Block6Sensor == null)
                         {
                             m_loggingForm.SetOperationFailed(FindResource("strLF_EventHandlerException").ToString());
                             Tracer.WriteLine("Sensor Parameters are NULL!!");
                         }
                         break;
-                    case TelidTechnologyType.telidTechnoPRO:
+                    case TelidTechnologyType.HfPro:
                         if (_telidInfo.Hfpro_Block2Sensor == null)
                         {
                             m_loggingForm.SetOperationFailed(FindResource("strLF_EventHandlerException").ToString());
@@ -49,31 +49,31 @@ namespace EldeNex.TELIDSensorInit_WPF
                 {
                     switch (_telidInfo.EnumType)
                     {
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_311:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_312:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_313:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_511:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
                             (m_sensorControl as TELID311Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             (m_sensorControl as TELID311Control).LimitMax = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID311_Parameters).LimitMax;
                             (m_sensorControl as TELID311Control).LimitMin = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID311_Parameters).LimitMin;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_311pt1000:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
                             (m_sensorControl as TELID311Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             (m_sensorControl as TELID311Control).LimitMax = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID311_pt1000_Parameters).LimitMax;
                             (m_sensorControl as TELID311Control).LimitMin = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID311_pt1000_Parameters).LimitMin;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_314:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
                             (m_sensorControl as TELID314Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             (m_sensorControl as TELID314Control).LimitMax = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID310ac_Parameters).LimitMax;
                             (m_sensorControl as TELID314Control).LimitMin = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID310ac_Parameters).LimitMin;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_315:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_515:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
                             (m_sensorControl as TELID314Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             (m_sensorControl as TELID314Control).LimitMax = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID310ac2_Parameters).LimitMax;
                             (m_sensorControl as TELID314Control).LimitMin = (_telidInfo.Hfv1_BlockFEStatus.SensorParameters as TELID310ac2_Parameters).LimitMin;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_312lt2048b:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T312:
                             (m_sensorControl as TELID312Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).SampleTime;
                             (m_sensorControl as TELID312Control).LimitMinEnabled = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).LimitMinEnabled;
                             if ((m_sensorControl as TELID312Control).LimitMinEnabled != false)
@@ -85,7 +85,7 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                             (m_sensorControl as TELID312Control).CompressBand = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_322atstxistxi:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
                             (m_sensorControl as TELID322LTControl).EventType = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).EventType;
                             (m_sensorControl as TELID322LTControl).SampleRate = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Abtastrate;
                             (m_sensorControl as TELID322LTControl).Range = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Range;
@@ -95,7 +95,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID322LTControl).Presamples = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Presamples;
                             (m_sensorControl as TELID322LTControl).RepetitionTime = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).RepetitionTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_322be:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
                             (m_sensorControl as TELID322beControl).SampleRate = (_telidInfo.Hfv2_Block6Sensor as TELID322_BE_Parameters).Abtastrate;
                             (m_sensorControl as TELID322beControl).Range = (_telidInfo.Hfv2_Block6Sensor as TELID322_BE_Parameters).Range;
                             (m_sensorControl as TELID322beControl).Bandwith = (_telidInfo.Hfv2_Block6Sensor as TELID322_BE_Parameters).Bandwith;
@@ -103,23 +103,23 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID322beControl).Delay2 = (_telidInfo.Hfv2_Block6Sensor as TELID322_BE_Parameters).DelayEvent2;
                             (m_sensorControl as TELID322beControl).Delay3 = (_telidInfo.Hfv2_Block6Sensor as TELID322_BE_Parameters).DelayEvent3;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_332:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T332:
                             (m_sensorControl as TELID332Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID332_Parameters).SampleTime;
                             (m_sensorControl as TELID332Control).TemperatureEnable = (_telidInfo.Hfv2_Block6Sensor as TELID332_Parameters).TemperatureEnable;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_341:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_541:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_55x:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
                             (m_sensorControl as TELID341Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_342:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T342:
                             (m_sensorControl as TELID342Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID342_Parameters).SampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_543:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T343:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                             (m_sensorControl as TELID343Control).SampleTime = _telidInfo.Hfv1_BlockFEStatus.SampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343_02:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
                             (m_sensorControl as TELID343_02Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID343_02_Parameters).SampleTime;
                             (m_sensorControl as TELID343_02Control).LimitMinEnabled = (_telidInfo.Hfv2_Block6Sensor as TELID343_02_Parameters).LimitMinEnabled;
                             if ((m_sensorControl as TELID343_02Control).LimitMinEnabled != false)
@@ -129,10 +129,10 @@ namespace EldeNex.TELIDSensorInit_WPF
                                 (m_sensorControl as TELID343_02Control).LimitMax = (_telidInfo.Hfv2_Block6Sensor as TELID343_02_Parameters).LimitMax;
                             (m_sensorControl as TELID343_02Control).CompressBand = (_telidInfo.Hfv2_Block6Sensor as TELID343_02_Parameters).CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_352:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T352:
                             (m_sensorControl as TELID352Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID352_Parameters).SampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_354:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T354:
                             (m_sensorControl as TELID354Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID354_Parameters).SampleTime;
                             (m_sensorControl as TELID354Control).LimitMinEnabled = (_telidInfo.Hfv2_Block6Sensor as TELID354_Parameters).LimitMinEnabled;
                             if ((m_sensorControl as TELID354Control).LimitMinEnabled != false)
@@ -143,20 +143,20 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID354Control).CompressBand = (_telidInfo.Hfv2_Block6Sensor as TELID354_Parameters).CompressSpan;
                             (m_sensorControl as TELID354Control).TemperatureEnable = (_telidInfo.Hfv2_Block6Sensor as TELID354_Parameters).IsTempEnabled;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_371use:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T371use:
                             (m_sensorControl as TELID371useControl).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID371use_Parameters).SampleTime;
                             (m_sensorControl as TELID371useControl).Threshold = (_telidInfo.Hfv2_Block6Sensor as TELID371use_Parameters).Threshold;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_382tttotttstt:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
                             (m_sensorControl as TELID382TTControl).SampleRate = (_telidInfo.Hfv2_Block6Sensor as TELID382_Parameters).Abtastrate;
                             (m_sensorControl as TELID382TTControl).Range = (_telidInfo.Hfv2_Block6Sensor as TELID382_Parameters).Range;
                             (m_sensorControl as TELID382TTControl).Bandwith = (_telidInfo.Hfv2_Block6Sensor as TELID382_Parameters).Bandwith;
                             (m_sensorControl as TELID382TTControl).EventSampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID382_Parameters).EventSampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_382i:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T382i:
                             (m_sensorControl as TELID382iControl).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID382i_Parameters).SampleTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_pro:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311pro:
                             (m_sensorControl as TELID310proControl).SampleTime = _telidInfo.Hfpro_Block2Sensor.SampleTime;
                             (m_sensorControl as TELID310proControl).LimitMax = (short)_telidInfo.Hfpro_Block2Sensor.LimitMax;
                             (m_sensorControl as TELID310proControl).LimitMaxEnabled = true;
@@ -164,8 +164,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID310proControl).LimitMinEnabled = true;
                             (m_sensorControl as TELID310proControl).CompressBand = (int)_telidInfo.Hfpro_Block2Sensor.CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_eco:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_ecoplus:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311eco:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T314eco:
                             (m_sensorControl as TELID310ecoControl).SampleTime = _telidInfo.Hfpro_Block2Sensor.SampleTime;
                             (m_sensorControl as TELID310ecoControl).LimitMax = (short)_telidInfo.Hfpro_Block2Sensor.LimitMax;
                             (m_sensorControl as TELID310ecoControl).LimitMaxEnabled = true;
@@ -173,7 +173,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID310ecoControl).LimitMinEnabled = true;
                             (m_sensorControl as TELID310ecoControl).CompressBand = (int)_telidInfo.Hfpro_Block2Sensor.CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_ac_pro:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311pro_ac:
                             (m_sensorControl as TELID310acproControl).SampleTime = _telidInfo.Hfpro_Block2Sensor.SampleTime;
                             (m_sensorControl as TELID310acproControl).LimitMax = (short)_telidInfo.Hfpro_Block2Sensor.LimitMax;
                             (m_sensorControl as TELID310acproControl).LimitMaxEnabled = true;
@@ -181,8 +181,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID310acproControl).LimitMinEnabled = true;
                             (m_sensorControl as TELID310acproControl).CompressBand = (int)_telidInfo.Hfpro_Block2Sensor.CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_ac_eco:
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310_ac_ecoplus:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T314eco_ac:
                             (m_sensorControl as TELID310acecoControl).SampleTime = _telidInfo.Hfpro_Block2Sensor.SampleTime;
                             (m_sensorControl as TELID310acecoControl).LimitMax = (short)_telidInfo.Hfpro_Block2Sensor.LimitMax;
                             (m_sensorControl as TELID310acecoControl).LimitMaxEnabled = true;
@@ -190,7 +190,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID310acecoControl).LimitMinEnabled = true;
                             (m_sensorControl as TELID310acecoControl).CompressBand = (int)_telidInfo.Hfpro_Block2Sensor.CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343_pro:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T343eco:
                             (m_sensorControl as TELID343proControl).SampleTime = _telidInfo.Hfpro_Block2Sensor.SampleTime;
                             (m_sensorControl as TELID343proControl).LimitMinEnabled = true;
                             if ((m_sensorControl as TELID343proControl).LimitMinEnabled != false)
@@ -200,7 +200,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                                 (m_sensorControl as TELID343proControl).LimitMax = (short)_telidInfo.Hfpro_Block2Sensor.LimitMax;
                             (m_sensorControl as TELID343proControl).CompressBand = (int)_telidInfo.Hfpro_Block2Sensor.CompressSpan;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_511lt2048b:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T511:
                             (m_sensorControl as TELID511Control).SampleTime = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).SampleTime;
                             (m_sensorControl as TELID511Control).LimitMinEnabled = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).LimitMinEnabled;
                             if ((m_sensorControl as TELID511Control).LimitMinEnabled != false)
@@ -209,7 +209,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             if ((m_sensorControl as TELID511Control).LimitMaxEnabled != false)
                                 (m_sensorControl as TELID511Control).LimitMax = (_telidInfo.Hfv2_Block6Sensor as TELID312_Parameters).LimitMax;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_521:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T521:
                             (m_sensorControl as TELID521Control).EventType = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).EventType;
                             (m_sensorControl as TELID521Control).SampleRate = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Abtastrate;
                             (m_sensorControl as TELID521Control).Range = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Range;
@@ -219,7 +219,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             (m_sensorControl as TELID521Control).Presamples = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Presamples;
                             (m_sensorControl as TELID521Control).RepetitionTime = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).RepetitionTime;
                             break;
-                        case SupportedTELIDConstants.SupportedTELID_Enum.TELID_Bast:
+                        case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                             (m_sensorControl as TELIDBastControl).EventType = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).EventType;
                             (m_sensorControl as TELIDBastControl).SampleRate = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Abtastrate;
                             (m_sensorControl as TELIDBastControl).Range = (_telidInfo.Hfv2_Block6Sensor as TELID322_Parameters).Range;

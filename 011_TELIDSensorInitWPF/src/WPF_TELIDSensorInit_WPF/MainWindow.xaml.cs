@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-using TELIDTerminalV10;        //telid protocol stuff
 using caltatra.DevTools;   //tracing and how to use usb
 using TELIDProtocol;           //telid protocol stuff
 using GlobalSettings;          //read and write global settings such as desired tablevel, autosave on off trace on off and so on
@@ -27,23 +26,23 @@ namespace EldeNex.TELIDSensorInit_WPF
             //init sensorcontrol gui elements
             switch (_telid)
             {
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20A:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20R:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD50SC:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310Pro:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+                case SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
                   ((SensorParameterControls_WPF.TELID311Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   ((SensorParameterControls_WPF.TELID311Control)_control).LimitMax = m_settings.TempLimitMax;
                   ((SensorParameterControls_WPF.TELID311Control)_control).LimitMin = m_settings.TempLimitMin;
                     break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Temp:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD50ECO:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310eco:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
                   ((SensorParameterControls_WPF.TELID314Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   ((SensorParameterControls_WPF.TELID314Control)_control).LimitMax = m_settings.TempLimitMax;
                   ((SensorParameterControls_WPF.TELID314Control)_control).LimitMin = m_settings.TempLimitMin;
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Temp2:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T312:
                   ((SensorParameterControls_WPF.TELID312Control)_control).LimitMinEnabled = m_settings.TempLimitMinEnabled;
                   ((SensorParameterControls_WPF.TELID312Control)_control).LimitMin = m_settings.TempLimitMin;
                   ((SensorParameterControls_WPF.TELID312Control)_control).LimitMaxEnabled = m_settings.TempLimitMaxEnabled;
@@ -51,7 +50,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID312Control)_control).CompressBand = m_settings.CompressModeBand;
                   ((SensorParameterControls_WPF.TELID312Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Active:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
                   ((SensorParameterControls_WPF.TELID322LTControl)_control).EventType = m_settings.EventType;
                   ((SensorParameterControls_WPF.TELID322LTControl)_control).SampleRate = m_settings.SampleRate;
                   ((SensorParameterControls_WPF.TELID322LTControl)_control).Range = m_settings.Range;
@@ -61,7 +60,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID322LTControl)_control).Presamples = m_settings.Presamples;
                   ((SensorParameterControls_WPF.TELID322LTControl)_control).RepetitionTime = m_settings.RepetitionTime;
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Active2:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
                   ((SensorParameterControls_WPF.TELID322beControl)_control).SampleRate = m_settings.SampleRate;
                   ((SensorParameterControls_WPF.TELID322beControl)_control).Range = m_settings.Range;
                   ((SensorParameterControls_WPF.TELID322beControl)_control).Bandwith = m_settings.Bandwith;
@@ -69,7 +68,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID322beControl)_control).Delay2 = new TimeSpan(m_settings.Delay2Hours, m_settings.Delay2Min, 0);
                   ((SensorParameterControls_WPF.TELID322beControl)_control).Delay3 = new TimeSpan(m_settings.Delay3Hours, m_settings.Delay3Min, 0);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Humid:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T332:
                   ((SensorParameterControls_WPF.TELID332Control)_control).TemperatureEnable = m_settings.TempEnable;
                   ((SensorParameterControls_WPF.TELID332Control)_control).LimitMinEnabled = m_settings.HumidLimitMinEnabled;
                   ((SensorParameterControls_WPF.TELID332Control)_control).LimitMin = m_settings.HumidLimitMin;
@@ -78,19 +77,19 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID332Control)_control).CompressBand = m_settings.CompressModeBand;
                   ((SensorParameterControls_WPF.TELID332Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_341:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_341A:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_341B:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
                 ((SensorParameterControls_WPF.TELID341Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                 break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_342:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T342:
                    ((SensorParameterControls_WPF.TELID342Control)_control).SampleTime = new TimeSpan(0, m_settings.SampleTimeMinutes, 0);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343A:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T343:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                   ((SensorParameterControls_WPF.TELID343Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343_02:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
                    ((SensorParameterControls_WPF.TELID343_02Control)_control).LimitMinEnabled = m_settings.PressLimitMinEnabled;
                   ((SensorParameterControls_WPF.TELID343_02Control)_control).LimitMin = m_settings.PressLimitMin;
                   ((SensorParameterControls_WPF.TELID343_02Control)_control).LimitMaxEnabled = m_settings.PressLimitMaxEnabled;
@@ -98,10 +97,10 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID343_02Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   ((SensorParameterControls_WPF.TELID343_02Control)_control).CompressBand = m_settings.CompressModeBand;
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_352:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T352:
                    ((SensorParameterControls_WPF.TELID352Control)_control).SampleTime = new TimeSpan(0, m_settings.SampleTimeMinutes, 0);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_354:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T354:
                    ((SensorParameterControls_WPF.TELID354Control)_control).LimitMinEnabled = m_settings.TempLimitMinEnabled;
                    ((SensorParameterControls_WPF.TELID354Control)_control).LimitMin = m_settings.TempLimitMin;
                    ((SensorParameterControls_WPF.TELID354Control)_control).LimitMaxEnabled = m_settings.TempLimitMaxEnabled;
@@ -110,20 +109,20 @@ namespace EldeNex.TELIDSensorInit_WPF
                    ((SensorParameterControls_WPF.TELID354Control)_control).TemperatureEnable = m_settings.TempEnable;
                    ((SensorParameterControls_WPF.TELID354Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Active3:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T371use:
                    ((SensorParameterControls_WPF.TELID371useControl)_control).SampleTime = new TimeSpan(0, m_settings.SampleTimeMinutes, 0);
                    ((SensorParameterControls_WPF.TELID371useControl)_control).Threshold = m_settings.Threshold_371;
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20ActiveTemp:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
                    ((SensorParameterControls_WPF.TELID382TTControl)_control).SampleRate = m_settings.SampleRate;
                    ((SensorParameterControls_WPF.TELID382TTControl)_control).Range = m_settings.Range;
                    ((SensorParameterControls_WPF.TELID382TTControl)_control).Bandwith = m_settings.Bandwith;
                    ((SensorParameterControls_WPF.TELID382TTControl)_control).EventSampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_ThermoD20Active4:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T382i:
                     ((SensorParameterControls_WPF.TELID382iControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                     break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310Pro2:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311pro:
                     ((SensorParameterControls_WPF.TELID310proControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                     ((SensorParameterControls_WPF.TELID310proControl)_control).LimitMax = m_settings.TempLimitMax;
                     ((SensorParameterControls_WPF.TELID310proControl)_control).LimitMaxEnabled = true;
@@ -131,8 +130,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                     ((SensorParameterControls_WPF.TELID310proControl)_control).LimitMinEnabled = true;
                     ((SensorParameterControls_WPF.TELID310proControl)_control).CompressBand = m_settings.CompressModeBand;
                     break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310eco2:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310eco3:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311eco:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T314eco:
                    ((SensorParameterControls_WPF.TELID310ecoControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                    ((SensorParameterControls_WPF.TELID310ecoControl)_control).LimitMax = m_settings.TempLimitMax;
                    ((SensorParameterControls_WPF.TELID310ecoControl)_control).LimitMaxEnabled = true;
@@ -140,7 +139,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                    ((SensorParameterControls_WPF.TELID310ecoControl)_control).LimitMinEnabled = true;
                    ((SensorParameterControls_WPF.TELID310ecoControl)_control).CompressBand = m_settings.CompressModeBand;
                    break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310acPro:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311pro_ac:
                    ((SensorParameterControls_WPF.TELID310acproControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                    ((SensorParameterControls_WPF.TELID310acproControl)_control).LimitMax = m_settings.TempLimitMax;
                    ((SensorParameterControls_WPF.TELID310acproControl)_control).LimitMaxEnabled = true;
@@ -148,8 +147,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                    ((SensorParameterControls_WPF.TELID310acproControl)_control).LimitMinEnabled = true;
                    ((SensorParameterControls_WPF.TELID310acproControl)_control).CompressBand = m_settings.CompressModeBand;
                    break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310acEco:
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_310acEco2:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T314eco_ac:
                    ((SensorParameterControls_WPF.TELID310acecoControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                    ((SensorParameterControls_WPF.TELID310acecoControl)_control).LimitMax = m_settings.TempLimitMax;
                    ((SensorParameterControls_WPF.TELID310acecoControl)_control).LimitMaxEnabled = true;
@@ -157,7 +156,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                    ((SensorParameterControls_WPF.TELID310acecoControl)_control).LimitMinEnabled = true;
                    ((SensorParameterControls_WPF.TELID310acecoControl)_control).CompressBand = m_settings.CompressModeBand;
                    break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_343pro:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T343eco:
                    ((SensorParameterControls_WPF.TELID343proControl)_control).LimitMinEnabled = m_settings.PressLimitMinEnabled;
                    ((SensorParameterControls_WPF.TELID343proControl)_control).LimitMin = m_settings.PressLimitMin;
                    ((SensorParameterControls_WPF.TELID343proControl)_control).LimitMaxEnabled = m_settings.PressLimitMaxEnabled;
@@ -165,14 +164,14 @@ namespace EldeNex.TELIDSensorInit_WPF
                    ((SensorParameterControls_WPF.TELID343proControl)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                    ((SensorParameterControls_WPF.TELID343proControl)_control).CompressBand = m_settings.CompressModeBand;
                    break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_511:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T511:
                    ((SensorParameterControls_WPF.TELID511Control)_control).LimitMinEnabled = m_settings.TempLimitMinEnabled;
                    ((SensorParameterControls_WPF.TELID511Control)_control).LimitMin = m_settings.TempLimitMin;
                    ((SensorParameterControls_WPF.TELID511Control)_control).LimitMaxEnabled = m_settings.TempLimitMaxEnabled;
                    ((SensorParameterControls_WPF.TELID511Control)_control).LimitMax = m_settings.TempLimitMax;
                    ((SensorParameterControls_WPF.TELID511Control)_control).SampleTime = new TimeSpan(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_521:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T521:
                   ((SensorParameterControls_WPF.TELID521Control)_control).EventType = m_settings.EventType;
                   ((SensorParameterControls_WPF.TELID521Control)_control).SampleRate = m_settings.SampleRate;
                   ((SensorParameterControls_WPF.TELID521Control)_control).Range = m_settings.Range;
@@ -182,7 +181,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                   ((SensorParameterControls_WPF.TELID521Control)_control).Presamples = m_settings.Presamples;
                   ((SensorParameterControls_WPF.TELID521Control)_control).RepetitionTime = m_settings.RepetitionTime;
                   break;
-               case SupportedTELIDConstants.SupportedTELID_Enum.TELID_Bast:
+               case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                   ((SensorParameterControls_WPF.TELIDBastControl)_control).EventType = m_settings.EventType;
                   ((SensorParameterControls_WPF.TELIDBastControl)_control).SampleRate = m_settings.SampleRate;
                   ((SensorParameterControls_WPF.TELIDBastControl)_control).Range = m_settings.Range;

@@ -6,8 +6,9 @@ using System.Windows.Controls;
 using caltatra.DevTools;
 using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
-using EldeNex.GlobalSettings;
+using GlobalSettings;
 using EldeNex.SensorParameterControls_WPF;
 using EldeNex.WorkFlowControl_WPF;
 
@@ -30,11 +31,11 @@ namespace EldeNex.TELIDSensorInit_WPF
            
                 switch (m_UsedTelidSettings.LastUsedTELID)
                 {
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T8:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T8a:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T11:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T11a:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T16:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
                         if (((TELID311Control)m_sensorControl).SampleTime.Seconds > 0)
                             if (((TELID311Control)m_sensorControl).SampleTime.TotalMinutes > 1)
                             {
@@ -74,7 +75,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             return;
                         }
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T12:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T312:
                         {
                             if (((TELID312Control)m_sensorControl).SampleTime.TotalSeconds == 0)
                             {
@@ -106,9 +107,9 @@ namespace EldeNex.TELIDSensorInit_WPF
                             }
                             break;
                         }
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T13:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T13a:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T18:                        
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:                        
                         if (((TELID314Control)m_sensorControl).SampleTime.Seconds > 0)
                             if (((TELID314Control)m_sensorControl).SampleTime.TotalMinutes > 1)
                             {
@@ -146,7 +147,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                             return;
                         }
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T322LT:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
                         m_settings.EventType = ((TELID322LTControl)m_sensorControl).EventType;
                         m_settings.SampleRate = ((TELID322LTControl)m_sensorControl).SampleRate;
                         m_settings.Range = ((TELID322LTControl)m_sensorControl).Range;
@@ -156,7 +157,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.Presamples = ((TELID322LTControl)m_sensorControl).Presamples;
                         m_settings.RepetitionTime = ((TELID322LTControl)m_sensorControl).RepetitionTime;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T322beTTT:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
                         m_settings.SampleRate = ((TELID322beControl)m_sensorControl).SampleRate;
                         m_settings.Range = ((TELID322beControl)m_sensorControl).Range;
                         m_settings.Bandwith = ((TELID322beControl)m_sensorControl).Bandwith;
@@ -188,9 +189,9 @@ namespace EldeNex.TELIDSensorInit_WPF
                             return;
                         }
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T34:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T34a:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T38:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
                         if (((TELID341Control)m_sensorControl).SampleTime.Seconds > 0)
                             if (((TELID341Control)m_sensorControl).SampleTime.TotalMinutes > 1)
                             {
@@ -220,7 +221,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.SampleTimeMinutes = ((TELID342Control)m_sensorControl).SampleTime.Minutes;
                         break;
                     case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343a:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
                         if (((TELID343Control)m_sensorControl).SampleTime.Seconds > 0)
                             if (((TELID343Control)m_sensorControl).SampleTime.TotalMinutes > 1)
                             {
@@ -246,7 +247,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.SampleTimeMinutes = ((TELID343Control)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID343Control)m_sensorControl).SampleTime.Seconds;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343_02:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
                         m_settings.SampleTimeMinutes = ((TELID343_02Control)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeHours = ((TELID343_02Control)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeSeconds = ((TELID343_02Control)m_sensorControl).SampleTime.Seconds;
@@ -304,7 +305,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.SampleTimeMinutes = ((TELID371useControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.Threshold_371 = ((TELID371useControl)m_sensorControl).Threshold;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T382TT:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
                         m_settings.SampleRate = ((TELID382TTControl)m_sensorControl).SampleRate;
                         m_settings.Range = ((TELID382TTControl)m_sensorControl).Range;
                         m_settings.Bandwith = ((TELID382TTControl)m_sensorControl).Bandwith;
@@ -317,7 +318,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.SampleTimeMinutes = ((TELID382iControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID382iControl)m_sensorControl).SampleTime.Seconds;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310pro:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro:
                         m_settings.SampleTimeHours = ((TELID310proControl)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeMinutes = ((TELID310proControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID310proControl)m_sensorControl).SampleTime.Seconds;
@@ -327,8 +328,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.TempLimitMinEnabled = ((TELID310proControl)m_sensorControl).LimitMinEnabled;
                         m_settings.CompressModeBand = ((TELID310proControl)m_sensorControl).CompressBand;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310ecopro:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310ecoproa:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T314eco:
                         m_settings.SampleTimeHours = ((TELID310ecoControl)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeMinutes = ((TELID310ecoControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID310ecoControl)m_sensorControl).SampleTime.Seconds;
@@ -338,7 +339,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.TempLimitMinEnabled = ((TELID310ecoControl)m_sensorControl).LimitMinEnabled;
                         m_settings.CompressModeBand = ((TELID310ecoControl)m_sensorControl).CompressBand;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310acpro:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311pro_ac:
                         m_settings.SampleTimeHours = ((TELID310acproControl)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeMinutes = ((TELID310acproControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID310acproControl)m_sensorControl).SampleTime.Seconds;
@@ -348,8 +349,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.TempLimitMinEnabled = ((TELID310acproControl)m_sensorControl).LimitMinEnabled;
                         m_settings.CompressModeBand = ((TELID310acproControl)m_sensorControl).CompressBand;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310acecopro:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T310acecoproa:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T314eco_ac:
                         m_settings.SampleTimeHours = ((TELID310acecoControl)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeMinutes = ((TELID310acecoControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeSeconds = ((TELID310acecoControl)m_sensorControl).SampleTime.Seconds;
@@ -359,7 +360,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.TempLimitMinEnabled = ((TELID310acecoControl)m_sensorControl).LimitMinEnabled;
                         m_settings.CompressModeBand = ((TELID310acecoControl)m_sensorControl).CompressBand;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343pro:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343eco:
                         m_settings.SampleTimeMinutes = ((TELID343proControl)m_sensorControl).SampleTime.Minutes;
                         m_settings.SampleTimeHours = ((TELID343proControl)m_sensorControl).SampleTime.Hours;
                         m_settings.SampleTimeSeconds = ((TELID343proControl)m_sensorControl).SampleTime.Seconds;
@@ -408,7 +409,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.Presamples = ((TELID521Control)m_sensorControl).Presamples;
                         m_settings.RepetitionTime = ((TELID521Control)m_sensorControl).RepetitionTime;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TBast:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                         m_settings.EventType = ((TELIDBastControl)m_sensorControl).EventType;
                         m_settings.SampleRate = ((TELIDBastControl)m_sensorControl).SampleRate;
                         m_settings.Range = ((TELIDBastControl)m_sensorControl).Range;
@@ -418,12 +419,12 @@ namespace EldeNex.TELIDSensorInit_WPF
                         m_settings.Presamples = ((TELIDBastControl)m_sensorControl).Presamples;
                         m_settings.RepetitionTime = ((TELIDBastControl)m_sensorControl).RepetitionTime;
                         break;
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341pro:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T322pro:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TLogger:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.Telid313:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TLogger2:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.TTimer:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T312nfc:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T312nfc_3T:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T315mini_p:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T332nfc:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T392nfc:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T392nfc_ADXL:
                         //Nothing to do!
                         return;
                     default:
@@ -435,8 +436,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                 List<Command> cmds = new List<Command>();
                 DoReaderCheck(cmds);
           
-                m_loggingForm.AddControl("TELID_SEARCH", FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.Waiting, sWaiting, false);
-                m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.Waiting, sWaiting, false);
+                m_loggingForm.AddControl("TELID_SEARCH", FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+                m_loggingForm.AddControl("TELID_PRODUCT_INFO", FindResource("strLF_DescriptionSearchingPC").ToString(), WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
                 if (TELIDProtocol.ReaderID.IsScanOnlyOnKeyEnabled)
                 {            

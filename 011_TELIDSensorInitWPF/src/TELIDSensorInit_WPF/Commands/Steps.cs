@@ -2,16 +2,11 @@ using TELIDProtocol.Communication;
 
 using caltatra.DevTools.Communication.InterfaceControl;
 
-using TELIDProtocol.Communication.Cmd00_Special;
-using TELIDProtocol.Communication.Cmd08_EEPROM;
-using TELIDProtocol.Communication.Cmd04_Read;
 
-using EldeNex.WorkFlowControl_WPF.WorkFlowControl;
+using static EldeNex.WorkFlowControl_WPF.WorkFlowControl;
 
 using TELIDProtocol.TELID.Helpers;
-using TELIDProtocol.SupportedTELIDConstants;
-using TELIDProtocol.SupportedTELIDConstants.Fabia_26988;
-using TELIDProtocol.Communication.Cmd01_Init;
+using static TELIDProtocol.SupportedTELIDConstants;
 
 namespace EldeNex.TELIDSensorInit_WPF.Commands
 {

@@ -7,19 +7,15 @@ using System.Collections.Generic;
 
 using caltatra.DevTools;
 
-using caltatra.DevTools.Utility;
 
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 
-using TELIDProtocol.Commands;
 using TELIDProtocol.Communication;
-using TELIDProtocol.Helper;
 
 using GlobalSettings;
-using caltatra.DevTools.Communication.Protocols.iIDv4.parser;
 
 
-using caltatra.DevTools.Updater;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
 
 namespace EldeNex.TELIDSensorInit_WPF
@@ -36,8 +32,8 @@ namespace EldeNex.TELIDSensorInit_WPF
 
            DoReaderCheck(commands);
 
-           m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), EldeNex.WorkFlowControl_WPF.WorkFlowControl.OperationStates.Pending, sWaiting, false);
-           m_loggingForm.AddControl("TELID_PRODUCT_INFO", this.FindResource("strLF_DescriptionSearchingPC").ToString(), EldeNex.WorkFlowControl_WPF.WorkFlowControl.OperationStates.Pending, sWaiting, false);
+           m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), EldeNex.WorkFlowControl_WPF.WorkFlowControl.OperationStates.WAITING, sWaiting, false);
+           m_loggingForm.AddControl("TELID_PRODUCT_INFO", this.FindResource("strLF_DescriptionSearchingPC").ToString(), EldeNex.WorkFlowControl_WPF.WorkFlowControl.OperationStates.WAITING, sWaiting, false);
 
            if (TELIDProtocol.ReaderID.IsScanOnlyOnKeyEnabled)
            {

@@ -12,13 +12,11 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using TELIDProtocol;
 using TELIDProtocol.Communication;
-using TELIDProtocol.SupportedTELIDConstants;
+using static TELIDProtocol.SupportedTELIDConstants;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.MemMapPRO;
 using EldeNex.WorkFlowControl_WPF;
 
-using TELIDProtocol.TELID.MemMapV2;
-using TELIDProtocol.TELID.MemMapV1;
 
 using GlobalSettings;
 
@@ -722,8 +720,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                             {
                                 switch (m_TelidInfo.EnumType)
                                 {
-                                    case SupportedTELID_Enum.TELID201:
-                                    case SupportedTELID_Enum.TELID201XL:
+                                    case SupportedTELID_Enum.T341_1024:
+                                    case SupportedTELID_Enum.T343_1024:
                                         break;
                                     default:
                                         m_loggingForm.SetStepOKAY_NextRUNNING("TELID_EEPROM_ADDR_SET", string.Format(

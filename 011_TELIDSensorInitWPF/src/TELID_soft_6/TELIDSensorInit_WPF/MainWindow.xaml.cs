@@ -1,7 +1,6 @@
 using GlobalSettings;
 using caltatra.DevTools;
 using caltatra.DevTools.Communication;
-using caltatra.DevTools.Communication.ConnectionException;
 using caltatra.DevTools.Communication.InterfaceControl;
 using caltatra.DevTools.DataStructures.ISO15459;
 using caltatra.DevTools.DataStructures.NFC;
@@ -14,9 +13,7 @@ using TELIDProtocol;
 using TELIDProtocol.Communication;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.Helpers;
-using EldeNex.TELIDSensorInit_WPF.OldTELID;
 using EldeNex.WorkFlowControl_WPF;
-using static caltatra.DevTools.Communication.ComConnection;
 using static caltatra.DevTools.Communication.InterfaceControl.InterfaceControl;
 using static caltatra.DevTools.DataStructures.ISO15459.UID_QCMICS;
 using static caltatra.DevTools.DataStructures.NFC.NfcTlvDecoder;
@@ -25,9 +22,6 @@ using static EldeNex.WorkFlowControl_WPF.WorkFlowControl;
 using static EldeNex.WorkFlowControl_WPF.WorkFlowWindow;
 using Cmds = TELIDProtocol.Communication.Cmds;
 using Command = caltatra.DevTools.Communication.InterfaceControl.Command;
-using DPU = TELIDProtocol.TELID.DppSettings.Param_DisassemblyPressureUnit_Enum;
-using DTU = TELIDProtocol.TELID.DppSettings.Param_DisassemblyTemperatureUnit_Enum;
-using TPU = TELIDProtocol.TELID.DppSettings.Param_TemperatureParameter_Enum;
 
 namespace EldeNex.TELIDSensorInit_WPF
 {
@@ -301,10 +295,10 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.TelidTechno001:
+                    case TelidTechnologyType.Hf001_v1:
                         Tracer.WriteLine("Is OLD TELID");
-                        if (m_TelidInfo.EnumType == SupportedTELID_Enum.T015 ||
-                           m_TelidInfo.EnumType == SupportedTELID_Enum.T018)
+                        if (m_TelidInfo.EnumType == SupportedTELID_Enum.T341_1024 ||
+                           m_TelidInfo.EnumType == SupportedTELID_Enum.T343_1024)
                         {
                             cmdList.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA4, false));
                         }
@@ -313,33 +307,33 @@ namespace EldeNex.TELIDSensorInit_WPF
                             cmdList.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true));//Address = A0  => 160 is 64 kBit Address
                         }
                         
-                        this.m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), OperationStates.Running, this.sRunning, false);
+                        this.m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), OperationStates.RUNNING, this.sRunning, false);
 
 
                         switch (m_TelidInfo.EnumType)
                         {
-                            case SupportedTELID_Enum.T001:
-                            case SupportedTELID_Enum.T002:
-                            case SupportedTELID_Enum.T003:
-                            case SupportedTELID_Enum.T005:
-                            case SupportedTELID_Enum.T006:
-                            case SupportedTELID_Enum.T007:
-                            case SupportedTELID_Enum.T009:
+                            case SupportedTELID_Enum.T311:
+                            case SupportedTELID_Enum.T311_ac:
+                            case SupportedTELID_Enum.T311_ac2:
+                            case SupportedTELID_Enum.T311_ext:
+                            case SupportedTELID_Enum.T314_ac:
+                            case SupportedTELID_Enum.T314_ac2:
+                            case SupportedTELID_Enum.Tempin:
                                 cmdList.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xEC, "TELID read calibration block "));//Adress to high 
                                 cmdList.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xED, "TELID read calibration block "));//Adress to high 
                                 break;
-                            case SupportedTELID_Enum.T004:
-                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 3)));
-                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 4)));
-                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 5)));
+                            case SupportedTELID_Enum.T311_ace:
+                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 3 })));
+                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 4 })));
+                                cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 5 })));
                                 cmdList.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xEC, "TELID read calibration block "));//Adress to high 
                                 cmdList.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xED, "TELID read calibration block "));//Adress to high 
                                 break;
-                            case SupportedTELID_Enum.T013:
-                            case SupportedTELID_Enum.T014:
-                            case SupportedTELID_Enum.T015:
-                            case SupportedTELID_Enum.T017:
-                            case SupportedTELID_Enum.T018:
+                            case SupportedTELID_Enum.T341_256:
+                            case SupportedTELID_Enum.T341_512:
+                            case SupportedTELID_Enum.T341_1024:
+                            case SupportedTELID_Enum.T343:
+                            case SupportedTELID_Enum.T343_1024:
                                 cmdList.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xFE, "TELID read calibration block "));//Adress to high
                                 break;
                             default:
@@ -351,24 +345,24 @@ namespace EldeNex.TELIDSensorInit_WPF
                         
                         cmdList.Add(new Command("current parameters & status read"));
 
-                        this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.Waiting, this.sWaiting, false);
-                        this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.Waiting, this.sWaiting, false);
+                        this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, this.sWaiting, false);
+                        this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.WAITING, this.sWaiting, false);
                         break;
 
-                    case TelidTechnologyType.TelidTechno002:
+                    case TelidTechnologyType.Hf001_v2:
                         cmdList.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true));//Address = A0  => 160 is 64 kBit Address
 
-                        this.m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), OperationStates.Running, this.sRunning, false);
+                        this.m_loggingForm.AddControl("TELID_EEPROM_ADDR_SET", FindResource("strLF_DescriptionSetEEPROMAddress").ToString(), OperationStates.RUNNING, this.sRunning, false);
 
                         cmdList.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 3, "TELID read calibration block "));
                         cmdList.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 4, "TELID read calibration block "));
 
-                        if (m_TelidInfo.EnumType == SupportedTELID_Enum.T343 && m_UserSettings.T343_UseAmplificationOffset)
+                        if (m_TelidInfo.EnumType == SupportedTELID_Enum.T343_HTK && m_UserSettings.T343_UseAmplificationOffset)
                         {
-                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 3)));
-                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 4)));
-                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 5)));
-                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, 6)));
+                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 3 })));
+                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 4 })));
+                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 5 })));
+                            cmdList.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 6 })));
                         }
 
                         cmdList.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, m_TelidInfo, 5, "Read Block: TELIDv2 status block"));
@@ -376,8 +370,8 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                         cmdList.Add(new Command("current parameters & status read"));
 
-                        this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.Waiting, this.sWaiting, false);
-                        this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.Waiting, this.sWaiting, false);
+                        this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.WAITING, this.sWaiting, false);
+                        this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.WAITING, this.sWaiting, false);
                         break;
                 }
                 m_RFIDReader.StartSendingCommands(cmdList);
@@ -423,8 +417,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                         }));
 
                     cmdList.Add(new Command("current parameters & status read"));
-                    this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), OperationStates.Running, this.sRunning, false);
-                    this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), OperationStates.Waiting, this.sWaiting, false);
+                    this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), OperationStates.RUNNING, this.sRunning, false);
+                    this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), OperationStates.WAITING, this.sWaiting, false);
 
                     m_RFIDReader.StartSendingCommands(cmdList);
                     Tracer.WriteLine("Start reading TELID configuration blocks: General + Program");
@@ -457,7 +451,7 @@ namespace EldeNex.TELIDSensorInit_WPF
             Tracer.WriteLine("PCVCRead EventHandler");
             try
             {
-                if(_tagUID.ProductGroup.ToString() == "M")
+                if(_tagUID.ProductGroup.ToString() != "M")
                 {
                          //Application is still running
                     this.Dispatcher.Invoke((Action)(() =>
@@ -490,8 +484,8 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                 cmdList.Add(new Command("current parameters & status read"));
 
-                this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.Running, this.sRunning, false);
-                this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.Waiting, this.sWaiting, false);
+                this.m_loggingForm.AddControl("TELID_SENSOR", FindResource("strLF_ReadSensorParameters").ToString(), WorkFlowControl.OperationStates.RUNNING, this.sRunning, false);
+                this.m_loggingForm.AddControl("TELID_STATE", FindResource("strLF_ReadStatusParameters").ToString(), WorkFlowControl.OperationStates.WAITING, this.sWaiting, false);
                 
                 m_RFIDReader.StartSendingCommands(cmdList);
                 Tracer.WriteLine("Start reading Sensor Parameters");

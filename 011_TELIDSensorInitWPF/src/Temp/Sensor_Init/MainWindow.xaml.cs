@@ -1,6 +1,6 @@
 using GlobalSettings;
 using caltatra.DevTools;
-using caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
+using static caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,9 +12,6 @@ using System.Windows.Media.Animation;
 using Microsoft.Win32;
 
 using caltatra.DevTools.Communication.InterfaceControl;
-using caltatra.DevTools.Serial.COMPort;
-using caltatra.DevTools.DataStructures.ISO18000_6C;
-using caltatra.DevTools.DataStructures.ISO18000_3M3;
 using caltatra.DevTools.DataStructures.ISO15459;
 
 using caltatra.DevTools.Converter;
@@ -27,9 +24,8 @@ using System.Windows.Threading;
 using System.Windows.Shell;
 using TELIDProtocol.Communication;
 using TELIDProtocol.TELID;
-using TELIDProtocol.SupportedTELIDConstants;
+using static TELIDProtocol.SupportedTELIDConstants;
 using TELIDProtocol.TELID.Helpers;
-using TELIDProtocol.SupportedTELIDConstants.Helpers;
 
 namespace EldeNex.TELIDSensorInit_WPF
 {
@@ -59,7 +55,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                                 
                                 UID_QCMICS newUid = new UID_QCMICS(data);
                                 m_TelidInfo = TelidInfo.InitFromTelidDinSerial(newUid);
-                                if (m_TelidInfo.EnumType != SupportedTELID_Enum.noTELID)
+                                if (m_TelidInfo.EnumType != SupportedTELID_Enum.Unknown)
                                 {
                                     isTELIDSupported = true;
                                 }
@@ -149,7 +145,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                     //write parameters
                     switch (m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.LfIso:
+                        case TelidTechnologyType.Hf001_v1:
                             if (SupportedTELIDFunctions.Compare_Enum_Info(m_TelidInfo.EnumType, m_UsedTelidSettings.LastUsedTELID))
                             {
 
@@ -157,25 +153,25 @@ namespace EldeNex.TELIDSensorInit_WPF
                                 #region Set Parameters
                                 switch (m_TelidInfo.EnumType)
                                 {
-                                    case SupportedTELID_Enum._311:
-                                    case SupportedTELID_Enum._311_TempHum:
-                                    case SupportedTELID_Enum._311_order_3840HT:
-                                    case SupportedTELID_Enum._331:
+                                    case SupportedTELID_Enum.T311:
+                                    case SupportedTELID_Enum.T311_ac:
+                                    case SupportedTELID_Enum.T311_ext:
+                                    case SupportedTELID_Enum.Tempin:
                                         (sp as TELID311_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMax, m_settings.TempLimitMin);
                                         break;
-                                    case SupportedTELID_Enum._311_pt1000:
+                                    case SupportedTELID_Enum.T311_ace:
                                         (sp as TELID311_pt1000_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMax, m_settings.TempLimitMin);
                                         break;
-                                    case SupportedTELID_Enum._310_ac:
+                                    case SupportedTELID_Enum.T314_ac:
                                         (sp as TELID310ac_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMax, m_settings.TempLimitMin);
                                         break;
 
-                                    case SupportedTELID_Enum._310_dotlog:
-                                    case SupportedTELID_Enum._310_dotlog_Amb_RadiationRegistration:
+                                    case SupportedTELID_Enum.T311_ac2:
+                                    case SupportedTELID_Enum.T314_ac2:
                                         (sp as TELID310ac2_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMax, m_settings.TempLimitMin);
                                         break;
-                                    case SupportedTELID_Enum._34x:
-                                    case SupportedTELID_Enum._34x_FlexTemp:
+                                    case SupportedTELID_Enum.T343:
+                                    case SupportedTELID_Enum.T343_1024:
                                         (sp as TELID343_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
 
                                         break;
@@ -189,8 +185,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                             
                             break;
 
-                        case TelidTechnologyType.HFv2:
-                        case TelidTechnologyType.NFC:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
                             if (SupportedTELIDFunctions.Compare_Enum_Info(m_TelidInfo.EnumType, m_UsedTelidSettings.LastUsedTELID))
                             {
 
@@ -198,8 +194,8 @@ namespace EldeNex.TELIDSensorInit_WPF
                                 #region Set Parameters
                                 switch (m_TelidInfo.EnumType)
                                 {
-                                    case SupportedTELID_Enum._312:
-                                    case SupportedTELID_Enum._511_T:
+                                    case SupportedTELID_Enum.T312:
+                                    case SupportedTELID_Enum.T511:
                                         if (m_settings.TempLimitMaxEnabled || m_settings.TempLimitMinEnabled)
                                         {
                                             if (!m_TelidInfo.Hfv2_Block5Status.Feature_IsLimitsCheckSupported)
@@ -224,15 +220,15 @@ namespace EldeNex.TELIDSensorInit_WPF
                                         }
                                         (sp as TELID312_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMin, m_settings.TempLimitMinEnabled, m_settings.TempLimitMax, m_settings.TempLimitMaxEnabled, m_settings.CompressModeBand);
                                         break;
-                                    case SupportedTELID_Enum._322_LT:
-                                    case SupportedTELID_Enum._521_TH:
-                                    case SupportedTELID_Enum._B_TP:
+                                    case SupportedTELID_Enum.T382_LT:
+                                    case SupportedTELID_Enum.T521:
+                                    case SupportedTELID_Enum.T_BAST:
                                         (sp as TELID322_Parameters).SetNewParameters(m_settings.SampleRate, m_settings.Range, m_settings.Bandwith, m_settings.Threshold, m_settings.TimeOverBound, m_settings.EventType, m_settings.Presamples, m_settings.RepetitionTime);
                                         break;
-                                    case SupportedTELID_Enum._322_BE:
+                                    case SupportedTELID_Enum.T322_BE:
                                         (sp as TELID322_BE_Parameters).SetNewParameters(m_settings.SampleRate, m_settings.Range, m_settings.Bandwith, m_settings.Delay1Hours, m_settings.Delay1Min, m_settings.Delay2Hours, m_settings.Delay2Min, m_settings.Delay3Hours, m_settings.Delay3Min);
                                         break;
-                                    case SupportedTELID_Enum._332:
+                                    case SupportedTELID_Enum.T332:
                                         if (m_settings.HumidLimitMaxEnabled || m_settings.HumidLimitMinEnabled)
                                         {
                                             if (!m_TelidInfo.Hfv2_Block5Status.Feature_IsLimitsCheckSupported)
@@ -258,21 +254,21 @@ namespace EldeNex.TELIDSensorInit_WPF
                                         (sp as TELID332_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempEnable, m_settings.HumidLimitMin, m_settings.HumidLimitMinEnabled, m_settings.HumidLimitMax, m_settings.HumidLimitMaxEnabled, m_settings.CompressModeBand);
 
                                         break;
-                                    case SupportedTELID_Enum._341_iButton:
-                                    case SupportedTELID_Enum._341_iButton_2Layers:
-                                    case SupportedTELID_Enum._341_iButton_2Layers_simple:
+                                    case SupportedTELID_Enum.T341_256:
+                                    case SupportedTELID_Enum.T341_512:
+                                    case SupportedTELID_Enum.T341_1024:
 
                                         (sp as TELID341_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
 
                                         break;
 
-                                    case SupportedTELID_Enum._342_fridge_tag:
+                                    case SupportedTELID_Enum.T342:
 
                                         (sp as TELID342_Parameters).SetNewParameters(m_settings.SampleTimeMinutes);
 
                                         break;
 
-                                    case SupportedTELID_Enum._343_02:
+                                    case SupportedTELID_Enum.T343_HTK:
 
                                         if (m_settings.PressLimitMaxEnabled || m_settings.PressLimitMinEnabled)
                                         {
@@ -327,25 +323,25 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                                         break;
 
-                                    case SupportedTELID_Enum._352:
+                                    case SupportedTELID_Enum.T352:
 
                                         (sp as TELID352_Parameters).SetNewParameters(m_settings.SampleTimeMinutes);
 
                                         break;
 
-                                    case SupportedTELID_Enum._354:
+                                    case SupportedTELID_Enum.T354:
 
                                         (sp as TELID354_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMin, m_settings.TempLimitMinEnabled, m_settings.TempLimitMax, m_settings.TempLimitMaxEnabled, m_settings.CompressModeBand, m_settings.TempEnable);
 
                                         break;
 
-                                    case SupportedTELID_Enum._372_use:
+                                    case SupportedTELID_Enum.T371use:
 
                                         (sp as TELID371use_Parameters).SetNewParameters(m_settings.Threshold_371, m_settings.SampleTimeMinutes);
 
                                         break;
 
-                                    case SupportedTELID_Enum._382_TT:
+                                    case SupportedTELID_Enum.T382_TT:
 
                                         if (m_settings.SampleTimeHours != 0 || m_settings.SampleTimeSeconds != 0)
                                         {
@@ -361,7 +357,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                                         (sp as TELID382_Parameters).SetNewParameters(m_settings.SampleRate, m_settings.Range, m_settings.Bandwith, m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                                         break;
 
-                                   case SupportedTELID_Enum._382_i:
+                                   case SupportedTELID_Enum.T382i:
 
                                         (sp as TELID382i_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
                                         break;
@@ -375,21 +371,21 @@ namespace EldeNex.TELIDSensorInit_WPF
                             break;
 
 
-                        case TelidTechnologyType.Hfpro:
+                        case TelidTechnologyType.HfPro:
                             if (SupportedTELIDFunctions.Compare_Enum_Info(m_TelidInfo.EnumType, m_UsedTelidSettings.LastUsedTELID))
                             {
                                 switch (m_TelidInfo.EnumType)
                                 {
-                                    case SupportedTELID_Enum._310_pro_STSP:
-                                    case SupportedTELID_Enum._310_pro_A_PWR_USR:
-                                    case SupportedTELID_Enum._310_pro_A_PWR_SYS:
-                                    case SupportedTELID_Enum._310_pro_TPWR_STSP:
-                                    case SupportedTELID_Enum._310_pro_T_PWR_USR:
-                                    case SupportedTELID_Enum._310_pro_T_PWR_SYS:
+                                    case SupportedTELID_Enum.T311pro:
+                                    case SupportedTELID_Enum.T311eco:
+                                    case SupportedTELID_Enum.T314eco:
+                                    case SupportedTELID_Enum.T311pro_ac:
+                                    case SupportedTELID_Enum.T311eco_ac:
+                                    case SupportedTELID_Enum.T314eco_ac:
                                         m_TelidInfo.Hfpro_Block2Sensor.SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMin, m_settings.TempLimitMinEnabled, m_settings.TempLimitMax, m_settings.TempLimitMaxEnabled, m_settings.CompressModeBand, 1, 0, 0, m_UnitSettings.TemperatureUnit, m_UnitSettings.PressureUnit);
                                         break;
 
-                                    case SupportedTELID_Enum._343_pro_PwrgT_Env:
+                                    case SupportedTELID_Enum.T343eco:
                                         m_TelidInfo.Hfpro_Block2Sensor.SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, (short)m_settings.PressLimitMin, m_settings.PressLimitMinEnabled, (short)m_settings.PressLimitMax, m_settings.PressLimitMaxEnabled, m_settings.CompressModeBand, 0, 1, 0, m_UnitSettings.TemperatureUnit, m_UnitSettings.PressureUnit);
                                         break;
                                     default:
@@ -403,7 +399,7 @@ namespace EldeNex.TELIDSensorInit_WPF
 
                     listCmds.Add(new Command("Completed"));
                     //add new step on log file
-                    m_loggingForm.AddControl("TELID_NEW_SENSOR_PARAMETERS", FindResource("strLF_WriteSensorParameters").ToString(), WorkFlowControl.OperationStates.WorkInProgress, sRunning);
+                    m_loggingForm.AddControl("TELID_NEW_SENSOR_PARAMETERS", FindResource("strLF_WriteSensorParameters").ToString(), WorkFlowControl.OperationStates.RUNNING, sRunning);
 
                     m_RFIDReader.StartSendingCommands(listCmds);
                 }
@@ -426,7 +422,7 @@ namespace EldeNex.TELIDSensorInit_WPF
 
         private void ComboBox_TELIDSelection_SelectionChanged (object sender, SelectionChangedEventArgs e)
         {
-            SupportedTELID_Enum tag = SupportedTELID_Enum.noTELID;
+            SupportedTELID_Enum tag = SupportedTELID_Enum.Unknown;
             try
             {
                 if ((sender as ComboBox).SelectedItem is ComboBoxItem)
@@ -445,96 +441,96 @@ namespace EldeNex.TELIDSensorInit_WPF
 
             switch (m_UsedTelidSettings.LastUsedTELID)
             {
-                case SupportedTELID_Enum._311:
-                case SupportedTELID_Enum._311_order_3840HT:
-                case SupportedTELID_Enum._311_pt1000:
-                case SupportedTELID_Enum._331:
-                case SupportedTELID_Enum._311_TempHum:
+                case SupportedTELID_Enum.T311:
+                case SupportedTELID_Enum.T311_ext:
+                case SupportedTELID_Enum.T311_ace:
+                case SupportedTELID_Enum.Tempin:
+                case SupportedTELID_Enum.T311_ac:
                     m_sensorControl = new TELID311Control();
                     break;
-                case SupportedTELID_Enum._312:
+                case SupportedTELID_Enum.T312:
                     m_sensorControl = new TELID312Control();
                     break;
-                case SupportedTELID_Enum._310_ac:
-                case SupportedTELID_Enum._310_dotlog:
-                case SupportedTELID_Enum._310_dotlog_Amb_RadiationRegistration:
+                case SupportedTELID_Enum.T314_ac:
+                case SupportedTELID_Enum.T311_ac2:
+                case SupportedTELID_Enum.T314_ac2:
                     m_sensorControl = new TELID314Control();
                     break;
-                case SupportedTELID_Enum._322_LT:
+                case SupportedTELID_Enum.T382_LT:
                     m_sensorControl = new TELID322LTControl();
                     break;
-                case SupportedTELID_Enum._322_BE:
+                case SupportedTELID_Enum.T322_BE:
                     m_sensorControl = new TELID322beControl();
                     break;
-                case SupportedTELID_Enum._332:
+                case SupportedTELID_Enum.T332:
                     m_sensorControl = new TELID332Control();
                     break;
-                case SupportedTELID_Enum._341_iButton:
-                case SupportedTELID_Enum._341_iButton_2Layers:
-                case SupportedTELID_Enum._341_iButton_2Layers_simple:
+                case SupportedTELID_Enum.T341_256:
+                case SupportedTELID_Enum.T341_512:
+                case SupportedTELID_Enum.T341_1024:
                     m_sensorControl = new TELID341Control();
                     break;
-                case SupportedTELID_Enum._342_fridge_tag:
+                case SupportedTELID_Enum.T342:
                     m_sensorControl = new TELID342Control();
                     break;
-                case SupportedTELID_Enum._34x:
-                case SupportedTELID_Enum._34x_FlexTemp:
+                case SupportedTELID_Enum.T343:
+                case SupportedTELID_Enum.T343_1024:
                     m_sensorControl = new TELID343Control();
                     break;
-                case SupportedTELID_Enum._343_02:
+                case SupportedTELID_Enum.T343_HTK:
                     m_sensorControl = new TELID343_02Control();
                     break;
-                case SupportedTELID_Enum._352:
+                case SupportedTELID_Enum.T352:
                     m_sensorControl = new TELID352Control();
                     break;
-                case SupportedTELID_Enum._354:
+                case SupportedTELID_Enum.T354:
                     m_sensorControl = new TELID354Control();
                     break;
-                case SupportedTELID_Enum._372_use:
+                case SupportedTELID_Enum.T371use:
                     m_sensorControl = new TELID371useControl();
                     break;
-                case SupportedTELID_Enum._382_TT:
+                case SupportedTELID_Enum.T382_TT:
                     m_sensorControl = new TELID382TTControl();
                     break;
-                case SupportedTELID_Enum._382_i:
+                case SupportedTELID_Enum.T382i:
                     m_sensorControl = new TELID382iControl();
                     break;
-                case SupportedTELID_Enum._310_pro_STSP:
+                case SupportedTELID_Enum.T311pro:
                     m_sensorControl = new TELID310proControl();
                     break;
 
-                case SupportedTELID_Enum._310_pro_A_PWR_USR:
-                case SupportedTELID_Enum._310_pro_A_PWR_SYS:
+                case SupportedTELID_Enum.T311eco:
+                case SupportedTELID_Enum.T314eco:
                     m_sensorControl = new TELID310ecoControl();
                     break;
-                case SupportedTELID_Enum._310_pro_TPWR_STSP:
+                case SupportedTELID_Enum.T311pro_ac:
                     m_sensorControl = new TELID310acproControl();
                     break;
-                case SupportedTELID_Enum._310_pro_T_PWR_USR:
-                case SupportedTELID_Enum._310_pro_T_PWR_SYS:
+                case SupportedTELID_Enum.T311eco_ac:
+                case SupportedTELID_Enum.T314eco_ac:
                     m_sensorControl = new TELID310acecoControl();
                     break;
-                case SupportedTELID_Enum._343_pro_PwrgT_Env:
+                case SupportedTELID_Enum.T343eco:
                     m_sensorControl = new TELID343proControl();
                     break;
 
-                case SupportedTELID_Enum._511_T:
+                case SupportedTELID_Enum.T511:
                     m_sensorControl = new TELID511Control();
                     break;
 
-                case SupportedTELID_Enum._521_TH:
+                case SupportedTELID_Enum.T521:
                     m_sensorControl = new TELID521Control();
                     break;
-                case SupportedTELID_Enum._B_TP:
+                case SupportedTELID_Enum.T_BAST:
                     m_sensorControl = new TELIDBastControl();
                     break;
 
-                case SupportedTELID_Enum._312_wlog:
-                case SupportedTELID_Enum._322_wlog:
-                case SupportedTELID_Enum._332_wlog:
-                case SupportedTELID_Enum._341_iButton_switch:
-                case SupportedTELID_Enum._342_wlog:
-                case SupportedTELID_Enum._352_wlog:
+                case SupportedTELID_Enum.T312nfc:
+                case SupportedTELID_Enum.T312nfc_3T:
+                case SupportedTELID_Enum.T332nfc:
+                case SupportedTELID_Enum.T315mini_p:
+                case SupportedTELID_Enum.T392nfc:
+                case SupportedTELID_Enum.T392nfc_ADXL:
                     m_sensorControl = new TELID3xxnfcControl();
                     break;
 
