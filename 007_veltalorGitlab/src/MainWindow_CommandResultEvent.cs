@@ -11,20 +11,16 @@ using System.Windows.Media.Animation;
 using caltatra.DevTools;
 using caltatra.DevTools.Converter;
 using caltatra.DevTools.Communication.InterfaceControl;
-using caltatra.DevTools.Communication.Specialized;
 
 using caltatra.DevTools.DataStructures;
 using caltatra.DevTools.DataStructures.ISO15459;
-using caltatra.DevTools.DataStructures.ISO15693;
 using caltatra.DevTools.DataStructures.NFC;
 
-using caltatra.DevTools.Image;
 
 using TELIDProtocol.TELID.MemMapPRO;
 using TELIDProtocol.TELID.MemMapNfc;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
-using caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
-using TELID_Program_WPF;
+using static caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
 
 namespace EldeNex.TELIDProgram_WPF
 {
@@ -439,7 +435,7 @@ namespace EldeNex.TELIDProgram_WPF
 							{
 								bool telidnfcSleepFound = false;
 								NDEF_Record[] records = m_NfcTlvDecoder.GetNdefRecordsOfFirstNdefMessage();
-								if(records.Length>= 3 && HfNfc_ResponseFunctions.GetResponseType(records[2].PayloadBytes) == HfNfc_ResponseType.Sleep)
+								if(records.Length>= 3 && HfNfc_ResponseFunctions.GetResponseType(records[2].PayloadBytes) == HfNfc_ResponseType.STOP_MEASURE)
 								{
 									m_loggingForm.SetStepOKAY_NextRUNNING("TELID.nfc RESTARTING", sSuccess, "", "");
 									ProgressBarIncrementValue(1);
@@ -588,12 +584,12 @@ namespace EldeNex.TELIDProgram_WPF
 					{
 						switch (m_TelidInfo.TelidTechno)
 						{
-							case TELIDProtocol.TELID.TelidTechnologyType.HfLogger1:
+							case TELIDProtocol.TELID.TelidTechnologyType.Hf001_v1:
 								Tracer.WriteLine("Waiting 70ms");
 								Thread.Sleep(70);
 								break;
-							case TELIDProtocol.TELID.TelidTechnologyType.HfLogger2:
-							case TELIDProtocol.TELID.TelidTechnologyType.HfLoggerPro:
+							case TELIDProtocol.TELID.TelidTechnologyType.Hf001_v2:
+							case TELIDProtocol.TELID.TelidTechnologyType.Uhf:
 								Tracer.WriteLine("Waiting 40ms");
 								Thread.Sleep(40);
 								break;
@@ -708,9 +704,9 @@ namespace EldeNex.TELIDProgram_WPF
 							case "Set TELID EEPROM Address":
 								switch (m_TelidInfo.EnumType)
 								{
-									case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.tidUtPlusOld:
+									case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
 										break;
-									case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.tidSigmaUt:
+									case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
 										break;
 									default:
 										m_loggingForm.SetStepOKAY_NextRUNNING("TELID_EEPROM_ADDR_SET", string.Format(this.FindResource("strLF_OperationFailedStringFormat").ToString(), e.Result), "", "");

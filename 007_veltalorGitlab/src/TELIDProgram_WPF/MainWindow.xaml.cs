@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using caltatra.DevTools.Communication.InterfaceControl;
+using CommandInfo = caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
 using caltatra.DevTools.Converter;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
@@ -24,8 +25,6 @@ using System.Windows.Media.Effects;
 using TELIDProtocol.TELID.MemMapNfc;
 using TELIDProtocol.TELID.MemMapPRO;
 using caltatra.DevTools.DataStructures.NFC;
-using caltatra.DevTools.Communication.Protocols.iIDv3;
-using caltatra.DevTools.DataStructures.UHF;
 using System.Net.NetworkInformation;
 using caltatra.DevTools;
 
@@ -58,12 +57,12 @@ namespace EldeNex.TELIDProgram_WPF
 
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.TypeHFv1:
+                    case TelidTechnologyType.Hf001_v1:
                         {
                             break;
                         }
-                    case TelidTechnologyType.TypeHFv2:
-                    case TelidTechnologyType.TypeHFv3:
+                    case TelidTechnologyType.Hf001_v2:
+                    case TelidTechnologyType.Uhf:
                         {
                             p_sens = GetSensorParametersHfv2( m_TelidInfo, _sensor );
 
@@ -71,12 +70,12 @@ namespace EldeNex.TELIDProgram_WPF
                             bool b_limitsError = false;
                             switch (m_TelidInfo.EnumType)
                             {
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID322_BE:
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID323_BE:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T521:
                                     throw new NotImplementedException("WHAT !? No idea what this byte on Block 6 might mean, not defined in MemMap !?");
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID312_02:
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID312_03:
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID322x_EQC:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T312:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T511:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
                                     {
                                         if (m_settings.CompressedMode)
                                         {
@@ -95,7 +94,7 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         break;
                                     }
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID332_TE:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T332:
                                     {
                                         if (m_settings.CompressedMode)
                                         {
@@ -114,7 +113,7 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         break;
                                     }
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID343_02:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
                                     {
                                         if (m_settings.CompressedMode)
                                         {
@@ -133,15 +132,15 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         break;
                                     }
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID354_BE:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T354:
                                     {
                                         break;
                                     }
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID382_02:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
                                     {
                                         break;
                                     }
-                                case SupportedTELIDConstants.SupportedTELID_Enum.TELID323_EQC:
+                                case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                                     {
                                         break;
                                     }
@@ -160,15 +159,15 @@ namespace EldeNex.TELIDProgram_WPF
                             }
                             break;
                         }
-                    case TelidTechnologyType.TypeHFv4_NFC:
+                    case TelidTechnologyType.Nfc:
                         {
                             break;
                         }
-                    case TelidTechnologyType.TypeHFv5_PRO:
+                    case TelidTechnologyType.HfPro:
                         {
                             break;
                         }
-                    case TelidTechnologyType.TypeUHFv1_UhfX:
+                    case TelidTechnologyType.UNKNOWN:
                         {
                             break;
                         }
@@ -179,7 +178,7 @@ namespace EldeNex.TELIDProgram_WPF
                     m_progStringTitles += "Sensor:\n";
                     switch (m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.TypeHFv1:
+                        case TelidTechnologyType.Hf001_v1:
                             {
                                 m_TelidInfo.SetHfv1_Block0General(new List<byte>(_sensor));
 
@@ -187,8 +186,8 @@ namespace EldeNex.TELIDProgram_WPF
                                 m_progStringValues += "\n" + m_TelidInfo.Hfv1_Block0General.SensorParameters.ToString();
                                 break;
                             }
-                        case TelidTechnologyType.TypeHFv2:
-                        case TelidTechnologyType.TypeHFv3:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
                             {
                                 // store progStringValues for logging
                                 m_progStringValues += "\n" + p_sens.ToString();
@@ -222,30 +221,30 @@ namespace EldeNex.TELIDProgram_WPF
         {
             switch (_telidInfo.EnumType)
             {
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID312_02:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID312_03:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T312:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T511:
                     return new TELID312_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID322x_EQC:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID323_BE:
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID323_EQC:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T521:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
                     return new TELID322_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID322_BE:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
                     return new TELID322_BE_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID332_TE:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T332:
                     return new TELID332_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID342_PE:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T342:
                     return new TELID342_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID343_02:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
                     return new TELID343_02_Parameters(_readData, _telidInfo, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID352_PE:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T352:
                     return new TELID352_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID354_EQC:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T354:
                     return new TELID354_Parameters(_readData, _telidInfo, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID371_use:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T371use:
                     return new TELID371use_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID382_02:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
                     return new TELID382_Parameters(_readData, true);
-                case SupportedTELIDConstants.SupportedTELID_Enum.TELID382i_xx:
+                case SupportedTELIDConstants.SupportedTELID_Enum.T382i:
                     return new TELID382i_Parameters(_readData, true);
                 default:
                     throw new System.ArgumentException();
@@ -259,7 +258,7 @@ namespace EldeNex.TELIDProgram_WPF
             {
                 switch (m_TelidInfo.TelidTechno)
                 {
-                    case TelidTechnologyType.TypeHFv1:
+                    case TelidTechnologyType.Hf001_v1:
                         {
                             Tracer.WriteLine("OLD TELID program check");
                             if ((m_programBytesToCompare[30] & 0x07) == (_statusBytesToCompare[19] & 0x07))
@@ -281,8 +280,8 @@ namespace EldeNex.TELIDProgram_WPF
                             }
                             break;
                         }
-                    case TelidTechnologyType.TypeHFv2:
-                    case TelidTechnologyType.TypeHFv3:
+                    case TelidTechnologyType.Hf001_v2:
+                    case TelidTechnologyType.Uhf:
                         {
                             Tracer.WriteLine("NEW TELID program check");
                             List<Byte> statusBytesToCompare = new List<Byte>() { };
@@ -329,10 +328,10 @@ namespace EldeNex.TELIDProgram_WPF
                             ProgressBarIncrementValue(1);
                             break;
                         }
-                    case TelidTechnologyType.TypeHFv4_NFC:
+                    case TelidTechnologyType.Nfc:
                         {
                             Tracer.WriteLine("NFC TELID program check");
-                            if (HfNfc_ResponseFunctions.GetResponseType(_statusBytesToCompare) == HfNfc_ResponseType.StatusResponse)
+                            if (HfNfc_ResponseFunctions.GetResponseType(_statusBytesToCompare) == HfNfc_ResponseType.GET_CONFIG)
                             {
                                 HfNfc_Status status = new HfNfc_Status(_statusBytesToCompare, m_TelidInfo);
                                 if( m_TelidInfo.HfNfc_IsFwVersion01 )
@@ -405,7 +404,7 @@ namespace EldeNex.TELIDProgram_WPF
                             }
                         }
                         break;
-                    case TelidTechnologyType.TypeHFv5_PRO:
+                    case TelidTechnologyType.HfPro:
                         {
                             Tracer.WriteLine("PRO TELID program check");
                             List<NdefMessageTlv.NDEF_Record> ndefRecords = Hfpro_HelperFunctions.DecodeNdefRecordsFromReadContents(_statusBytesToCompare);
@@ -479,7 +478,7 @@ namespace EldeNex.TELIDProgram_WPF
                             ProgressBarIncrementValue(1);
                             break;
                         }
-                    case TelidTechnologyType.TypeUHFv1_UhfX:
+                    case TelidTechnologyType.UNKNOWN:
                         {
                             break;
                         }
@@ -580,10 +579,10 @@ namespace EldeNex.TELIDProgram_WPF
                 {
                     switch (e.readerState)
                     {
-                        case ReaderState.Port_opening:
+                        case ReaderState.PORT_NOT_VALID:
                             m_loggingForm.UpdateRunning((string)FindResource("strLF_ReaderPortNotValid"));
                             break;
-                        case ReaderState.Connected:
+                        case ReaderState.READER_DISCONNECTED:
                             m_loggingForm.UpdateRunning((string)FindResource("strLF_ReaderDisconnected"));
                             break;
                         default:

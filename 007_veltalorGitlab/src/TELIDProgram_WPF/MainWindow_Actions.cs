@@ -3,10 +3,7 @@ namespace EldeNex.TELIDProgram_WPF
     using caltatra.DevTools;
     using caltatra.DevTools.Communication.InterfaceControl;
     using caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
-    using caltatra.DevTools.Communication.InterfaceControl.TELID;
     using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
-    using caltatra.DevTools.Dialogs;
-    using caltatra.DevTools.FileHelper;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
@@ -16,9 +13,7 @@ namespace EldeNex.TELIDProgram_WPF
     using System.Windows;
     using System.Windows.Controls;
     using TELIDProtocol;
-    using TELIDProtocol.BasicMemMap;
     using TELIDProtocol.Communication;
-    using TELIDProtocol.Communication.Decoder.InfoLine;
     using TELIDProtocol.TELID;
     using TELIDProtocol.TELID.MemMapHf001v1;
     using TELIDProtocol.TELID.MemMapHf001v2;
@@ -42,7 +37,7 @@ namespace EldeNex.TELIDProgram_WPF
                 TelidTechnologyType type = _product.TelidTechno;
                 switch (type)
                 {
-                    case TelidTechnologyType.TELID_CLASSIC:
+                    case TelidTechnologyType.Hf001_v1:
                     {
                         Tracer.WriteLine("OLD TELID START");
                         cmds.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
@@ -102,8 +97,8 @@ namespace EldeNex.TELIDProgram_WPF
                         m_progStringValues += RemarksLengthCounter                                                                    + "\n";
                         m_progStringValues += String.Format("{0} Meas\n",hfv1Block0General.GetMaxNumMeasurements(_product));
                     } break;
-                    case TelidTechnologyType.TELID_BLE:
-                    case TelidTechnologyType.TELID_HF:
+                    case TelidTechnologyType.Hf001_v2:
+                    case TelidTechnologyType.Uhf:
                     {
                         cmds.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
                         cmds.Add(new Command("WAIT", null, new FixedWaitTime(200))); //Wait some ms before start
@@ -122,7 +117,7 @@ namespace EldeNex.TELIDProgram_WPF
                         generalCfg.Memory_LogSize   = m_selectedLogSize;
                         generalCfg.Memory_UserSize  = m_settings.UserMemorySize;
                         generalCfg.Memory_HistSize  = 0;
-                        if (_product.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.ResistiveConverter)
+                        if (_product.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.T371use)
                             { generalCfg.TriggerFlag = 0x01; }
                         else
                             { generalCfg.TriggerFlag = 0x00; }
@@ -211,13 +206,13 @@ namespace EldeNex.TELIDProgram_WPF
                         m_progStringValues += RemarksLengthCounter                                                + "\n";
                         m_progStringValues += AdvancedWindow.GetLoggingMemoryText(_product.EnumType, generalCfg.Memory_LogSize, register.IsLoggingCompressedEnabled) + "\n";
                     } break;
-                    case TelidTechnologyType.TELID_NFC:
+                    case TelidTechnologyType.Nfc:
                     {
                         // auth stuff if needed
                         if (_product.HfNfc_IsFwVersion05 && _product.HfNfc_IsFwPasswordProtected && !_isNfcSetPwdOk)
                         {
                             NdefMessageTlv message = new NdefMessageTlv();
-                            message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_RequestFunctions.GetPayloadBytes_SetPwd(HfNfc_Constants.DefaultPwdBytes)));
+                            message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_ProgramParams.GetSetPwdPayloadBytes(HfNfc_Constants.DefaultPwdBytes)));
                             cmds.AddRange(Cmds.Get_TELIDnfc_StartWriteNdef(m_RFIDReader, m_NfcTlvDecoder, message, "Info_TELID.nfc SETPWD written", ReaderID.SupportsNewTransparent));
                             cmds.Add(new Command("WAIT", new FixedWaitTime(200))); //Wait some ms before start
                             m_NfcTlvDecoder.Clear();
@@ -226,7 +221,7 @@ namespace EldeNex.TELIDProgram_WPF
                             // Get status
                             cmds.AddRange(Cmds.Get_TELIDnfc_StartReadNdef(m_RFIDReader, true, m_NfcTlvDecoder.NextBlockToRead, m_NfcTlvDecoder.StillToRead, "TELIDnfc_NDEF AUTHENTICATE STATUS for Start", ReaderID.SupportsNewTransparent));
 
-                            m_loggingForm.AddControl("TELID.nfc AUTHENTICATING", this.FindResource("strLF_DescriptionAuthenticating").ToString(), OperationStates.BUSY);
+                            m_loggingForm.AddControl("TELID.nfc AUTHENTICATING", this.FindResource("strLF_DescriptionAuthenticating").ToString(), OperationStates.RUNNING);
                             ProgressBarIncrementMax(1);
                             Tracer.WriteLine("Set PWD CMDs added");
                             return cmds.ToArray();
@@ -243,10 +238,10 @@ namespace EldeNex.TELIDProgram_WPF
                         {
                             if (!_product.HfNfc_IsFwVersion01)
                             {
-                                m_loggingForm.AddControl("TELID WRITE_REMARKS", this.FindResource("strLF_RemarksWriting").ToString(), OperationStates.BUSY);
+                                m_loggingForm.AddControl("TELID WRITE_REMARKS", this.FindResource("strLF_RemarksWriting").ToString(), OperationStates.RUNNING);
                                 ProgressBarIncrementMax(1);
                                 NdefMessageTlv message = new NdefMessageTlv();
-                                message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_RequestFunctions.GetPayloadBytes_SetRemarks(mailboxBlocks[0])));
+                                message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_ProgramParams.GetSetRemarksPayloadBytes(mailboxBlocks[0])));
                                 cmds.AddRange(Cmds.Get_TELIDnfc_StartWriteNdef(m_RFIDReader, m_NfcTlvDecoder, message, "TELID write remarks COMPLETED", ReaderID.SupportsNewTransparent));
                                 cmds.Add(new Command("WAIT", new FixedWaitTime(200))); //Wait some ms before start
                                 Tracer.WriteLine("Write remarks CMDs added");
@@ -254,7 +249,7 @@ namespace EldeNex.TELIDProgram_WPF
                             else
                             { // not supported by device
                                 Tracer.WriteLine("REMARKS prensent & TELID doesn't support this!");
-                                m_loggingForm.AddControl("TELID WRITE_REMARKS", this.FindResource("strLF_RemarksWriting").ToString(), OperationStates.ERROR, this.FindResource("strLF_RemarksNotSupported").ToString());
+                                m_loggingForm.AddControl("TELID WRITE_REMARKS", this.FindResource("strLF_RemarksWriting").ToString(), OperationStates.FAILED, this.FindResource("strLF_RemarksNotSupported").ToString());
                                 mailboxBlocks = null;
                             }
                         }
@@ -304,7 +299,7 @@ namespace EldeNex.TELIDProgram_WPF
 
                         //Add Logging Forms entries
                         m_loggingForm.AddControl("TELID WRITE_NEW_PARAMETERS", this.FindResource("strLF_DescriptionWriteProgramParameters").ToString(),
-                            (mailboxBlocks != null && mailboxBlocks.Count > 0) ? default(OperationStates) : OperationStates.BUSY);
+                            (mailboxBlocks != null && mailboxBlocks.Count > 0) ? default(OperationStates) : OperationStates.RUNNING);
                         m_loggingForm.AddControl("TELID CHECK_PROGRAMMED OK", this.FindResource("strLF_DescriptionCheckProgramming").ToString());
                         this.ProgressBarIncrementMax(2);
                         //Create program & parameters for PDF report
@@ -332,7 +327,7 @@ namespace EldeNex.TELIDProgram_WPF
                         }
                         catch { }
                     } break;
-                    case TelidTechnologyType.TELID_EXP:
+                    case TelidTechnologyType.HfPro:
                     {
                         //Write remarks with NDEF (from addrProgram is done after configure if flags are correct)
                         {

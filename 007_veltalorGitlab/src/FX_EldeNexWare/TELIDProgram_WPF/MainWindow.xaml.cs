@@ -3,19 +3,16 @@ using caltatra.DevTools.Converter;
 using caltatra.DevTools.DataStructures.ISO15459;
 using caltatra.DevTools.DataStructures.NFC;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
-using caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
+using static caltatra.DevTools.DataStructures.NFC.TLV_Blocks.NdefMessageTlv;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using TELIDProtocol;
 using TELIDProtocol.Communication;
-using TELIDProtocol.Memory;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.MemMapNfc;
 using EldeNex.WorkFlowControl_WPF;
-using EldeNex.WorkFlowControl_WPF.Localization;
 using GlobalSettings;
-using EldeNex.TELIDProgram_WPF.Properties;
 
 namespace EldeNex.TELIDProgram_WPF
 {
@@ -237,7 +234,7 @@ namespace EldeNex.TELIDProgram_WPF
 
                                 m_TelidInfo = TelidInfo.InitFromTelidDinSerial(_telidser);
 
-                                if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.UNKNOWN_TELID)
+                                if (m_TelidInfo.EnumType != SupportedTELIDConstants.SupportedTELID_Enum.Unknown)
                                 {
                                     isCorrectProductGroupType = true;
                                 }
@@ -374,7 +371,7 @@ namespace EldeNex.TELIDProgram_WPF
                             return;
                         }
 
-                        if (m_TelidInfo.TelidTechno == TelidTechnologyType.TELID_NFC) // !!!!!!!!!!!!!!!!!!!!!!!!!!!RESTART!!! ----------------------------------------------------------------------------------------
+                        if (m_TelidInfo.TelidTechno == TelidTechnologyType.Nfc) // !!!!!!!!!!!!!!!!!!!!!!!!!!!RESTART!!! ----------------------------------------------------------------------------------------
                         {
                             caltatra.DevTools.Tracer.WriteLine("TELID.nfc still logging - RESTART");
                             m_loggingForm.AddControl("TELID.nfc RESTARTING", this.FindResource("strLF_DescriptionPreparingRestart").ToString(), WorkFlowControl.OperationStates.RUNNING, "");
@@ -402,8 +399,8 @@ namespace EldeNex.TELIDProgram_WPF
 
                     switch (this.m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.HF_TELID:
-                        case TelidTechnologyType.TELID_V2:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
                             {
                                 bool isLogMethodTypeNotSupported =
                                   ((m_settings.CompressedMode == true && this.m_TelidInfo.Hfv2_Block5Status.Feature_IsLogCompressedSupported == false) ||
@@ -420,7 +417,7 @@ namespace EldeNex.TELIDProgram_WPF
                                 }
                             }
                             break;
-                        case TelidTechnologyType.TELID_PRO:
+                        case TelidTechnologyType.HfPro:
                             {
                                 bool isLogMethodTypeNotSupported =
                                   ((m_settings.CompressedMode == true && this.m_TelidInfo.Hfpro_Block0General.Feature_IsLogCompressedSupported == false) ||
@@ -460,11 +457,11 @@ namespace EldeNex.TELIDProgram_WPF
 
                     switch (this.m_TelidInfo.TelidTechno)
                     {
-                        case TelidTechnologyType.TELID_64:
+                        case TelidTechnologyType.Hf001_v1:
                             {
                                 caltatra.DevTools.Tracer.WriteLine("Add set sleep CMDs");
                                 cmds.AddRange(GetSetSleepCommands(m_TelidInfo)); // add turn of antenna and change sleep counter to 0
-                                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.TELID_T300_LEAN_SENSORS)
+                                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.T311_ace)
                                 {
                                     cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(163, new byte[] { 3 })));
                                     cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(163, new byte[] { 4 })));
@@ -473,13 +470,13 @@ namespace EldeNex.TELIDProgram_WPF
                                 cmds.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0, "get sensor programmed parameters"));
                             }
                             break;
-                        case TelidTechnologyType.HF_TELID:
-                        case TelidTechnologyType.TELID_V2:
+                        case TelidTechnologyType.Hf001_v2:
+                        case TelidTechnologyType.Uhf:
                             {
                                 caltatra.DevTools.Tracer.WriteLine("Add set sleep CMDs");
                                 cmds.AddRange(GetSetSleepCommands(m_TelidInfo)); // add turn of antenna and change sleep counter to 0
 
-                                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.TELID_T343_AS01 && m_UserSettings.T343_UseAmplificationOffset)
+                                if (m_TelidInfo.EnumType == SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK && m_UserSettings.T343_UseAmplificationOffset)
                                 {
                                     cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(163, new byte[] { 3 })));
                                     cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command(163, new byte[] { 4 })));
@@ -503,7 +500,7 @@ namespace EldeNex.TELIDProgram_WPF
                 }
                 else
                 {
-                    if (m_TelidInfo.TelidTechno == TelidTechnologyType.TELID_NFC && m_TelidInfo.HfNfc_IsFwVersion01)
+                    if (m_TelidInfo.TelidTechno == TelidTechnologyType.Nfc && m_TelidInfo.HfNfc_IsFwVersion01)
                     {
                         caltatra.DevTools.Tracer.WriteLine("STOP selected & TELID doesn't support this!");
                         m_RFIDReader.CancelOperation();

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using caltatra.DevTools.Communication.InterfaceControl;
-using caltatra.DevTools.Communication.Protocols.iIDv3;
 using caltatra.DevTools.Communication.Protocols.iIDv4;
 using caltatra.DevTools.DataStructures.NFC;
 using EldeNex.WorkFlowControl_WPF;
@@ -14,7 +13,6 @@ using TELIDProtocol;
 using TELIDProtocol.Communication;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.Helpers;
-using EldeNex.TELIDProgram_WPF.DialogWindows;
 
 using caltatra.DevTools.Communication.InterfaceControl.CommandInfo;
 
@@ -51,9 +49,9 @@ namespace EldeNex.TELIDProgram_WPF
 
 				switch (_product.TelidTechno)
 				{
-					case TelidTechnologyType.T64:
+					case TelidTechnologyType.Hf001_v1:
 					{
-						MemMapHf001v1.Hf001v1_Block0General general = _product.Hfv1_Block0General;
+						TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_Block0General general = _product.Hfv1_Block0General;
 						general.Mode_IsRunEnabled = false;
 						commands.AddRange(Cmds.Get_TELID64_WriteBlock(m_RFIDReader, 0,
 																	  general.ToArray(ReaderID.ReaderIDInt),
@@ -61,17 +59,17 @@ namespace EldeNex.TELIDProgram_WPF
 						Tracer.WriteLine("Program write CMD added");
 						break;
 					}
-					case TelidTechnologyType.T128:
-					case TelidTechnologyType.T128Bast:
+					case TelidTechnologyType.Hf001_v2:
+					case TelidTechnologyType.Uhf:
 					{
-						MemMapHf001v2.Hf001v2_Block5Status status = _product.Hfv2_Block5Status;
+						TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block5Status status = _product.Hfv2_Block5Status;
 						status.IsRunEnabled = false;
 						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 1,
 																	   status.ToArray(),
 																	   "TELID set to sleep"));
 						Tracer.WriteLine("Program write CMD added");
 
-						MemMapHf001v2.Hf001v2_Block0General general = _product.Hfv2_Block0General;
+						TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block0General general = _product.Hfv2_Block0General;
 						general.UpdateFlag = 1;
 						general.UpdateFlagRTCC = 1;
 						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 0,
@@ -89,12 +87,12 @@ namespace EldeNex.TELIDProgram_WPF
 
 				switch (_product.TelidTechno)
 				{
-					case TelidTechnologyType.T64:
+					case TelidTechnologyType.Hf001_v1:
 						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 254, "TELIDv1 status block sleep"));
 						Tracer.WriteLine("OLD TELID read program (check sleep) CMD added");
 						break;
-					case TelidTechnologyType.T128:
-					case TelidTechnologyType.T128Bast:
+					case TelidTechnologyType.Hf001_v2:
+					case TelidTechnologyType.Uhf:
 						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, 5, "TELIDv2 status block sleep"));
 						break;
 				}
@@ -125,20 +123,20 @@ namespace EldeNex.TELIDProgram_WPF
 			{
 				switch (_product.TelidTechno)
 				{
-					case TelidTechnologyType.T64:
+					case TelidTechnologyType.Hf001_v1:
 						commands.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 						commands.Add(new Command("WAIT", null, new FixedWaitTime(1000)));
 						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 254, "TELIDv1 check programm"));
 						Tracer.WriteLine("OLD TELID read program (check start) CMD added");
 						break;
-					case TelidTechnologyType.T128:
-					case TelidTechnologyType.T128Bast:
+					case TelidTechnologyType.Hf001_v2:
+					case TelidTechnologyType.Uhf:
 						commands.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 						commands.Add(new Command("WAIT", null, new FixedWaitTime(800)));
 						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, 5, "TELIDv2 check programm"));
 						Tracer.WriteLine("NEW TELID read program (check start) CMD added");
 						break;
-					case TelidTechnologyType.TPro:
+					case TelidTechnologyType.HfPro:
 						commands.AddRange(Cmds.Get_TELIDpro_WriteNdefCommand(m_RFIDReader, "CMD_UPDATESTATE"));
 						commands.AddRange(Cmds.Get_TELIDpro_ReadNdef(m_RFIDReader, "TELIDpro check program"));
 						break;
@@ -208,14 +206,14 @@ namespace EldeNex.TELIDProgram_WPF
 
 			switch (m_UsedTelidSettings.LastUsedTELID)
 			{
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_V11:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_T2_V11:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_T2_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_B_V11:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_B_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v1_T641_E_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T1281_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
+				case SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -226,17 +224,17 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T1281_BS_V1:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T312:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T312;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.HF_I_SpeedTag_V01:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T382_LT:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T322;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_HF_2KPLUS_V20:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T322_BE:
 				{
                     m_selectedLogSize = 1023;
 					if (m_settings.UserMemorySize != 1)
@@ -245,13 +243,13 @@ namespace EldeNex.TELIDProgram_WPF
 					}
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_HF_2KPLUS_V20_US:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T332:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T332;
                     break;
 				}
 
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T2802_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -262,7 +260,7 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T2803_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -273,7 +271,7 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T2804_V20:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -284,12 +282,12 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T2804_BS_V1:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T342:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T342;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T2804_BSEX_V1:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -300,7 +298,7 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T21024_BSEX_V1:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
 				{
 					checkBox_StopTimeEnable.IsChecked = false;
 					checkBox_StopTimeEnable.IsEnabled = false;
@@ -311,57 +309,57 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_T21024_BSEX_V2:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T343_02;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_HF_I_PLUS_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T352:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T352;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v2_HF_I_PLUS_V10_US:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T354:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T354;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v3_NFC_T4_V11:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T371use:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T371;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v3_NFC_T4_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T382_TT:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T382;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v3_NFC_T4_V10_US:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T382i:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T382i;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v4_HF_I_PLUS_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T511:
 				{
 					m_selectedLogSize = m_settings.LoggingMemSizes.T511;
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v4_NFC_T4_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T521:
 				{
                     m_selectedLogSize = m_settings.LoggingMemSizes.T521;
                     break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.v4_BAST_V10:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T_BAST:
 				{
 					m_selectedLogSize = m_settings.LoggingMemSizes.TBast;
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_C9K_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_HF_I_PLUS_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MCT_HC_I_PLUS_V20:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MCT_HC_I_PLUS_V21:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_ISO_v2_T42K_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_ISO_v2_T42K2_V01:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T312nfc:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T312nfc_3T:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T315mini_p:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T332nfc:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T392nfc:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T391_l_nfc:
 				{
 					if (m_settings.UserMemorySize != 1)
 					{
@@ -369,13 +367,13 @@ namespace EldeNex.TELIDProgram_WPF
 					}
 					break;
 				}
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_T41K_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_T41K2_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_T41K_US_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_T41K2_US_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_NFC_ISO_v3_T47k_EX_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_AVANTIX_ISO_v5_T47K_EX_V01:
-				case SupportedTELIDConstants.SupportedTELID_Enum.MC_AVANTIX_PRO5_02_V01:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311pro:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311pro_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311eco_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314eco_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311eco:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314eco:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343eco:
 				{
 					if (m_settings.UserMemorySize != 1)
 					{
@@ -424,13 +422,13 @@ namespace EldeNex.TELIDProgram_WPF
 
 			switch (techno)
 			{
-				case TelidTechnologyType.T128:
-				case TelidTechnologyType.T128Bast:
+				case TelidTechnologyType.Hf001_v2:
+				case TelidTechnologyType.Uhf:
 				{
 					label_CharCounter.Text = $"{((TextBox)sender).Text.Length}/{m_settings.UserMemorySize * 126}";
 					break;
 				}
-				case TelidTechnologyType.TPro:
+				case TelidTechnologyType.HfPro:
 				{
 					label_CharCounter.Text = $"{((TextBox)sender).Text.Length}/{64}";
 					break;
@@ -495,7 +493,7 @@ namespace EldeNex.TELIDProgram_WPF
 			progressBar.Maximum = 0.0;
 			m_programBytesToCompare.Clear();
 
-			m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.OPERATION_PENDING);
+			m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.WAITING);
 			m_loggingForm.AddControl("TELID_PRODUCT_INFO", this.FindResource("strLF_DescriptionSearchingPC").ToString());
 			ProgressBarIncrementMax(2);
 			SetTaskbarProgressBar_Indeterminate();
@@ -528,7 +526,7 @@ namespace EldeNex.TELIDProgram_WPF
 			DisableAllControls();
 			m_detectPressed = true;
 
-			m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.OPERATION_PENDING);
+			m_loggingForm.AddControl("TELID_SEARCH", this.FindResource("strLF_DescriptionTELIDSearch").ToString(), WorkFlowControl.OperationStates.WAITING);
 			m_loggingForm.AddControl("TELID_PRODUCT_INFO", this.FindResource("strLF_DescriptionSearchingPC").ToString());
 
 			ProgressBarIncrementMax(2);

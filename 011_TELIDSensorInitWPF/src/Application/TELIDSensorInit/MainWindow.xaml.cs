@@ -424,7 +424,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                     case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T315mini_p:
                     case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T332nfc:
                     case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T392nfc:
-                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T392nfc_ADXL:
+                    case TELIDProtocol.SupportedTELIDConstants.SupportedTELID_Enum.T391_l_nfc:
                         //Nothing to do!
                         return;
                     default:

@@ -530,7 +530,7 @@ namespace EldeNex.TELIDSensorInit_WPF
                 case SupportedTELID_Enum.T332nfc:
                 case SupportedTELID_Enum.T315mini_p:
                 case SupportedTELID_Enum.T392nfc:
-                case SupportedTELID_Enum.T392nfc_ADXL:
+                case SupportedTELID_Enum.T391_l_nfc:
                     m_sensorControl = new TELID3xxnfcControl();
                     break;
 

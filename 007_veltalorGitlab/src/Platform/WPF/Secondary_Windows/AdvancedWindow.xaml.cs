@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TELIDProtocol.SupportedTELIDConstants;
+using static TELIDProtocol.SupportedTELIDConstants;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.Helpers;
 
@@ -58,27 +58,27 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
 
             switch (m_ProductEnum)
             {
-                case SupportedTELID_Enum.TELID300:
+                case SupportedTELID_Enum.Unknown:
                     this.grid_Bottom.Visibility = Visibility.Hidden;
                     this.grid_T3xxnfcParams.Visibility = Visibility.Hidden;
                     this.grid_Top.Visibility = Visibility.Hidden;
                     return;
 
-                case SupportedTELID_Enum.TELID311:
-                case SupportedTELID_Enum.TELID312:
-                case SupportedTELID_Enum.TELID311UHF:
-                case SupportedTELID_Enum.TELID320:
-                case SupportedTELID_Enum.TELID322:
-                case SupportedTELID_Enum.TELID331:
-                case SupportedTELID_Enum.TELID331UHF:
-                case SupportedTELID_Enum.TELID369:
+                case SupportedTELID_Enum.T311:
+                case SupportedTELID_Enum.T311_ac:
+                case SupportedTELID_Enum.T311_ace:
+                case SupportedTELID_Enum.T311_ac2:
+                case SupportedTELID_Enum.T311_ext:
+                case SupportedTELID_Enum.T314_ac:
+                case SupportedTELID_Enum.T314_ac2:
+                case SupportedTELID_Enum.Tempin:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 2, 0));
                     this.label_MinLoggingMemory.Text = "128";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T311;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID312iLSB:
+                case SupportedTELID_Enum.T312:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -92,7 +92,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID312 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID322iLSB:
+                case SupportedTELID_Enum.T382_LT:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -112,7 +112,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID322 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID322b:
+                case SupportedTELID_Enum.T322_BE:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -129,7 +129,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID322 BE parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID331iLSB:
+                case SupportedTELID_Enum.T332:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -142,26 +142,26 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID332 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID341_256:
+                case SupportedTELID_Enum.T341_256:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 8, 0));
                     this.label_MinLoggingMemory.Text = "32";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T341_256;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
-                case SupportedTELID_Enum.TELID341:
+                case SupportedTELID_Enum.T341_512:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 8, 0));
                     this.label_MinLoggingMemory.Text = "32";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T341_512;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
-                case SupportedTELID_Enum.TELID341_1024:
+                case SupportedTELID_Enum.T341_1024:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 8, 0));
                     this.label_MinLoggingMemory.Text = "32";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T341_1024;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID342:
+                case SupportedTELID_Enum.T342:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -174,20 +174,20 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T342;
                     Tracer.WriteLine("TELID342 parameters load");
                     break;
-                case SupportedTELID_Enum.TELID343Old:
+                case SupportedTELID_Enum.T343:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 8, 0));
                     this.label_MinLoggingMemory.Text = "32";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T343;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
-                case SupportedTELID_Enum.TELID343_1024:
+                case SupportedTELID_Enum.T343_1024:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 64 / 8, 0));
                     this.label_MinLoggingMemory.Text = "32";
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T343_1024;
                     Tracer.WriteLine("OLD TELID parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID343_02:
+                case SupportedTELID_Enum.T343_HTK:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -201,7 +201,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID343.02 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID352:
+                case SupportedTELID_Enum.T352:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -215,7 +215,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID352 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID354:
+                case SupportedTELID_Enum.T354:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -229,7 +229,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID354 parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID371use:
+                case SupportedTELID_Enum.T371use:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -242,7 +242,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T371;
                     Tracer.WriteLine("TELID371use parameters load");
                     break;
-                case SupportedTELID_Enum.TELID382iLSB:
+                case SupportedTELID_Enum.T382_TT:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -261,7 +261,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T382;
                     Tracer.WriteLine("TELID382 parameters load");
                     break;
-                case SupportedTELID_Enum.TELID382iLSHighCurveMemory:
+                case SupportedTELID_Enum.T382i:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -274,7 +274,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     Tracer.WriteLine("TELID382i parameters load");
                     break;
 
-                case SupportedTELID_Enum.TELID511:
+                case SupportedTELID_Enum.T511:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -287,7 +287,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T511;
                     Tracer.WriteLine("TELID511 parameters load");
                     break;
-                case SupportedTELID_Enum.TELID521:
+                case SupportedTELID_Enum.T521:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -306,7 +306,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T521;
                     Tracer.WriteLine("TELID521 parameters load");
                     break;
-                case SupportedTELID_Enum.TELID780:
+                case SupportedTELID_Enum.T_BAST:
                     this.trackBar_UserMemory.Maximum = 505;
                     this.label_MaxUserMemory.Text = Convert.ToString(Math.Round(trackBar_UserMemory.Maximum * 126 / 1024, 0)) + "KB";
                     this.label_MaxLoggingMemory.Text = Convert.ToString(Math.Round((trackBar_LoggingMemory.Maximum) * 126 / 1024, 0)) + "KB";
@@ -325,17 +325,17 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T521;
                     Tracer.WriteLine("TELID BAST parameters load");
                     break;
-                case SupportedTELID_Enum.TELID548L:
-                case SupportedTELID_Enum.TELID541L:
+                case SupportedTELID_Enum.T312nfc:
+                case SupportedTELID_Enum.T315mini_p:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(trackBar_LoggingMemory.Maximum) + "B";
                     this.label_MinLoggingMemory.Text = "0";
                     trackBar_LoggingMemory.Minimum = 1;
                     m_loggingMemSize_Blocks = m_EEPROMSize_Blocks;
                     break;
-                case SupportedTELID_Enum.TELID581i:
-                case SupportedTELID_Enum.TELID583i:
-                case SupportedTELID_Enum.TELID584i:
-                case SupportedTELID_Enum.TELID310:
+                case SupportedTELID_Enum.T312nfc_3T:
+                case SupportedTELID_Enum.T332nfc:
+                case SupportedTELID_Enum.T392nfc:
+                case SupportedTELID_Enum.T391_l_nfc:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(trackBar_LoggingMemory.Maximum) + "B";
                     this.label_MinLoggingMemory.Text = "0";
                     trackBar_LoggingMemory.Minimum = 1;
@@ -345,13 +345,13 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     this.integerUpDown_T3xxnfcMax.Visibility = Visibility.Collapsed;
                     this.integerUpDown_T3xxnfcMin.Visibility = Visibility.Collapsed;
                     break;
-                case SupportedTELID_Enum.TELID780M1:
-                case SupportedTELID_Enum.TELID780M2:
-                case SupportedTELID_Enum.TELID780M3:
-                case SupportedTELID_Enum.TELID780M4:
-                case SupportedTELID_Enum.TELID781L:
-                case SupportedTELID_Enum.TELID782L:
-                case SupportedTELID_Enum.TELID783L:
+                case SupportedTELID_Enum.T311pro:
+                case SupportedTELID_Enum.T311pro_ac:
+                case SupportedTELID_Enum.T311eco_ac:
+                case SupportedTELID_Enum.T314eco_ac:
+                case SupportedTELID_Enum.T311eco:
+                case SupportedTELID_Enum.T314eco:
+                case SupportedTELID_Enum.T343eco:
                     this.label_MaxLoggingMemory.Text = Convert.ToString(trackBar_LoggingMemory.Maximum) + "B";
                     this.label_MinLoggingMemory.Text = "128";
                     trackBar_LoggingMemory.Minimum = 1;
@@ -369,7 +369,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
 
             switch (SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum))
             {
-                case TelidTechnologyType.const13_56_MHz:
+                case TelidTechnologyType.Hf001_v1:
                     this.rowDef_T3xxParams.Height = new GridLength(0, GridUnitType.Pixel);
                     this.Height -= 50;
                     this.groupBox_Mode.IsEnabled = true;
@@ -393,8 +393,8 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     }
                     break;
 
-                case TelidTechnologyType.const860_960MHz:
-                case TelidTechnologyType.const2_4GHz:
+                case TelidTechnologyType.Hf001_v2:
+                case TelidTechnologyType.Uhf:
                     this.rowDef_T3xxParams.Height = new GridLength(0, GridUnitType.Pixel);
                     this.Height -= 50;
                     if (_settings.CompressedMode)
@@ -411,7 +411,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     }
                     break;
 
-                case TelidTechnologyType.const13_56_KHz_WPC_RFST:
+                case TelidTechnologyType.Nfc:
                     this.grid_Top.IsEnabled = false;
                     this.grid_Bottom.IsEnabled = false;
                     trackBar_UserMemory.Maximum = 1;
@@ -422,7 +422,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                     }
                     this.groupBox_LogsPerEvent.Visibility = Visibility.Hidden;
                     break;
-                case TelidTechnologyType.const13_56_KHz_FDX:
+                case TelidTechnologyType.HfPro:
                     this.rowDef_T3xxParams.Height = new GridLength(0, GridUnitType.Pixel);
                     this.Height -= 50;
                     this.grid_Top.IsEnabled = false;
@@ -467,21 +467,21 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             switch (SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum))
             {
-                case TelidTechnologyType.const13_56_MHz:
+                case TelidTechnologyType.Hf001_v1:
                     this.textBlock_Mode1.Text = "Roll Over";
                     rowDef_ThirdMode.Height = new GridLength(0, GridUnitType.Pixel);
                     trackBar_Mode.Maximum = 1;
                     trackBar_Mode.Value = _index;
                     break;
 
-                case TelidTechnologyType.const860_960MHz:
-                case TelidTechnologyType.const2_4GHz:
+                case TelidTechnologyType.Hf001_v2:
+                case TelidTechnologyType.Uhf:
                     switch (_productEnum)
                     {
-                        case SupportedTELID_Enum.TELID312iLSB:
-                        case SupportedTELID_Enum.TELID331iLSB:
-                        case SupportedTELID_Enum.TELID343_02:
-                        case SupportedTELID_Enum.TELID354:
+                        case SupportedTELID_Enum.T312:
+                        case SupportedTELID_Enum.T332:
+                        case SupportedTELID_Enum.T343_HTK:
+                        case SupportedTELID_Enum.T354:
                             this.textBlock_Mode1.Text = "Compressed";
                             this.textBlock_Mode2.Text = "Out of Limits";
                             rowDef_ThirdMode.Height = new GridLength(1, GridUnitType.Star);
@@ -499,7 +499,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
 
                     }
                     break;
-                case TelidTechnologyType.const13_56_KHz_FDX:
+                case TelidTechnologyType.HfPro:
                     this.textBlock_Mode1.Text = "Compressed";
                     this.textBlock_Mode2.Text = "Out of Limits";
                     rowDef_ThirdMode.Height = new GridLength(1, GridUnitType.Star);
@@ -514,16 +514,16 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             switch (SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum))
             {
-                case TelidTechnologyType.const13_56_MHz:
+                case TelidTechnologyType.Hf001_v1:
                     this.label_UserMemory.Text = string.Format((this.FindResource("Label_UserMemory").ToString()), m_userMemSize_Blocks * 64);
                     break;
 
-                case TelidTechnologyType.const860_960MHz:
-                case TelidTechnologyType.const2_4GHz:
+                case TelidTechnologyType.Hf001_v2:
+                case TelidTechnologyType.Uhf:
                     this.label_UserMemory.Text = string.Format((this.FindResource("Label_UserMemory").ToString()), m_userMemSize_Blocks * 126);
                     break;
-                case TelidTechnologyType.const13_56_KHz_WPC_RFST:
-                case TelidTechnologyType.const13_56_KHz_FDX:
+                case TelidTechnologyType.Nfc:
+                case TelidTechnologyType.HfPro:
                     this.label_UserMemory.Text = string.Format((this.FindResource("Label_UserMemory").ToString()), m_userMemSize_Blocks * 64);
                     break;
             }
@@ -535,15 +535,15 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
             TelidTechnologyType tel = SupportedTELIDFunctions.GetTechnoFromEnum(_telidProductEnum);
             switch (tel)
             {
-                case TelidTechnologyType.const13_56_MHz:
+                case TelidTechnologyType.Hf001_v1:
                     switch (_telidProductEnum)
                     {
-                        case SupportedTELID_Enum.TELID311:
-                        case SupportedTELID_Enum.TELID312:
-                        case SupportedTELID_Enum.TELID320:
-                        case SupportedTELID_Enum.TELID322:
-                        case SupportedTELID_Enum.TELID331:
-                        case SupportedTELID_Enum.TELID369:
+                        case SupportedTELID_Enum.T311:
+                        case SupportedTELID_Enum.T311_ac:
+                        case SupportedTELID_Enum.T311_ac2:
+                        case SupportedTELID_Enum.T311_ext:
+                        case SupportedTELID_Enum.T314_ac:
+                        case SupportedTELID_Enum.Tempin:
                             // LoggingMemory on 13.56MHz is recovered from number of blocks, /2 as measurements are temperature only, 64 as block size is 64 bytes
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks * 64 / 2);
                         default:
@@ -551,27 +551,27 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks * 64 / 8);
                     }
 
-                case TelidTechnologyType.const860_960MHz:
+                case TelidTechnologyType.Hf001_v2:
                     // LoggingMemory in UHF/SHF is recovered from number of blocks, 126 is for block size is 126 bytes
                     int numBytes = _numBlocks * 126;
                     int x, y, nbEventMin, nbEventMax;
                     switch (_telidProductEnum)
                     {
-                        case SupportedTELID_Enum.TELID322b:
-                        case SupportedTELID_Enum.TELID322iLSB:
-                        case SupportedTELID_Enum.TELID521:
-                        case SupportedTELID_Enum.TELID780:
+                        case SupportedTELID_Enum.T322_BE:
+                        case SupportedTELID_Enum.T382_LT:
+                        case SupportedTELID_Enum.T521:
+                        case SupportedTELID_Enum.T_BAST:
                             // number min and max with a curve event as entry
                             nbEventMin = numBytes / 1041;
                             nbEventMax = numBytes / 21;
 
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryEvents").ToString()), nbEventMax, nbEventMin);
 
-                        case SupportedTELID_Enum.TELID371use:
+                        case SupportedTELID_Enum.T371use:
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryEventsTimestamp").ToString()), numBytes / 22);
 
-                        case SupportedTELID_Enum.TELID312iLSB:
-                        case SupportedTELID_Enum.TELID354:
+                        case SupportedTELID_Enum.T312:
+                        case SupportedTELID_Enum.T354:
                             if (_compressModeEnabled)
                             {
                                 return string.Format((Application.Current.FindResource("Label_LoggingMemoryEventsTimestamp").ToString()), numBytes / 27);
@@ -580,13 +580,13 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                             x = (numBytes) / 23;
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurementsMinMax").ToString()), x, y);
 
-                        case SupportedTELID_Enum.TELID511:
+                        case SupportedTELID_Enum.T511:
                             y = (numBytes - 21) / 2;
                             x = (numBytes) / 23;
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurementsMinMax").ToString()), x, y);
 
-                        case SupportedTELID_Enum.TELID331iLSB:
-                        case SupportedTELID_Enum.TELID343_02:
+                        case SupportedTELID_Enum.T332:
+                        case SupportedTELID_Enum.T343_HTK:
                             if (_compressModeEnabled)
                             {
                                 return string.Format((Application.Current.FindResource("Label_LoggingMemoryEventsTimestamp").ToString()), numBytes / 30);
@@ -595,18 +595,18 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                             x = (numBytes) / 25;
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurementsMinMax").ToString()), x, y);
 
-                        case SupportedTELID_Enum.TELID342:
-                        case SupportedTELID_Enum.TELID382iLSHighCurveMemory:
+                        case SupportedTELID_Enum.T342:
+                        case SupportedTELID_Enum.T382i:
                             y = (numBytes - 21) / 6;
                             x = (numBytes) / 27;
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurementsMinMax").ToString()), x, y);
 
-                        case SupportedTELID_Enum.TELID352:
+                        case SupportedTELID_Enum.T352:
                             y = (numBytes - 21) / 10;
                             x = (numBytes) / 31;
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurementsMinMax").ToString()), x, y);
 
-                        case SupportedTELID_Enum.TELID382iLSB:
+                        case SupportedTELID_Enum.T382_TT:
                             nbEventMin = numBytes / 1041;
                             nbEventMax = numBytes / 27;
 
@@ -616,19 +616,19 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks * 126 / 10);
                     }
 
-                case TelidTechnologyType.const13_56_KHz_WPC_RFST:
+                case TelidTechnologyType.Nfc:
                     switch (_telidProductEnum)
                     {
-                        case SupportedTELID_Enum.TELID581i:
-                        case SupportedTELID_Enum.TELID584i:
-                        case SupportedTELID_Enum.TELID310:
+                        case SupportedTELID_Enum.T312nfc_3T:
+                        case SupportedTELID_Enum.T392nfc:
+                        case SupportedTELID_Enum.T391_l_nfc:
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks / 2 / 3);
-                        case SupportedTELID_Enum.TELID583i:
+                        case SupportedTELID_Enum.T332nfc:
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks / 2 / 2);
                         default:
                             return string.Format((Application.Current.FindResource("Label_LoggingMemoryMeasurements").ToString()), _numBlocks / 2);
                     }
-                case TelidTechnologyType.const13_56_KHz_FDX:
+                case TelidTechnologyType.HfPro:
                     int numBytes2 = _numBlocks * 128;
                     int y2 = (numBytes2 - 27) / 2;
                     int x2 = (numBytes2) / 29;
@@ -660,7 +660,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             get
             {
-                return (SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const13_56_MHz &&
+                return (SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.Hf001_v1 &&
                     trackBar_Mode.Value == 1);
             }
         }
@@ -671,9 +671,9 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             get
             {
-                return ((SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const860_960MHz ||
-                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const2_4GHz ||
-                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const13_56_KHz_FDX) &&
+                return ((SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.Hf001_v2 ||
+                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.Uhf ||
+                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.HfPro) &&
                     trackBar_Mode.Value == 1);
             }
         }
@@ -682,9 +682,9 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             get
             {
-                return ((SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const860_960MHz ||
-                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const2_4GHz ||
-                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.const13_56_KHz_FDX) &&
+                return ((SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.Hf001_v2 ||
+                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.Uhf ||
+                    SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum) == TelidTechnologyType.HfPro) &&
                     trackBar_Mode.Value == 2);
             }
         }
@@ -710,17 +710,17 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
             {
                 switch (m_ProductEnum)
                 {
-                    case SupportedTELID_Enum.TELID322iLSB:
-                    case SupportedTELID_Enum.TELID521:
-                    case SupportedTELID_Enum.TELID780:
+                    case SupportedTELID_Enum.T382_LT:
+                    case SupportedTELID_Enum.T521:
+                    case SupportedTELID_Enum.T_BAST:
                         if (this.comboBox_LogsPerEvent.SelectedIndex == 0)
                         {
                             return 170;
                         }
                         return 0;
-                    case SupportedTELID_Enum.TELID322b:
+                    case SupportedTELID_Enum.T322_BE:
                         return 170;
-                    case SupportedTELID_Enum.TELID382iLSB:
+                    case SupportedTELID_Enum.T382_TT:
                         if (this.comboBox_LogsPerEvent.SelectedIndex == 0)
                         {
                             return 170;
@@ -863,7 +863,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         private void TrackBar_LoggingMemory_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             TelidTechnologyType techno = SupportedTELIDFunctions.GetTechnoFromEnum(m_ProductEnum);
-            if (techno == TelidTechnologyType.const860_960MHz || techno == TelidTechnologyType.const2_4GHz)
+            if (techno == TelidTechnologyType.Hf001_v2 || techno == TelidTechnologyType.Uhf)
             {
                 if (trackBar_LoggingMemory.Value + trackBar_UserMemory.Value > m_EEPROMSize_Blocks)
                 {
