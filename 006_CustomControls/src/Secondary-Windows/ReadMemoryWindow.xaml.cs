@@ -17,7 +17,7 @@ using caltatra.DevTools.Communication.Protocols.iIDv4;
 using caltatra.DevTools.DataStructures;
 using caltatra.DevTools.DataStructures.ISO15459;
 using SpecialFolders = caltatra.DevTools.Folder.SpecialFolders;
-using TELIDMain_WPF.SecondaryWindows;
+using EldeNex.TELIDSensorInit_WPF.SecondaryWindows;
 using GlobalSettings;
 using TELIDProtocol;
 using TELIDProtocol.TELID;
@@ -581,7 +581,7 @@ namespace TELIDMain_WPF.SecondaryWindows
 							}
 							int idx = Convert.ToInt32(e.OperationName.Substring((e.OperationName.LastIndexOf("0x") + 2)), 16);
 
-							if (m_TelidInfo.TelidTechno == TelidTechnologyType.TELIDpro)
+							if (m_TelidInfo.TelidTechno == TelidTechnologyType.HfPro)
 							{
 								// Für TELID_pro:
 								e.Data.RemoveRange(0, 6);
@@ -603,12 +603,12 @@ namespace TELIDMain_WPF.SecondaryWindows
 				{
 					switch (m_TelidInfo.TelidTechno)
 					{
-						case TelidTechnologyType.ISO15693:
+						case TelidTechnologyType.Hf001_v1:
 							Tracer.WriteLine("Waiting 70ms");
 							Thread.Sleep(70);
 							break;
-						case TelidTechnologyType.ISO14443A:
-						case TelidTechnologyType.ISO14443B:
+						case TelidTechnologyType.Hf001_v2:
+						case TelidTechnologyType.Uhf:
 							Tracer.WriteLine("Waiting 40ms");
 							Thread.Sleep(40);
 							break;
@@ -672,35 +672,35 @@ namespace TELIDMain_WPF.SecondaryWindows
 			int memSize;
 			switch (m_TelidInfo.EnumType)
 			{
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B06:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B07:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B10:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B11:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B12:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELIDISO_B08A_B:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELIDPsoft32_B32:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELIDpro_B20:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ac2:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ace:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T311_ext:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T314_ac2:
+				case SupportedTELIDConstants.SupportedTELID_Enum.Tempin:
 					// Nur den OBERE C12 Chip auslesen!
 					memSize = 512;
 					cmds.AddRange(TELIDProtocol.Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true).ToArray());
 					break;
 
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B13:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_512:
 					// Nur den OBERE C12 Chip auslesen!
 					memSize = 1024;
 					cmds.AddRange(TELIDProtocol.Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true).ToArray());
 					break;
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELIDPanel30x17_B03:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELIDPanel_B04:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_1024:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343_1024:
 					memSize = 2048;
 					cmds.AddRange(TELIDProtocol.Communication.Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA4, false).ToArray());
 					break;
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B09:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B14:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B08:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B05:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B15:
-				case SupportedTELIDConstants.SupportedTELID_Enum.TELID128_B16:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T312:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T332:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T341_256:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T342:
+				case SupportedTELIDConstants.SupportedTELID_Enum.T343_HTK:
 				default:
 					if ((int)m_TelidInfo.EnumType >= 35 && (int)m_TelidInfo.EnumType <= 41)
 					{
@@ -716,10 +716,10 @@ namespace TELIDMain_WPF.SecondaryWindows
 
 			switch (m_TelidInfo.TelidTechno)
 			{
-				case TelidTechnologyType.ISO15693:
+				case TelidTechnologyType.Hf001_v1:
 					cmds.AddRange(TELIDProtocol.Communication.Cmds.Get_TELID64_ReadBlocks(m_RFIDReader, 0, memSize));
 					break;
-				case TelidTechnologyType.TELIDpro:
+				case TelidTechnologyType.HfPro:
 					cmds.AddRange(TELIDProtocol.Communication.Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 					cmds.AddRange
 						(TELIDProtocol.Communication.Cmds.Get_TELIDpro_EnableProcess
