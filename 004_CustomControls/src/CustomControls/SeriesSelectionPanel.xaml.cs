@@ -202,7 +202,7 @@ namespace TELIDUploadCloud_WPF.CustomControls
                 {
                     if(series.IsSelected)
                     {
-                        if(!Serializer.XML.LoadFromXML(series.FullFilePath, out TELIDLogContents logContents))
+                        if(!caltatra.DevTools.Serializer.XML.LoadFromXML(series.FullFilePath, out TELIDLogContents logContents))
                         {
                             Tracer.WriteLine("Error loading XML file");
                         }
