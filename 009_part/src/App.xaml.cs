@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 
 namespace EldeNex.TELIDReadLog_WPF
@@ -8,19 +7,6 @@ namespace EldeNex.TELIDReadLog_WPF
     /// </summary>
     public partial class App : Application
     {
-        /// <summary>
-        /// The language of the formats; the texts come from the one (English) string dictionary for every language.
-        /// </summary>
-        public static void SelectCulture(string _culture)
-        {
-            try
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo(_culture);
-            }
-            catch (CultureNotFoundException)
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo("en");
-            }
-        }
+        public static void SelectCulture(string _culture) => GlobalSettings.LanguageSettings.SelectCulture(_culture);
     }
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 
 namespace TELIDReport
@@ -15,19 +14,6 @@ namespace TELIDReport
             new MainWindow(e.Args.Length > 0 ? e.Args[0] : null).Show();
         }
 
-        /// <summary>
-        /// The language of the formats; the texts come from the one (English) string dictionary for every language.
-        /// </summary>
-        public static void SelectCulture(string _culture)
-        {
-            try
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo(_culture);
-            }
-            catch (CultureNotFoundException)
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo("en");
-            }
-        }
+        public static void SelectCulture(string _culture) => GlobalSettings.LanguageSettings.SelectCulture(_culture);
     }
 }

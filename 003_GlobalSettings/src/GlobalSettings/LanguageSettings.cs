@@ -16,6 +16,21 @@ namespace GlobalSettings
             Language = _cultInfo.TwoLetterISOLanguageName;
         }
 
+        /// <summary>
+        /// The language of the formats; the texts come from each program's one (English) string dictionary for every language.
+        /// </summary>
+        public static void SelectCulture(string _culture)
+        {
+            try
+            {
+                CultureInfo.CurrentUICulture = new CultureInfo(_culture);
+            }
+            catch (CultureNotFoundException)
+            {
+                CultureInfo.CurrentUICulture = new CultureInfo("en");
+            }
+        }
+
         #region Load LanguageSettings
 
         public static LanguageSettings Load()

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 
 namespace EldeNex.TELIDState_WPF
@@ -13,19 +12,6 @@ namespace EldeNex.TELIDState_WPF
             get { return GlobalSettings.Version.AppVersion; }
         }
 
-        /// <summary>
-        /// The language of the formats; the texts come from the one (English) string dictionary for every language.
-        /// </summary>
-        public static void SelectCulture(string _culture)
-        {
-            try
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo(_culture);
-            }
-            catch (CultureNotFoundException)
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo("en");
-            }
-        }
+        public static void SelectCulture(string _culture) => GlobalSettings.LanguageSettings.SelectCulture(_culture);
     }
 }
