@@ -20,18 +20,4 @@ namespace EldeNex.SensorParameterControls_WPF
             catch { }
         }
     }
-
-    /// <summary>
-    /// TELID382i sensor parameters: the sample time, as the TELID341 control shows it.
-    /// </summary>
-    public class TELID382iControl : TELID341Control
-    {
-    }
-
-    /// <summary>
-    /// TELID Bast sensor parameters: the acceleration parameters of the TELID521 (both are TELID322_Parameters).
-    /// </summary>
-    public class TELIDBastControl : TELID521Control
-    {
-    }
 }

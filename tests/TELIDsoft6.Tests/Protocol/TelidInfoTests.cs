@@ -64,6 +64,30 @@ namespace TELIDsoft6.Tests.Protocol
         }
 
         [Fact]
+        public void T311ace_Block0BeforeFE_TakesTheInitBlocks()
+        {
+            TelidInfo info = TelidInfo.InitFromTelid001(311);
+            info.SetPcPv001(0x11, 0x31, 0x00);
+            List<byte> init = new List<byte>();
+            init.AddRange(BitConverter.GetBytes(3072f));                                    // Vo
+            init.AddRange(BitConverter.GetBytes(1000f));                                    // Rx
+            init.AddRange(BitConverter.GetBytes(1000f));                                    // Off (PT1000)
+            info.AddInitBytes(init.ToArray());
+            byte[] general = new byte[64];
+            TelidBlocks.Put(general, 48, 0x00, 0x00, 0x20, 0x00);                            // raw limits 0 and 512
+            general[31] = 5;
+
+            info.SetHfv1_Block0General(new List<byte>(general));
+            info.SetHfv1_BlockFEStatus(new List<byte>(V1Status(0x00, 16)));
+
+            Assert.Equal(SupportedTELID_Enum.T311_ace, info.EnumType);
+            TELID311_pt1000_Parameters sensor = Assert.IsType<TELID311_pt1000_Parameters>(info.Hfv1_Block0General.SensorParameters);
+            Assert.Equal(0, sensor.LimitMin);
+            Assert.Equal(23, sensor.LimitMax);                                              // 1087 ohm: 22.6 °C
+            Assert.Equal(TimeSpan.FromMinutes(5), info.SampleTime);
+        }
+
+        [Fact]
         public void V2_BlockSet_0_5_6()
         {
             TelidInfo info = TelidInfo.InitFromTelid001(815);

@@ -520,16 +520,23 @@ namespace TELIDProtocol.TELID {
       }
 
       public void SetHfv1_Block0General( List<Byte> _readData ) {
+         SetT311_pt1000_Initial();
          this.Hfv1_Block0General = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_Block0General( _readData.ToArray(), this, this.CalibrationDecoded as TELID311CalibrationDataset, this.T311_pt1000_Initial );
       }
       public void SetHfv1_BlockFEStatus( List<Byte> _readData ) {
+         SetT311_pt1000_Initial();
+         this.Hfv1_BlockFEStatus = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_BlockFEStatus( _readData.ToArray(), this, this.CalibrationDecoded as TELID311CalibrationDataset, this.T311_pt1000_Initial );
+      }
+      /// <summary>
+      /// Builds the pt1000 initialization of a T311_ace from the iID-L init blocks, whichever block 0 / 0xFE is decoded first.
+      /// </summary>
+      private void SetT311_pt1000_Initial() {
          try {
             if ( EnumType == SupportedTELIDConstants.SupportedTELID_Enum.T311_ace && InitBytes.Count > 0 ) {
                this.T311_pt1000_Initial = new TELIDSensor.TELID311_pt1000_Initialization( this.InitBytes.ToArray() );
             }
          }
          catch { }
-         this.Hfv1_BlockFEStatus = new TELIDProtocol.TELID.MemMapHf001v1.Hf001v1_BlockFEStatus( _readData.ToArray(), this, this.CalibrationDecoded as TELID311CalibrationDataset, this.T311_pt1000_Initial );
       }
       public void SetHfv2_Block0General( List<Byte> _readData ) {
          this.Hfv2_Block0General = new TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block0General( _readData.ToArray() );

@@ -22,6 +22,7 @@ namespace EldeNex.TELIDSensorInit_WPF
         private void Button_StartWrite_Click(object sender, RoutedEventArgs e)
         {
             Tracer.WriteLine("Start write button pressed");
+            m_detectPressed = false;
             try
             {
                 //Initiate Search Fail counter

@@ -170,6 +170,14 @@ namespace EldeNex.TELIDSensorInit_WPF
                                     case SupportedTELID_Enum.T314_ac2:
                                         (sp as TELID310ac2_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempLimitMax, m_settings.TempLimitMin);
                                         break;
+                                    case SupportedTELID_Enum.T341_256:
+                                    case SupportedTELID_Enum.T341_512:
+                                    case SupportedTELID_Enum.T341_1024:
+
+                                        (sp as TELID341_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
+
+                                        break;
+
                                     case SupportedTELID_Enum.T343:
                                     case SupportedTELID_Enum.T343_1024:
                                         (sp as TELID343_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
@@ -254,14 +262,6 @@ namespace EldeNex.TELIDSensorInit_WPF
                                         (sp as TELID332_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds, m_settings.TempEnable, m_settings.HumidLimitMin, m_settings.HumidLimitMinEnabled, m_settings.HumidLimitMax, m_settings.HumidLimitMaxEnabled, m_settings.CompressModeBand);
 
                                         break;
-                                    case SupportedTELID_Enum.T341_256:
-                                    case SupportedTELID_Enum.T341_512:
-                                    case SupportedTELID_Enum.T341_1024:
-
-                                        (sp as TELID341_Parameters).SetNewParameters(m_settings.SampleTimeHours, m_settings.SampleTimeMinutes, m_settings.SampleTimeSeconds);
-
-                                        break;
-
                                     case SupportedTELID_Enum.T342:
 
                                         (sp as TELID342_Parameters).SetNewParameters(m_settings.SampleTimeMinutes);
