@@ -50,10 +50,9 @@ namespace EldeNex.WorkFlowControl_WPF
                 if (step == null) { return; }
                 step.State = OperationStates.SUCCESS;
                 step.StateText = _okText;
-                int next = m_steps.Children.IndexOf(step) + 1;
-                if (next < m_steps.Children.Count)
+                WorkFlowControl nextStep = m_steps.Children.OfType<WorkFlowControl>().SkipWhile(s => s != step).Skip(1).FirstOrDefault();
+                if (nextStep != null)
                 {
-                    WorkFlowControl nextStep = (WorkFlowControl)m_steps.Children[next];
                     nextStep.State = OperationStates.RUNNING;
                     nextStep.StateText = _nextText;
                     nextStep.Note = _nextNote;

@@ -316,6 +316,11 @@ namespace EldeNex.TELIDProgram_WPF
 								List<Command> commands = new List<Command> { new Command("Check failed") };
 								m_RFIDReader.StartSendingCommands(commands);
 							}
+							else if (!IsStartChecked)
+							{
+								m_loggingForm.SetStepOKAY_NextRUNNING("TELID SET_SLEEP", sSuccess, "", "");
+								ProgressBarIncrementValue(1);
+							}
 							break;
 
 						case "Search for TELID UHF":
@@ -411,6 +416,8 @@ namespace EldeNex.TELIDProgram_WPF
 									m_NfcTlvDecoder.GetNdefRecordsOfFirstNdefMessage()[0].PayloadBytes.Length == 6 &&
 									m_NfcTlvDecoder.GetNdefRecordsOfFirstNdefMessage()[0].PayloadBytes[0] == 'Q' && m_NfcTlvDecoder.GetNdefRecordsOfFirstNdefMessage()[0].PayloadBytes[1] == 1)
 								{
+									m_loggingForm.SetStepOKAY_NextRUNNING("TELID SET_SLEEP", sSuccess, "", "");
+									ProgressBarIncrementValue(1);
 									m_RFIDReader.StartSendingCommands(GetCheckProgramCommands_NFC());
 									m_NfcTlvDecoder.Clear();
 								}

@@ -122,6 +122,7 @@ namespace EldeNex.TELIDProgram_WPF
                 comboBox_SelectedTELID.Items.Add(new ComboBoxItem() { Content = ProductNames.GetProductName(telid), Tag = telid });
             }
             SetComboBoxSelectedItem(m_UsedTelidSettings.LastUsedTELID);
+            radioButton_Start.IsChecked = true;
 
             dateTimeUpDown_StartTime.Value = DateTime.Now.AddMinutes(1);
             dateTimeUpDown_StopTime.Value = DateTime.Now.AddDays(1);
@@ -197,7 +198,13 @@ namespace EldeNex.TELIDProgram_WPF
 
         private void Button_Advanced_Click(object sender, RoutedEventArgs e)
         {
-            AdvancedWindow window = new AdvancedWindow(m_settings, m_UsedTelidSettings.LastUsedTELID, m_selectedLogSize + m_settings.UserMemorySize) { Owner = this };
+            // The TELID's size: the largest log of its type (Log_Sizes), plus the user memory beside it on v2 TELIDs
+            SupportedTELID_Enum telid = m_UsedTelidSettings.LastUsedTELID;
+            int maxSize = m_selectedLogSize;
+            maxSize = LoggingMemSize(new TELIDTypeSizes(), telid, ref maxSize);
+            if (SupportedTELIDFunctions.GetTechnoFromEnum(telid) != TelidTechnologyType.Hf001_v1) { maxSize += m_settings.UserMemorySize; }
+
+            AdvancedWindow window = new AdvancedWindow(m_settings, telid, maxSize) { Owner = this };
             if (window.ShowDialog() != true) { return; }
 
             m_settings.RollOver = window.IsRollOverMode;
@@ -206,6 +213,7 @@ namespace EldeNex.TELIDProgram_WPF
             m_settings.UserMemorySize = window.UserMemoryBlocks;
             m_settings.HistogramMemorySize = window.HistogramMemoryBlocks;
             m_selectedLogSize = window.LoggingMemoryBlocks;
+            LoggingMemSize(m_settings.LoggingMemSizes, telid, ref m_selectedLogSize) = m_selectedLogSize;
             m_settings.LogEventWithCurve = window.LogsPerEvent > 1;
             m_settings.LEDSettings = window.LEDSettings;
             m_settings.T3xxNfcSampleTimeHours = window.T3xxNfc_SampleTime.Hours;
@@ -214,6 +222,44 @@ namespace EldeNex.TELIDProgram_WPF
             m_settings.T3xxNfcLimitMin = window.T3xxNfc_LimitMin;
             m_settings.T3xxNfcLimitMax = window.T3xxNfc_LimitMax;
             UpdateRemarks();
+        }
+
+        /// <summary>
+        /// The logging memory size <paramref name="_sizes"/> keeps for the type, as the type combo reads it (in a
+        /// new TELIDTypeSizes: the largest, Log_Sizes); the types it keeps none for answer <paramref name="_none"/>.
+        /// </summary>
+        private static ref int LoggingMemSize(TELIDTypeSizes _sizes, SupportedTELID_Enum _telid, ref int _none)
+        {
+            switch (_telid)
+            {
+                case SupportedTELID_Enum.T311:
+                case SupportedTELID_Enum.T311_ac:
+                case SupportedTELID_Enum.T311_ac2:
+                case SupportedTELID_Enum.T311_ace:
+                case SupportedTELID_Enum.T311_ext:
+                case SupportedTELID_Enum.T314_ac:
+                case SupportedTELID_Enum.T314_ac2:
+                case SupportedTELID_Enum.Tempin: return ref _sizes.T311;
+                case SupportedTELID_Enum.T312: return ref _sizes.T312;
+                case SupportedTELID_Enum.T382_LT: return ref _sizes.T322;
+                case SupportedTELID_Enum.T332: return ref _sizes.T332;
+                case SupportedTELID_Enum.T341_256: return ref _sizes.T341_256;
+                case SupportedTELID_Enum.T341_512: return ref _sizes.T341_512;
+                case SupportedTELID_Enum.T341_1024: return ref _sizes.T341_1024;
+                case SupportedTELID_Enum.T342: return ref _sizes.T342;
+                case SupportedTELID_Enum.T343: return ref _sizes.T343;
+                case SupportedTELID_Enum.T343_1024: return ref _sizes.T343_1024;
+                case SupportedTELID_Enum.T343_HTK: return ref _sizes.T343_02;
+                case SupportedTELID_Enum.T352: return ref _sizes.T352;
+                case SupportedTELID_Enum.T354: return ref _sizes.T354;
+                case SupportedTELID_Enum.T371use: return ref _sizes.T371;
+                case SupportedTELID_Enum.T382_TT: return ref _sizes.T382;
+                case SupportedTELID_Enum.T382i: return ref _sizes.T382i;
+                case SupportedTELID_Enum.T511: return ref _sizes.T511;
+                case SupportedTELID_Enum.T521: return ref _sizes.T521;
+                case SupportedTELID_Enum.T_BAST: return ref _sizes.TBast;
+                default: return ref _none;
+            }
         }
 
         #endregion
@@ -362,11 +408,11 @@ namespace EldeNex.TELIDProgram_WPF
         }
 
         /// <summary>
-        /// Selects the type of the found TELID. Detect ends here; a start or stop is cancelled when another type was selected.
+        /// Selects the type of the found TELID. Detect ends here; a start is cancelled when another type was selected.
         /// </summary>
         private bool GetIsWrongProductSelected()
         {
-            bool wrongProduct = !m_detectPressed && !SupportedTELIDFunctions.Compare_Enum_Info(m_UsedTelidSettings.LastUsedTELID, m_TelidInfo.EnumType);
+            bool wrongProduct = !m_detectPressed && IsStartChecked && !SupportedTELIDFunctions.Compare_Enum_Info(m_UsedTelidSettings.LastUsedTELID, m_TelidInfo.EnumType);
 
             m_loggingForm.SetStepOKAY_NextRUNNING("TELID_PRODUCT_INFO", m_TelidInfo.ProductInfo_Logging);
             ProgressBarIncrementValue(1);
@@ -423,6 +469,12 @@ namespace EldeNex.TELIDProgram_WPF
                             cmds.AddRange(Cmds.Get_ReaderSetI2C(m_RFIDReader, 0xA0, true));
                             break;
                     }
+                    if (m_TelidInfo.EnumType == SupportedTELID_Enum.T311_ace)
+                    {
+                        cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 3 })));
+                        cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 4 })));
+                        cmds.Add(new Command("TELID read initialization block (iID-L)", m_RFIDReader.get3000Command((byte)0xA3, new byte[] { 5 })));
+                    }
                     switch (m_TelidInfo.EnumType)
                     {
                         case SupportedTELID_Enum.T341_256:
@@ -477,7 +529,7 @@ namespace EldeNex.TELIDProgram_WPF
                 try
                 {
                     UHF_TagUII tag = new UHF_TagUII(bList.GetRange(0, subLength).ToArray());
-                    if (tag.IsLorrevexUID && tag.Get_UID_QCMICS().ProductGroup == 'M') { tagList.Add(tag); }
+                    if (tag.IsLorrevexUID) { tagList.Add(tag); }
                     bList.RemoveRange(0, subLength);
                 }
                 catch
@@ -485,6 +537,9 @@ namespace EldeNex.TELIDProgram_WPF
                     bList.Clear();
                 }
             }
+
+            // Among several tags, only products of group 'M' are offered
+            if (tagList.Count > 1) { tagList.RemoveAll(x => x.Get_UID_QCMICS().ProductGroup != 'M'); }
 
             UHF_TagUII selectedTag = tagList.Count == 1 ? tagList[0] : null;
             if (tagList.Count > 1)
@@ -531,10 +586,10 @@ namespace EldeNex.TELIDProgram_WPF
                     }
 
                     m_loggingForm.AddControl("TELID SET_SLEEP", FindResource("strLF_DescriptionSetToSleep").ToString());
-                    ProgressBarIncrementMax(1);
+                    m_loggingForm.AddControl("TELID CHECK_PROGRAMMED OK", FindResource("strLF_DescriptionCheckProgramming").ToString());
+                    ProgressBarIncrementMax(2);
                     m_programBytesToCompare.Clear();
-                    m_programBytesToCompare.AddRange(HfNfc_ProgramParams.GetStopPayloadBytes());
-                    message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", m_programBytesToCompare.ToArray()));
+                    message.AddRecord(NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", HfNfc_ProgramParams.GetStopPayloadBytes()));
                     cmds.AddRange(Cmds.Get_TELIDnfc_StartWriteNdef(m_RFIDReader, m_NfcTlvDecoder, message, "TELID set to sleep", ReaderID.SupportsNewTransparent));
                     cmds.Add(new Command("WAIT", new FixedWaitTime(200)));
                     m_NfcTlvDecoder.Clear();
