@@ -1,12 +1,14 @@
 // Stand-in for Microsoft's DynamicDataDisplay (d3, not served by NuGet here): the chart types TELIDReport's graph
 // windows (010) use, with the members they call. The plotter draws each visible line graph's points as a polyline
 // scaled to the viewport (the domain when one is set, else all data), and each marker graph's points as its markers.
-// No axes drawing, legends or zoom gestures.
+// The mouse wheel zooms the time axis around the cursor and dragging pans, setting the visible range (the range the
+// report buttons take). No axes drawing or legends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using Microsoft.Research.DynamicDataDisplay.Charts;
@@ -96,7 +98,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         public DataRect Domain
         {
             get { return m_domain; }
-            set { m_domain = value; IsFittedToView = false; m_plotter.InvalidateVisual(); }
+            set { m_domain = value; IsFittedToView = false; m_plotter.InvalidateGraphs(); }
         }
 
         public bool IsFittedToView { get; internal set; } = true;
@@ -119,6 +121,8 @@ namespace Microsoft.Research.DynamicDataDisplay
 
     public class Plotter2D : Plotter
     {
+        private Point m_dragPoint;
+
         public Plotter2D()
         {
             Viewport = new Viewport2D(this);
@@ -143,8 +147,50 @@ namespace Microsoft.Research.DynamicDataDisplay
         {
             Measure(new Size(Width > 0 ? Width : ActualWidth, Height > 0 ? Height : ActualHeight));
             Arrange(new Rect(DesiredSize));
-            foreach (UIElement child in InternalChildren) { child.InvalidateVisual(); }
+            InvalidateGraphs();
             UpdateLayout();
+        }
+
+        internal void InvalidateGraphs()
+        {
+            foreach (UIElement child in InternalChildren) { child.InvalidateVisual(); }
+        }
+
+        /// <summary>
+        /// The wheel zooms the time axis around the cursor.
+        /// </summary>
+        protected override void OnMouseWheel(MouseWheelEventArgs _e)
+        {
+            DataRect visible = Viewport.Visible;
+            double x = Transform.ScreenToData(_e.GetPosition(this)).X;
+            double factor = _e.Delta > 0 ? 0.8 : 1.25;
+            Viewport.Domain = new DataRect(new Point(x - (x - visible.XMinYMin.X) * factor, visible.XMinYMin.Y),
+                                           new Point(x + (visible.XMaxYMax.X - x) * factor, visible.XMaxYMax.Y));
+            _e.Handled = true;
+        }
+
+        /// <summary>
+        /// Dragging pans the visible range.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs _e)
+        {
+            m_dragPoint = _e.GetPosition(this);
+            CaptureMouse();
+        }
+
+        protected override void OnMouseMove(MouseEventArgs _e)
+        {
+            if (!IsMouseCaptured) { return; }
+            Point point = _e.GetPosition(this);
+            Vector shift = Transform.ScreenToData(m_dragPoint) - Transform.ScreenToData(point);
+            DataRect visible = Viewport.Visible;
+            Viewport.Domain = new DataRect(visible.XMinYMin + shift, visible.XMaxYMax + shift);
+            m_dragPoint = point;
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs _e)
+        {
+            ReleaseMouseCapture();
         }
 
         internal DataRect DataBounds()
@@ -158,12 +204,6 @@ namespace Microsoft.Research.DynamicDataDisplay
     public class ChartPlotter : Plotter2D
     {
         public HorizontalDateTimeAxis HorizontalAxis { get; set; }
-
-        public HorizontalDateTimeAxis MainHorizontalAxis
-        {
-            get { return HorizontalAxis; }
-            set { HorizontalAxis = value; }
-        }
     }
 
     /// <summary>
@@ -221,11 +261,8 @@ namespace Microsoft.Research.DynamicDataDisplay
 
     public class PenDescription : Description
     {
-        public string Text { get; }
-
         public PenDescription(string _text)
         {
-            Text = _text;
         }
     }
 
@@ -353,26 +390,6 @@ namespace Microsoft.Research.DynamicDataDisplay.PointMarkers
         public Brush Brush { get; set; } = Brushes.Black;
         public Brush Fill { get; set; } = Brushes.Black;
         public string ToolTipText { get; set; }
-    }
-}
-
-namespace Microsoft.Research.DynamicDataDisplay.Filters
-{
-    /// <summary>
-    /// The namespace of the data filters: none is used here.
-    /// </summary>
-    public abstract class PointsFilter
-    {
-    }
-}
-
-namespace Microsoft.Research.DynamicDataDisplay.ViewportRestrictions
-{
-    /// <summary>
-    /// The namespace of the viewport restrictions: none is used here.
-    /// </summary>
-    public abstract class ViewportRestriction
-    {
     }
 }
 

@@ -42,11 +42,13 @@ namespace caltatra.DevTools
         }
 
         /// <summary>
-        /// Names (without path) of the sub folders.
+        /// Names (without path) of the sub folders; an empty list when the folder does not exist.
         /// </summary>
         public static List<string> GetDirectoryNames(string _path)
         {
             List<string> result = new List<string>();
+            if (!Exists(_path)) { return result; }
+
             foreach (string dir in Directory.GetDirectories(_path))
             {
                 result.Add(Path.GetFileName(dir));

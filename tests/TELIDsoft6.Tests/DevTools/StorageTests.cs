@@ -42,6 +42,15 @@ namespace TELIDsoft6.Tests.DevTools
         }
 
         [Fact]
+        public void MissingDatabankFolder_GivesNoNames()
+        {
+            string databank = TestFolders.NewFolder() + "Databank" + Path.DirectorySeparatorChar;
+
+            Assert.Empty(Folder.GetDirectoryNames(databank));
+            Assert.Empty(File.GetFileNames(databank + "TELID_4711", "*.xml*", false));
+        }
+
+        [Fact]
         public void FolderAndFile_Helpers_OnATempFolder()
         {
             string root = TestFolders.NewFolder();

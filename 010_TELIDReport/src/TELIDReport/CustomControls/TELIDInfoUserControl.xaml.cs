@@ -36,6 +36,7 @@ namespace TELIDReport.CustomControls
         public TELIDInfoUserControl()
         {
             InitializeComponent();
+            listView_Logs.ItemsSource = m_dataCollection;
             SetDefaults();
         }
 
