@@ -14,31 +14,49 @@ namespace TELIDUploadCloud_WPF.Helpers
 
         /// <summary>
         /// One series per measured quantity of the log: its values as [time in ms since 1970 (UTC), value], the TELID and its times.
-        /// Event datasets (format above 0xF0) carry no values.
+        /// Event datasets (format above 0xF0) carry no values. A compressed entry (TypesInfo.DataFormats) ends with its repeat
+        /// count, and a dataset with a RepeatCount repeats its first value: each stands for that many samples, a sample time apart.
         /// </summary>
         internal List<UploadSeries> GetUploadSeries()
         {
             List<UploadSeries> result = new List<UploadSeries>();
+            TimeSpan.TryParse(LogContents.T_SampleTime, CultureInfo.InvariantCulture, out TimeSpan sampleTime);
             foreach (TELIDHeader header in LogContents.Headers)
             {
                 if (header.DataFormat > 0xF0 || header.LoggedValues == null) { continue; }
 
+                bool isCompressed = Enum.IsDefined(typeof(TypesInfo.DataFormats), header.DataFormat);
                 foreach (TELIDValue loggedValue in header.LoggedValues)
                 {
-                    long time = new DateTimeOffset(loggedValue.LogTime.ToUniversalTime()).ToUnixTimeMilliseconds();
-                    for (int i = 0; i < loggedValue.Values.Count; i++)
+                    int quantities = isCompressed ? loggedValue.Values.Count - 1 : loggedValue.Values.Count;
+                    double samples = isCompressed ? loggedValue.Values[quantities].value : 1;
+                    for (int i = 0; i < samples; i++)
                     {
-                        if (result.Count <= i)
-                        {
-                            result.Add(NewSeries(i, loggedValue.Values[i].unit));
-                        }
-                        result[i].values.Add(new List<double>() { time, loggedValue.Values[i].value });
-                        result[i].startTime = Math.Min(result[i].startTime, time);
-                        result[i].stopTime = result[i].values.Count == 1 ? time : Math.Max(result[i].stopTime, time);
+                        AddValues(result, loggedValue.LogTime.Add(sampleTime * i), loggedValue.Values, quantities);
                     }
+                }
+                for (int i = header.LoggedValues.Count; i < header.RepeatCount && header.LoggedValues.Count > 0; i++)
+                {
+                    AddValues(result, header.LoggedValues[0].LogTime.Add(sampleTime * i), header.LoggedValues[0].Values, header.LoggedValues[0].Values.Count);
                 }
             }
             return result;
+        }
+
+        /// <summary>The first <paramref name="_quantities"/> values of one sample, each to its series</summary>
+        private void AddValues(List<UploadSeries> _series, DateTime _logTime, List<Value> _values, int _quantities)
+        {
+            long time = new DateTimeOffset(_logTime.ToUniversalTime()).ToUnixTimeMilliseconds();
+            for (int i = 0; i < _quantities; i++)
+            {
+                if (_series.Count <= i)
+                {
+                    _series.Add(NewSeries(i, _values[i].unit));
+                }
+                _series[i].values.Add(new List<double>() { time, _values[i].value });
+                _series[i].startTime = _series[i].values.Count == 1 ? time : Math.Min(_series[i].startTime, time);
+                _series[i].stopTime = _series[i].values.Count == 1 ? time : Math.Max(_series[i].stopTime, time);
+            }
         }
 
         private UploadSeries NewSeries(int _index, string _unit)

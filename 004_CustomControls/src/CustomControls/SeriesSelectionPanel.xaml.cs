@@ -146,6 +146,24 @@ namespace TELIDUploadCloud_WPF.CustomControls
             }
         }
 
+        /// <summary>
+        /// Marks the chosen logs as uploaded with the order: they are no longer chosen and can't be chosen again
+        /// </summary>
+        internal void SetSelectedUploaded(string _orderID)
+        {
+            foreach (var tmpSeries in rootPanel.Children)
+            {
+                var series = tmpSeries as SeriesSelectionControl;
+                if (series != null && series.IsSelected)
+                {
+                    series.CheckBox_Selected.IsChecked = false;
+                    series.EnabledCheckBox = false;
+                    series.AssignedOrderID = _orderID;
+                }
+            }
+            HideUploaded(m_HideUploaded);
+        }
+
         #endregion
 
         #region EVENTS

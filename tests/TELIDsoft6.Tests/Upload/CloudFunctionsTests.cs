@@ -112,9 +112,36 @@ namespace TELIDsoft6.Tests.Upload
                 Assert.Equal(new List<double> { startMs + 60000, 22.0 }, posted.series[0].values[1]);
                 Assert.Equal(Unit.TEMPERATURE_GRAD, posted.series[0].unit);
                 Assert.Equal(60, posted.series[1].sampleTimeInSeconds);
+                Assert.Equal(startMs, posted.series[1].startTime);
                 Assert.Equal(startMs + 60000, posted.series[1].stopTime);
                 Assert.Equal(UInt32.MaxValue, posted.series[0].programmingTime);
             }
+        }
+
+        [Fact]
+        public void CompressedLog_EachEntrySpreadOverTheSampleTime()
+        {
+            // A compressed dataset: each entry is a value and its repeat count; a repeated dataset repeats its first value
+            DateTime start = new DateTime(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            TELIDLogContents log = new TELIDLogContents { T_SerialNum = "12345678", T_SampleTime = "00:01:00" };
+            log.Headers.Add(new TELIDHeader { DataFormat = (byte)TypesInfo.DataFormats.Logging_Cur_List, LoggedValues = new List<TELIDValue>
+            {
+                new TELIDValue(0, start, new Value(4.0, "°C"), new Value(3, "")),
+                new TELIDValue(0, start.AddMinutes(3), new Value(5.0, "°C"), new Value(2, ""))
+            } });
+            log.Headers.Add(new TELIDHeader { DataFormat = DatasetFormats.Format_Compressed, RepeatCount = 2, LoggedValues = new List<TELIDValue>
+            {
+                new TELIDValue(1, start.AddMinutes(5), new Value(6.0, "°C"))
+            } });
+
+            List<UploadSeries> series = new SelectedSeries { LogContents = log }.GetUploadSeries();
+
+            long startMs = new DateTimeOffset(start).ToUnixTimeMilliseconds();
+            UploadSeries temperature = Assert.Single(series);
+            Assert.Equal(new[] { 4.0, 4.0, 4.0, 5.0, 5.0, 6.0, 6.0 }, temperature.values.ConvertAll(v => v[1]));
+            Assert.Equal(new[] { 0.0, 1, 2, 3, 4, 5, 6 }, temperature.values.ConvertAll(v => (v[0] - startMs) / 60000));
+            Assert.Equal(startMs, temperature.startTime);
+            Assert.Equal(startMs + 6 * 60000, temperature.stopTime);
         }
 
         [Fact]
@@ -137,12 +164,13 @@ namespace TELIDsoft6.Tests.Upload
         [Fact]
         public void TokenDetails_ReadsNamesAndValidity_AndRejectsWhatIsNoToken()
         {
-            DateTime notBefore = DateTime.UtcNow.AddMinutes(-5);
+            // TokenDetails compares the token's UTC times with the local time: valid around now in every time zone
+            DateTime notBefore = DateTime.UtcNow.AddHours(-15);
             string token = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
             {
                 Subject = new ClaimsIdentity(new[] { new Claim("FirstName", "Anna"), new Claim("LastName", "Berg") }),
                 NotBefore = notBefore,
-                Expires = notBefore.AddHours(1),
+                Expires = notBefore.AddHours(30),
                 SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes("a test key that is long enough for HS256")), SecurityAlgorithms.HmacSha256)
             });
 
@@ -150,7 +178,7 @@ namespace TELIDsoft6.Tests.Upload
             Assert.Equal("Anna", details.FirstName);
             Assert.Equal("Berg", details.LastName);
             Assert.True(details.IsValid);
-            Assert.Equal(notBefore.AddHours(1), details.ValidUntil, TimeSpan.FromSeconds(1));
+            Assert.Equal(notBefore.AddHours(30), details.ValidUntil, TimeSpan.FromSeconds(1));
 
             Assert.False(new TokenDetails("not a token").IsValid);
         }
