@@ -7,6 +7,5 @@ namespace TELIDMain_WPF
     /// </summary>
     public partial class App : Application
     {
-        public static void SelectCulture(string _culture) => GlobalSettings.LanguageSettings.SelectCulture(_culture);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
@@ -20,7 +19,6 @@ namespace TELIDMain_WPF
             InitializeComponent();
             Tracer.Initialize("TELID®soft 6\\TELIDMain");
             Tracer.WriteLine("App version: " + GlobalSettings.Version.AppVersion);
-            App.SelectCulture(LanguageSettings.Load().Language);
 
             StartUpSettings startUp = new StartUpSettings();
             AddTile(startUp.Status_Present, "Main_TELIDState", startUp.Status_StartupPath, startUp.Status_ApplicationName);

@@ -3,6 +3,7 @@ using caltatra.DevTools;
 using System;
 using System.Windows;
 using System.Windows.Input;
+using TELIDProtocol.TELID.Helpers;
 
 namespace TELIDMain_WPF.SecondaryWindows
 {
@@ -82,7 +83,7 @@ namespace TELIDMain_WPF.SecondaryWindows
                 Tracer.WriteLine(trace.StackTrace);
             }
 
-            this.SelectedTemperatureUnit = SettingsUnitWindow.GetTempUnitString(this.m_UnitSettings.TemperatureUnit);
+            this.SelectedTemperatureUnit = Calculations.GetTempUnitString(this.m_UnitSettings.TemperatureUnit);
             this.SelectedPressureUnit = this.m_UnitSettings.PressureUnit.ToString();
             try
             {
@@ -176,7 +177,7 @@ namespace TELIDMain_WPF.SecondaryWindows
             if (selUnitDialog.DialogResult.Value)
             {
                 this.m_UnitSettings = selUnitDialog.UnitSettings;
-                this.SelectedTemperatureUnit = SettingsUnitWindow.GetTempUnitString(this.m_UnitSettings.TemperatureUnit);
+                this.SelectedTemperatureUnit = Calculations.GetTempUnitString(this.m_UnitSettings.TemperatureUnit);
                 this.SelectedPressureUnit = this.m_UnitSettings.PressureUnit.ToString();
             }
         }
@@ -192,7 +193,7 @@ namespace TELIDMain_WPF.SecondaryWindows
 
         private void Button_ChangeUploadUrl_Click(object sender, RoutedEventArgs e)
         {
-            SettingsUrlWindow urlDialog = new SettingsUrlWindow();
+            SettingsUrlWindow urlDialog = new SettingsUrlWindow(this.m_UploadSettings.BaseURL);
             urlDialog.Owner = this;
             Tracer.WriteLine("SettingsUrlWindow Window open");
             urlDialog.ShowDialog();

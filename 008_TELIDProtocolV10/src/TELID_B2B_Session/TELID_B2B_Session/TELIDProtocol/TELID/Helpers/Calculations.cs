@@ -578,7 +578,12 @@ namespace TELIDProtocol.TELID.Helpers
         }
         public static string GetTempUnitString()
         {
-            switch (ConfiguredUnit_Temperature)
+            return GetTempUnitString(ConfiguredUnit_Temperature);
+        }
+
+        public static string GetTempUnitString(TemperatureUnits _unit)
+        {
+            switch (_unit)
             {
                 case TemperatureUnits.GradFahrenheit:
                     return "°F";
