@@ -71,13 +71,14 @@ namespace EldeNex.WorkFlowControl_WPF
         }
 
         /// <summary>
-        /// The running step (else the first waiting one) failed with <paramref name="_text"/>.
+        /// The running step (else the first waiting one, else the last) failed with <paramref name="_text"/>.
         /// </summary>
         public void SetOperationFailed(string _text)
         {
             OnDispatcher(() =>
             {
-                WorkFlowControl step = Running() ?? m_steps.Children.OfType<WorkFlowControl>().FirstOrDefault(s => s.State == OperationStates.WAITING);
+                WorkFlowControl step = Running() ?? m_steps.Children.OfType<WorkFlowControl>().FirstOrDefault(s => s.State == OperationStates.WAITING)
+                                       ?? m_steps.Children.OfType<WorkFlowControl>().LastOrDefault();
                 if (step == null) { return; }
                 step.State = OperationStates.FAILED;
                 step.StateText = _text;

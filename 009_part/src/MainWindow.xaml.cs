@@ -1151,6 +1151,7 @@ namespace EldeNex.TELIDReadLog_WPF
                         if (m_TelidInfo.Hfv2_Block0General.Memory_UserSize > 0)
                         {
                             Tracer.WriteLine("Remarks present!");
+                            m_TelidInfo.UserStartAddress = m_TelidInfo.Hfv2_Block5Status.Memory_UserStartAddress;
 
                             string[] commandNames = new string[m_TelidInfo.Hfv2_Block0General.Memory_UserSize];
                             for (int i = 0; i < commandNames.Length; i++)

@@ -15,13 +15,6 @@ namespace caltatra.DevTools
         private static StreamWriter m_writer = null;
         #endregion
 
-        #region Properties
-        /// <summary>
-        /// Full name of the trace file, null before <see cref="Initialize"/>.
-        /// </summary>
-        public static string FileName { get; private set; }
-        #endregion
-
         #region Methods
         /// <summary>
         /// Opens (appends to) the trace file of the program, e.g. "TELID®soft 6\TELIDReadLog".
@@ -31,11 +24,11 @@ namespace caltatra.DevTools
             lock (m_lock)
             {
                 CloseWriter();
-                FileName = Folder.SpecialFolders.CaltatraSettings + "Logging\\" + _appSubFolder + ".log";
+                string fileName = Folder.SpecialFolders.CaltatraSettings + "Logging\\" + _appSubFolder + ".log";
                 try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(FileName));
-                    m_writer = new StreamWriter(FileName, true, Encoding.UTF8) { AutoFlush = true };
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                    m_writer = new StreamWriter(fileName, true, Encoding.UTF8) { AutoFlush = true };
                 }
                 catch (Exception ex)
                 {

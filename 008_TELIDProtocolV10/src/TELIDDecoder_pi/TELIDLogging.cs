@@ -95,7 +95,7 @@ namespace TELIDProtocol
                             Tracer.WriteLine("TELIDLogging: Stopped by user");
                             return null;
                         }
-                        if (dataBytes_Index > _dataRead.Length)
+                        if (dataBytes_Index + (eventsRemaining <= 0 ? 6 : 0) + telidHeader.MeasurementsProDataset * 2 > _dataRead.Length)
                         {
                             Tracer.WriteLine("TELIDLogging: Not enough data to continue converting");
                             break;

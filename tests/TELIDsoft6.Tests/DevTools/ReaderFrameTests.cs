@@ -100,28 +100,6 @@ namespace TELIDsoft6.Tests.DevTools
             Assert.Equal("127.0.0.1;127.0.0.2;1029;20301;CC;6;011B88;2013-05-30T13:18:04:875", message.ToPacketString());
         }
 
-        [Fact]
-        public void ReaderConnectionSettings_SaveAndLoad()
-        {
-            ReaderConnectionSettings settings = new ReaderConnectionSettings
-            {
-                PortType = (byte)ReaderConnectionSettings.PORT_TYPE.TCP,
-                ProtocolType = 4,
-                RemoteIpAddr = "127.0.0.1",
-                RemotePort = 10001
-            };
-
-            Assert.True(settings.Save());
-            Assert.True(ReaderConnectionSettings.ExistReaderConnectionSettings());
-            ReaderConnectionSettings loaded = ReaderConnectionSettings.Load();
-
-            Assert.True(loaded.IsTcpReader);
-            Assert.False(loaded.IsUdpReader);
-            Assert.False(loaded.IsPCanReader);
-            Assert.Equal(4, loaded.ProtocolType);
-            Assert.Equal(10001, loaded.RemotePort);
-        }
-
         [Theory]
         [InlineData(ReaderConnectionSettings.PORT_TYPE.TCP, typeof(BASESerialPort), "TCP")]
         [InlineData(ReaderConnectionSettings.PORT_TYPE.UDP, typeof(UDPSerialPort), "UDP")]

@@ -70,20 +70,5 @@ namespace TELIDsoft6.Tests.DevTools
             Assert.True(File.Exists(root + "one.xml"));
             Assert.EndsWith(Path.DirectorySeparatorChar.ToString(), Folder.SpecialFolders.getCaltatraDocumentsFolder("TELIDsoft6Tests"));
         }
-
-        [Fact]
-        public void Tracer_LineReachesItsFile()
-        {
-            Tracer.Initialize("TELIDsoft6Tests");
-            Tracer.WriteLine("hello trace");
-            Tracer.WriteCMD_Result(63, "Read block");
-            string file = Tracer.FileName;
-            Tracer.Dispose();
-
-            string text = System.IO.File.ReadAllText(file);
-            Assert.StartsWith(Folder.SpecialFolders.CaltatraSettings, file);
-            Assert.Contains("hello trace", text);
-            Assert.Contains("Read block", text);
-        }
     }
 }

@@ -10,6 +10,8 @@ using TELIDProtocol.Communication;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.DataStructures;
 using TELIDProtocol.TELID.Helpers;
+using TELIDProtocol.TELID.MemMapNfc;
+using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 using TELIDProtocol.TELIDSensor;
 using Xunit;
 
@@ -79,6 +81,31 @@ namespace TELIDsoft6.Tests.Protocol
 
             Assert.Equal(16u, info.DataSets_TotalNumber);
             Assert.Equal(5, headers[0].LoggedValues.Count);
+        }
+
+        [Fact]
+        public void NfcLog_EndingBeforeTheDatasetCount_StopsAtTheEnd()
+        {
+            TelidInfo info = TelidInfo.InitFromTelidDinSerial("25SQCMICSNK000000042");
+            info.SetHfnfc_Status(TelidBlocks.NfcStatus(9));
+            // the measurements as the TELID.nfc sends them: offset, count, format, two bytes, then 0.1 °C values
+            byte[] log = { 0x00, 0x00, 4, 0x00, 0, 0, 0xFA, 0x00, 0xFB, 0x00, 0xFC, 0x00, 0xFD, 0x00 };
+
+            TELIDHeader[] headers = TELIDLogging.GetValues(info, TemperatureUnits.GradCelsius, PressureUnits.mbar, log);
+
+            Assert.Equal(9u, info.DataSets_TotalNumber);
+            Assert.Equal(new[] { 25.0, 25.1, 25.2, 25.3 }, headers.Single().LoggedValues.Select(v => v.Values[0].value));
+        }
+
+        [Fact]
+        public void NfcMeasurementsAnswer_GivesItsOffsetAndCount()
+        {
+            // GET_MEASUREMENTS answer of a later chunk: tag 0x01, the offset 0x0120 in bytes 6-7, 3 values
+            byte[] answer = { 0x46, 0x01, 0, 0, 0, 0, 0x20, 0x01, 3, 0x00, 0, 0, 0xFA, 0x00, 0xFB, 0x00, 0xFC, 0x00 };
+            NdefMessageTlv.NDEF_Record[] records = { NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", answer) };
+
+            Assert.Equal(0x0120, HfNfc_LoggingFunctions.GetMeasurementsOffset(records));
+            Assert.Equal(0x0120 + 3, HfNfc_LoggingFunctions.GetRawMeasurementsReadCount(records));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using caltatra.DevTools.Converter;
+using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 
 namespace TELIDsoft6.Tests.Protocol
 {
@@ -50,6 +51,28 @@ namespace TELIDsoft6.Tests.Protocol
             Put(block, 16, 0x02, 0x00, 0x08, 0x00);
             Put(block, 27, BCD.TimeSpanToArray(TimeSpan.FromMinutes(5)));
             return block;
+        }
+
+        /// <summary>
+        /// The NDEF records of a TELID312.nfc's status: version 02, remark "cold chain", started at <see cref="Start"/>,
+        /// 60 s sample time, limits 2.0 and 25.0 °C, the given number of datasets.
+        /// </summary>
+        public static NdefMessageTlv.NDEF_Record[] NfcStatus(int _datasets)
+        {
+            byte[] version = { 0x02, 0x01, 0, 0, 0, 0, 0, 0, 0x01, 0x00, 0x02, 0x00 };
+            byte[] config = new byte[36];
+            config[0] = 0x48;
+            config[1] = 0x01;
+            Put(config, 14, BitConverter.GetBytes((uint)(Start - DateTime.UnixEpoch).TotalSeconds));
+            Put(config, 22, 60, 0);
+            Put(config, 26, 20, 0, 250, 0);
+            Put(config, 30, (byte)_datasets, 0);
+            return new[]
+            {
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", version),
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", ASCII.ToByteArray("cold chain")),
+                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", config)
+            };
         }
 
         /// <summary>

@@ -165,22 +165,8 @@ namespace TELIDsoft6.Tests.Protocol
         public void Nfc_StatusPayload()
         {
             TelidInfo info = TelidInfo.InitFromTelidDinSerial("25SQCMICSNK000000042");
-            byte[] version = { 0x02, 0x01, 0, 0, 0, 0, 0, 0, 0x01, 0x00, 0x02, 0x00 };
-            byte[] config = new byte[36];
-            config[0] = 0x48;
-            config[1] = 0x01;
-            TelidBlocks.Put(config, 14, BitConverter.GetBytes((uint)(TelidBlocks.Start - DateTime.UnixEpoch).TotalSeconds));
-            TelidBlocks.Put(config, 22, 60, 0);                  // 60 s
-            TelidBlocks.Put(config, 26, 20, 0, 250, 0);          // 2.0 and 25.0 °C
-            TelidBlocks.Put(config, 30, 9, 0);
-            NdefMessageTlv.NDEF_Record[] records =
-            {
-                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", version),
-                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", ASCII.ToByteArray("cold chain")),
-                NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", config)
-            };
 
-            info.SetHfnfc_Status(records);
+            info.SetHfnfc_Status(TelidBlocks.NfcStatus(9));
 
             Assert.Equal(SupportedTELID_Enum.T312nfc, info.EnumType);
             Assert.Equal(TelidTechnologyType.Nfc, info.TelidTechno);

@@ -80,11 +80,6 @@ namespace caltatra.DevTools.Communication
             XML.SaveSettings.Load(SettingsSubFolder, out ReaderConnectionSettings settings);
             return settings;
         }
-
-        public bool Save()
-        {
-            return XML.SaveSettings.Save(SettingsSubFolder, this);
-        }
         #endregion
     }
 

@@ -48,7 +48,8 @@ namespace caltatra.DevTools.DataStructures.NFC.CCBlocks
     }
 
     /// <summary>
-    /// CC of a type 5 tag (block 0): E1, version 1.x with read/write access bits, size/8, features.
+    /// CC of a type 5 tag (block 0): E1, version 1.x with read/write access bits, size/8, features. A tag over 2040 bytes
+    /// has the 8-byte form (blocks 0 and 1): size byte 00, then two bytes RFU and size/8 in the last two bytes, MSB first.
     /// </summary>
     public class CCblock_NfcType5 : CCBlock_Base
     {
@@ -61,10 +62,15 @@ namespace caltatra.DevTools.DataStructures.NFC.CCBlocks
             IsWriteDisabled = (CCBytes[1] & 0x03) != 0x00;
         }
 
-        /// <param name="_referenceIC">IC reference of the tag (GetSystemInfo); not needed for the 4-byte CC written here</param>
+        /// <param name="_referenceIC">IC reference of the tag (GetSystemInfo); not needed for the CC written here</param>
         public static byte[] GetDefaultCcBlockBytes(int _memorySizeBytes, byte _referenceIC)
         {
-            return new byte[] { MagicNumber, 0x40, (byte)(_memorySizeBytes / 8), 0x00 };
+            int size8 = _memorySizeBytes / 8;
+            if (size8 <= 0xFF)
+            {
+                return new byte[] { MagicNumber, 0x40, (byte)size8, 0x00 };
+            }
+            return new byte[] { MagicNumber, 0x40, 0x00, 0x00, 0x00, 0x00, (byte)(size8 >> 8), (byte)size8 };
         }
     }
 }

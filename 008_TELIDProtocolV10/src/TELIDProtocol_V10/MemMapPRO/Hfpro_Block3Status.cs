@@ -49,17 +49,4 @@ namespace TELIDProtocol.TELID.MemMapPRO
             ByteCounter = (uint)(_readData[109] * 0x10000 + _readData[110] * 0x100 + _readData[111]);
         }
     }
-
-    /// <summary>
-    /// TELID.pro block 4 (limits), kept as read.
-    /// </summary>
-    public class Hfpro_Block4Limits
-    {
-        private readonly byte[] m_ByteArray;
-
-        public Hfpro_Block4Limits(byte[] _readData)
-        {
-            m_ByteArray = _readData;
-        }
-    }
 }

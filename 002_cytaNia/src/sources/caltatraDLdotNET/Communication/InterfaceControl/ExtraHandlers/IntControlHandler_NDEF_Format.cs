@@ -272,7 +272,8 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
         case (int)NfcTagTypes.NfcTagType5Unknown:
           ccblock = CCblock_NfcType5.GetDefaultCcBlockBytes(_memorySizeBytes, _referenceIC);
           commandList.Add(new Command(IntControlHandler_NDEF_Format.CmdNameWriteCC, this.m_IntControl.get3000Command(0x61, new byte[] { 0x00, ccblock[0], ccblock[1], ccblock[2], ccblock[3] })));
-          commandList.Add(new Command(IntControlHandler_NDEF_Format.CmdNameWriteTerminatorTlv, this.m_IntControl.get3000Command(0x61, new byte[] { 0x01, 0xFE, 0x00, 0x00, 0x00 })));
+          if (ccblock.Length > 4) commandList.Add(new Command(IntControlHandler_NDEF_Format.CmdNameWriteCC, this.m_IntControl.get3000Command(0x61, new byte[] { 0x01, ccblock[4], ccblock[5], ccblock[6], ccblock[7] })));
+          commandList.Add(new Command(IntControlHandler_NDEF_Format.CmdNameWriteTerminatorTlv, this.m_IntControl.get3000Command(0x61, new byte[] { (byte)(ccblock.Length / 4), 0xFE, 0x00, 0x00, 0x00 })));
           break;
       }
       this.m_IntControl.StartSendingCommands(commandList);

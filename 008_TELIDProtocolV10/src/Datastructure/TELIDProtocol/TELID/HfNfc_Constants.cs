@@ -8,7 +8,8 @@ namespace TELIDProtocol.TELID
         ;
 
         /// <summary>
-        /// Password of a password protected TELID.nfc (firmware 05 and later); the programs set it from their settings.
+        /// Password of a password protected TELID.nfc (firmware 05 and later). It is not in the sources: four zero bytes, so a
+        /// TELID.nfc protected with another password refuses start, stop and log read.
         /// </summary>
         public static byte[] DefaultPwdBytes = new byte[4];
     }

@@ -54,13 +54,13 @@ namespace TELIDProtocol.TELID.MemMapNfc
         }
 
         /// <summary>
-        /// Offset (number of measurements skipped) of the measurements in a GET_MEASUREMENTS answer, as the request gave it.
+        /// Offset (number of measurements skipped) of the measurements in a GET_MEASUREMENTS answer: its bytes 6-7, before the count.
         /// </summary>
         public static int GetMeasurementsOffset(NdefMessageTlv.NDEF_Record[] _ndefRecords)
         {
             byte[] payload = _ndefRecords[0].PayloadBytes;
             GetRawMeasurementsReadCount(payload);
-            return payload[2] + (payload[3] * 256);
+            return payload[6] + (payload[7] * 256);
         }
 
         public static byte[] GetMeasurementBytes(byte[] _payloadBytes)
