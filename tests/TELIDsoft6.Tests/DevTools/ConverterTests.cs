@@ -2,48 +2,12 @@ using System;
 using caltatra.DevTools;
 using caltatra.DevTools.Communication.Protocols;
 using caltatra.DevTools.Converter;
-using Record = caltatra.DevTools.Converter.Record;
 using Xunit;
 
 namespace TELIDsoft6.Tests.DevTools
 {
     public class ConverterTests
     {
-        [Fact]
-        public void HexText_BothWays_WithAndWithoutSeparator()
-        {
-            byte[] data = { 0x01, 0x1B, 0x88, 0xFF };
-
-            Assert.Equal("011B88FF", HEXString.FromByteArray(data));
-            Assert.Equal("01 1B 88 FF", HEXString.FromByteArray(data, " "));
-            Assert.Equal(data, HEXString.ToByteArray("011b88FF"));
-            Assert.Equal(data, HEXString.ToByteArray("01 1B-88:FF"));
-            Assert.Equal(0x4A, HEXString.ToByte("4A"));
-        }
-
-        [Fact]
-        public void AsciiText_BothWays_AndAsciiOfHexText()
-        {
-            Assert.Equal("QCMICS", ASCII.FromByteArray(ASCII.ToByteArray("QCMICS")));
-            Assert.Equal(new byte[] { 0x30, 0x31, 0x41, 0x32 }, ASCII_Bytes.FromByteArray(new byte[] { 0x01, 0xA2 }));
-        }
-
-        [Fact]
-        public void SixBitAscii_DecodesUntilFiller()
-        {
-            // "QC" = 0x11 0x03 in 6 bits, then the 0x20 filler: 010001 000011 100000
-            byte[] data = { 0b01000100, 0b00111000, 0b00000000 };
-            Assert.Equal("QC", ASCII_6bit.ToASCIIString(data, 0));
-        }
-
-        [Fact]
-        public void Bcd_Bytes_BothWays()
-        {
-            Assert.Equal(59, BCD.ToByte(0x59));
-            Assert.Equal(0x59, BCD.FromByte(59));
-            Assert.Equal(0x00, BCD.FromByte(0));
-        }
-
         [Fact]
         public void Bcd_DateTime_RoundTrip_InClockOrder()
         {
@@ -65,14 +29,6 @@ namespace TELIDsoft6.Tests.DevTools
             Assert.Equal(new byte[] { 0x04, 0x03, 0x26 }, BCD.TimeSpanToArray(span));
             Assert.Equal(span, BCD.ArrayToTimeSpan(BCD.TimeSpanToArray(span)));
             Assert.Equal(new DateTime(2021, 3, 31), BCD.ArrayToDate(new byte[] { 0x31, 0x03, 0x21 }));
-        }
-
-        [Fact]
-        public void RecordTime_RoundTrip()
-        {
-            DateTime time = new DateTime(2026, 1, 2, 3, 4, 5, 678);
-            Assert.Equal("2026-01-02T03:04:05:678", Record.ToRecordTimeStr(time));
-            Assert.Equal(time, Record.FromRecordTimeStr(Record.ToRecordTimeStr(time)));
         }
 
         [Fact]

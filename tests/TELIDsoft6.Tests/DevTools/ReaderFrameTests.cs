@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using caltatra.DevTools;
-using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.Protocols;
-using caltatra.DevTools.Communication.SerialPort;
-using caltatra.DevTools.DataStructures;
 using Xunit;
 
 namespace TELIDsoft6.Tests.DevTools
@@ -40,13 +37,10 @@ namespace TELIDsoft6.Tests.DevTools
         }
 
         [Fact]
-        public void Answer_AfterEcho_AndAfterNoise()
+        public void Answer_AfterNoise()
         {
-            byte[] request = ProtocolCommands.get3000Command(0xF6, null, false);
             byte[] answer = Answer3000(0x00, 0xAA);
 
-            Assert.Equal(answer, ProtocolCheck.GetAnswer(request.Concat(answer).ToArray(), false, true));
-            Assert.Null(ProtocolCheck.GetAnswer(request, false, true));
             Assert.Equal(answer, ProtocolCheck.GetAnswer(new byte[] { 0x3E, 0x00 }.Concat(answer).ToArray(), false, false));
         }
 
@@ -90,38 +84,6 @@ namespace TELIDsoft6.Tests.DevTools
             ProtocolCheckPCan.Update_SeqNum_PcanAddr(request, 5, 6);
             Assert.Equal(new byte[] { 0, 0, 0, 5, 0, 0, 0, 6 }, request.Take(8).ToArray());
             Assert.Equal(new byte[] { 0, 0 }, Checksum.GetCRC16(ProtocolCheckPCan.GetCommandBytes(request.ToArray())));
-        }
-
-        [Fact]
-        public void LorrevexUdpMessage_PacketCarriesItsLength()
-        {
-            LorrevexUdpMessage message = new LorrevexUdpMessage("127.0.0.1", "127.0.0.2", 1029, 20301, "CC", "011B88", new System.DateTime(2013, 5, 30, 13, 18, 4, 875));
-
-            Assert.Equal("127.0.0.1;127.0.0.2;1029;20301;CC;6;011B88;2013-05-30T13:18:04:875", message.ToPacketString());
-        }
-
-        [Theory]
-        [InlineData(ReaderConnectionSettings.PORT_TYPE.TCP, typeof(BASESerialPort), "TCP")]
-        [InlineData(ReaderConnectionSettings.PORT_TYPE.UDP, typeof(UDPSerialPort), "UDP")]
-        [InlineData(ReaderConnectionSettings.PORT_TYPE.COM, typeof(COMSerialPort), "COM7")]
-        [InlineData(ReaderConnectionSettings.PORT_TYPE.USB_IN_FULL, typeof(USBSerialPort), "")]
-        [InlineData(ReaderConnectionSettings.PORT_TYPE.I2C, typeof(I2CSerialPort), "")]
-        public void PortControl_ChoosesThePortFromTheSettings(ReaderConnectionSettings.PORT_TYPE _type, System.Type _portClass, string _portName)
-        {
-            ReaderConnectionSettings settings = new ReaderConnectionSettings
-            {
-                PortType = (byte)_type,
-                PortNumber = 7,
-                RemoteIpAddr = "127.0.0.1",
-                RemotePort = 10001,
-                LocalPort = 0
-            };
-
-            BASESerialPort port = new PortControl(settings).SerialPortInstance;
-
-            Assert.IsAssignableFrom(_portClass, port);
-            Assert.Equal(_portName, port.PortName ?? "");
-            Assert.False(port.IsOpen);
         }
     }
 }

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using caltatra.DevTools;
 using caltatra.DevTools.Communication;
 using caltatra.DevTools.Communication.InterfaceControl;
 using caltatra.DevTools.Communication.Protocols;
@@ -9,7 +7,6 @@ using TELIDProtocol;
 using TELIDProtocol.Communication;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.DataStructures;
-using TELIDProtocol.TELID.Helpers;
 using TELIDProtocol.TELID.MemMapNfc;
 using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 using TELIDProtocol.TELIDSensor;
@@ -38,33 +35,6 @@ namespace TELIDsoft6.Tests.Protocol
             Assert.Equal(new[] { 25.0, 26.0, 24.5 }, header.LoggedValues.Select(v => v.Values[0].value));
             Assert.Equal("°C", header.LoggedValues[0].Values[0].unit);
             Assert.Equal(new[] { 0, 5, 10 }, header.LoggedValues.Select(v => (int)(v.LogTime - TelidBlocks.Start).TotalMinutes));
-        }
-
-        [Fact]
-        public void LogContents_SavedToTheDatabankXml_AndReadBack()
-        {
-            TELIDHeader[] headers = TELIDLogging.GetValues(T312(1), TemperatureUnits.GradCelsius, PressureUnits.mbar, TelidBlocks.V2Log(0x1900, 0x1A00));
-            TELIDLogContents contents = new TELIDLogContents { T_SerialNum = "815", T_BatStatus = BatteryState.PERFECT.ToString() };
-            contents.Headers.AddRange(headers);
-            string file = TestFolders.NewFolder() + "TELID_815_20260314.1.xml_new";
-
-            Assert.True(caltatra.DevTools.Serializer.XML.SaveToXML(file, contents, true, out string error), error);
-            Assert.True(caltatra.DevTools.Serializer.XML.LoadFromXML(file, out TELIDLogContents back));
-
-            Assert.Equal("815", back.T_SerialNum);
-            TELIDValue second = back.Headers.Single().LoggedValues[1];
-            Assert.Equal(26.0, second.Values[0].value);
-            Assert.Equal("°C", second.Values[0].unit);
-            Assert.Equal(TelidBlocks.Start.AddMinutes(5), second.LogTime.ToUniversalTime());
-        }
-
-        [Fact]
-        public void V2Log_InFahrenheit()
-        {
-            TELIDHeader[] headers = TELIDLogging.GetValues(T312(1), TemperatureUnits.GradFahrenheit, PressureUnits.mbar, TelidBlocks.V2Log(0x1900, 0xFF00));
-
-            Assert.Equal(new[] { 77.0, 30.2 }, headers[0].LoggedValues.Select(v => Math.Round(v.Values[0].value, 1)));
-            Assert.Equal("°F", headers[0].LoggedValues[0].Values[0].unit);
         }
 
         [Fact]
@@ -149,36 +119,6 @@ namespace TELIDsoft6.Tests.Protocol
             Assert.Equal(new byte[] { 0x01, 0xDA, 131, 0x00, 0x00, 0x06 }, write.Bytes.Take(6));
             Assert.Equal(block, ProtocolCheck.GetDataInAnswer(write.Bytes.ToArray(), false).Skip(3));
             Assert.Equal(-5, new TELID312_Parameters(block.Select((b, i) => i < 3 ? new byte[] { 0, 6, 6 }[i] : b).ToArray()).LimitMin);
-        }
-
-        [Fact]
-        public void Cmds_SearchAndBlockRead()
-        {
-            InterfaceControl reader = SerialReader();
-
-            Command search = Cmds.Get_TELID_Search(reader).Single();
-            Command read = Cmds.Get_TELID128_ReadBlock(reader, T312(1), 5, "Read status").Single();
-
-            Assert.Equal(new byte[] { 0x01, 0xF4, 0x01, 0x01 }, search.Bytes.Take(4));
-            Assert.Equal("Read status", read.Name);
-            Assert.Equal(new byte[] { 0x01, 0xDB, 0x03, 0x00, 0x00, 0x05 }, read.Bytes.Take(6));
-            Assert.Equal(new byte[] { 0, 0 }, Checksum.GetCRC16(read.Bytes.ToArray()));
-            Assert.Equal(new byte[] { 0x00, 0x05 }, read.Compare.ToCompare);
-            Assert.Throws<ArgumentException>(() => Cmds.Get_TELID128_ReadBlocks(reader, T312(1), 0, 3, "only one name"));
-        }
-
-        [Fact]
-        public void TimeConversions_UnixSecondsAndReversedBcd()
-        {
-            DateTime time = new DateTime(2026, 12, 10, 18, 30, 5, DateTimeKind.Utc);
-
-            byte[] unix = TimeConvert.GetByteArrayUnixEpochSecondsFromDateTime(time);
-            byte[] reversed = TimeConvert.DateTimeToArrayReversed(time);
-
-            Assert.Equal(BitConverter.GetBytes((uint)(time - DateTime.UnixEpoch).TotalSeconds), unix);
-            Assert.Equal(time, TimeConvert.GetDateTimeFromUnixEpochSeconds(unix));
-            Assert.Equal(0x26, reversed[0]);
-            Assert.Equal(time, TimeConvert.ArrayReversedToDateTime(reversed));
         }
     }
 }

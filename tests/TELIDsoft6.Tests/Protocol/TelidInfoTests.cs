@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using caltatra.DevTools.Converter;
-using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 using TELIDProtocol;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELIDSensor;

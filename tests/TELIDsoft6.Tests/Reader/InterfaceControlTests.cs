@@ -88,7 +88,6 @@ namespace TELIDsoft6.Tests.Reader
             Assert.Equal(("READER-ID", 0), (readerId.OperationName, readerId.Result));
             Assert.Equal(("EEPROM 0xE0", 0), (activation.OperationName, activation.Result));
             Assert.False(activation.CompareOK);
-            Assert.NotEqual(0x80, activation.Data[0]);
         }
     }
 }

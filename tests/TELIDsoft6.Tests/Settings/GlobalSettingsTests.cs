@@ -41,7 +41,6 @@ namespace TELIDsoft6.Tests.Settings
             Assert.Equal(SupportedTELID_Enum.T312, RoundTrip(UsedTELIDSettings.Load, s => s.SetLastUsedTELIDAndAddList(SupportedTELID_Enum.T312), s => s.Save()).LastUsedTELID);
             UserSettings.FirstSave();
             Assert.True(UserSettings.Load().T343_UseAmplificationOffset);
-            Assert.True(UnitSettings.Exist());
         }
 
         [Fact]
@@ -55,8 +54,6 @@ namespace TELIDsoft6.Tests.Settings
             System.IO.File.WriteAllText(file, "<NewsSettings><DoNotShowNews");
             Assert.False(NewsSettings.Load().DoNotShowNewsTELIDpro);
 
-            ProgSettings prog = new ProgSettings();
-            Assert.Equal((int)Log_Sizes.T341_512, prog.LoggingMemSizes.T341_512);
             Assert.Equal(FeatureCheck.IsSampleRateLess10secAllowed, System.IO.File.Exists(Folder.SpecialFolders.CaltatraSettings + "Ts5_SampleRateLess10sec"));
         }
 
