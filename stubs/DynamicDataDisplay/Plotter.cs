@@ -161,8 +161,9 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// </summary>
         protected override void OnMouseWheel(MouseWheelEventArgs _e)
         {
-            DataRect visible = Viewport.Visible;
-            double x = Transform.ScreenToData(_e.GetPosition(this)).X;
+            CoordinateTransform transform = Transform;
+            DataRect visible = transform.Visible;
+            double x = transform.ScreenToData(_e.GetPosition(this)).X;
             double factor = _e.Delta > 0 ? 0.8 : 1.25;
             Viewport.Domain = new DataRect(new Point(x - (x - visible.XMinYMin.X) * factor, visible.XMinYMin.Y),
                                            new Point(x + (visible.XMaxYMax.X - x) * factor, visible.XMaxYMax.Y));
@@ -182,9 +183,9 @@ namespace Microsoft.Research.DynamicDataDisplay
         {
             if (!IsMouseCaptured) { return; }
             Point point = _e.GetPosition(this);
-            Vector shift = Transform.ScreenToData(m_dragPoint) - Transform.ScreenToData(point);
-            DataRect visible = Viewport.Visible;
-            Viewport.Domain = new DataRect(visible.XMinYMin + shift, visible.XMaxYMax + shift);
+            CoordinateTransform transform = Transform;
+            Vector shift = transform.ScreenToData(m_dragPoint) - transform.ScreenToData(point);
+            Viewport.Domain = new DataRect(transform.Visible.XMinYMin + shift, transform.Visible.XMaxYMax + shift);
             m_dragPoint = point;
         }
 
