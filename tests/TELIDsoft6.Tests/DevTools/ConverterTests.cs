@@ -26,8 +26,8 @@ namespace TELIDsoft6.Tests.DevTools
         {
             TimeSpan span = new TimeSpan(1, 2, 3, 4);
 
-            Assert.Equal(new byte[] { 0x04, 0x03, 0x26 }, BCD.TimeSpanToArray(span));
-            Assert.Equal(span, BCD.ArrayToTimeSpan(BCD.TimeSpanToArray(span)));
+            Assert.Equal(new byte[] { 0x26, 0x03, 0x04 }, BCD.TimeSpanToArray(span));
+            Assert.Equal(span, BCD.ArrayToTimeSpan(new byte[] { 0x26, 0x03, 0x04 }));
             Assert.Equal(new DateTime(2021, 3, 31), BCD.ArrayToDate(new byte[] { 0x31, 0x03, 0x21 }));
         }
 

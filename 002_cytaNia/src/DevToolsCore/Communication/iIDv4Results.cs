@@ -17,7 +17,7 @@ namespace caltatra.DevTools.Communication.Protocols.iIDv4
     public enum eStateCmdResult : ushort
     {
         OPERATION_COMPLETE = 0x00,
-        NO_TAG_SCAN_TO_RETRY = 0x24,
+        NO_TAG_SCAN_TO_RETRY = 0x5C,
         NO_TAG = 0x26,
         READER_NO_TRANSPONDER_IN_FIELD = 0x54,
         UHF_NO_TAG_FOUND = 0x56,

@@ -5,7 +5,7 @@ namespace caltatra.DevTools.Converter
     /// <summary>
     /// Binary coded decimals as the TELID real-time clock keeps them.
     /// A date-time is 7 bytes [sec, min, hour, weekday, day, month, year (2 digits, from 2000)],
-    /// a date 3 bytes [day, month, year], a time span 3 bytes [sec, min, hours].
+    /// a date 3 bytes [day, month, year], a time span 3 bytes [hours, min, sec].
     /// </summary>
     public static class BCD
     {
@@ -81,24 +81,24 @@ namespace caltatra.DevTools.Converter
 
         #region Time span
         /// <summary>
-        /// 3 BCD bytes [sec, min, hours] to a time span.
+        /// 3 BCD bytes [hours, min, sec] to a time span.
         /// </summary>
         public static TimeSpan ArrayToTimeSpan(byte[] _data)
         {
             if (_data == null || _data.Length < 3) { throw new ArgumentException("3 BCD bytes expected"); }
-            return new TimeSpan(ToByte(_data[2]), ToByte(_data[1]), ToByte(_data[0]));
+            return new TimeSpan(ToByte(_data[0]), ToByte(_data[1]), ToByte(_data[2]));
         }
 
         /// <summary>
-        /// A time span (below 100 hours) to 3 BCD bytes [sec, min, hours].
+        /// A time span (below 100 hours) to 3 BCD bytes [hours, min, sec].
         /// </summary>
         public static byte[] TimeSpanToArray(TimeSpan _span)
         {
             return new byte[]
             {
-                FromByte((byte)_span.Seconds),
+                FromByte((byte)(_span.Days * 24 + _span.Hours)),
                 FromByte((byte)_span.Minutes),
-                FromByte((byte)(_span.Days * 24 + _span.Hours))
+                FromByte((byte)_span.Seconds)
             };
         }
         #endregion

@@ -34,7 +34,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     byte[] bytesTemp = new byte[4];
                     bytesTemp[0] = m_Bytes[6];
@@ -50,7 +50,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     byte[] bytesTemp = TimeConvert.GetByteArrayUnixEpochSecondsFromDateTime(value, true);
                     for (int i = 0; i < bytesTemp.Length; i++)
@@ -64,7 +64,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     byte[] bytesTemp = new byte[4];
                     bytesTemp[0] = m_Bytes[10];
@@ -80,7 +80,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     byte[] bytesTemp = TimeConvert.GetByteArrayUnixEpochSecondsFromDateTime(value, true);
                     for (int i = 0; i < bytesTemp.Length; i++)
@@ -94,7 +94,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     return System.TimeSpan.FromSeconds((double)(this.m_Bytes[14] + this.m_Bytes[15] * 256));
                 }
@@ -105,7 +105,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     int num = (int)value.TotalSeconds;
                     if (num > 65535)
@@ -139,7 +139,7 @@ namespace TELIDProtocol.TELID
             {
                 double result;
                 int test;
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     test = (int)(this.m_Bytes[16] + this.m_Bytes[17] * 256);
                     if (test >= 32768)
@@ -163,7 +163,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     int num = (int)(Helpers.Calculations.GetTemperature_Celsius(value) * 10.0);
                     if (num > 65535)
@@ -189,7 +189,7 @@ namespace TELIDProtocol.TELID
             {
                 double result;
                 int test;
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     test = (int)(this.m_Bytes[18] + this.m_Bytes[19] * 256);
                     if (test >= 32768)
@@ -213,7 +213,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     int num = (int)(Helpers.Calculations.GetTemperature_Celsius(value) * 10.0);
                     if (num > 65535)
@@ -237,7 +237,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     return this.m_Bytes[21];
                 }
@@ -245,7 +245,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     this.m_Bytes[21] = value;
                 }
@@ -255,7 +255,7 @@ namespace TELIDProtocol.TELID
         {
             get
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     return (int)(this.m_Bytes[24] + this.m_Bytes[25] * 256);
                 }
@@ -263,7 +263,7 @@ namespace TELIDProtocol.TELID
             }
             set
             {
-                if (this.m_TELIDInfo.HfNfc_IsFwVersion02)
+                if (!this.m_TELIDInfo.HfNfc_IsFwVersion01)
                 {
                     this.m_Bytes[24] = (byte)(value & 255);
                     this.m_Bytes[25] = (byte)((value & 65280) >> 8);
@@ -290,7 +290,7 @@ namespace TELIDProtocol.TELID
             this.m_Bytes = new System.Collections.Generic.List<byte>();
             this.m_Bytes.Add(73);
             this.m_Bytes.Add(0);
-            if (m_TELIDInfo.HfNfc_IsFwVersion02)
+            if (!m_TELIDInfo.HfNfc_IsFwVersion01)
             {
                 for (int i = this.m_Bytes.Count; i < 26; i++)
                 {
@@ -315,7 +315,7 @@ namespace TELIDProtocol.TELID
             this.m_Bytes = new System.Collections.Generic.List<byte>();
             this.m_Bytes.Add(73);
             this.m_Bytes.Add(0);
-            if (m_TELIDInfo.HfNfc_IsFwVersion02)
+            if (!m_TELIDInfo.HfNfc_IsFwVersion01)
             {
                 for (int i = this.m_Bytes.Count; i < 26; i++)
                 {
@@ -381,7 +381,7 @@ namespace TELIDProtocol.TELID
         {
             string returnString = "";
 
-            if(m_TELIDInfo.HfNfc_IsFwVersion02)
+            if(!m_TELIDInfo.HfNfc_IsFwVersion01)
             {
                 returnString += sStartTime + ":";
                 returnString += TimeStart.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss");
