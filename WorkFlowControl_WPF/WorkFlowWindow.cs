@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +17,7 @@ namespace EldeNex.WorkFlowControl_WPF
         #region Fields
         private readonly StackPanel m_steps = new StackPanel();
         private readonly ScrollViewer m_scroll;
+        private bool m_ownerClosing;
         #endregion
 
         public WorkFlowWindow()
@@ -115,12 +117,13 @@ namespace EldeNex.WorkFlowControl_WPF
         }
 
         /// <summary>
-        /// Removes the steps but the first <paramref name="_keepFirst"/>.
+        /// Removes the steps but the first <paramref name="_keepFirst"/>; a window the user closed is shown again.
         /// </summary>
         public void ClearControls(int _keepFirst = 0)
         {
             OnDispatcher(() =>
             {
+                if (Visibility != Visibility.Visible) { Show(); }
                 while (m_steps.Children.Count > _keepFirst) { m_steps.Children.RemoveAt(m_steps.Children.Count - 1); }
             });
         }
@@ -150,6 +153,23 @@ namespace EldeNex.WorkFlowControl_WPF
                 m_steps.Children.Add(new Border { Child = summary, BorderBrush = Brushes.LightGray, BorderThickness = new Thickness(0, 1, 0, 0) });
                 m_scroll.ScrollToEnd();
             });
+        }
+
+        protected override void OnSourceInitialized(EventArgs _e)
+        {
+            base.OnSourceInitialized(_e);
+            if (Owner != null) { Owner.Closing += (s, e) => m_ownerClosing = !e.Cancel; }
+        }
+
+        /// <summary>
+        /// Closed by the user, the window is only hidden: the programs create it once and show it once. The owner's closing closes it.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs _e)
+        {
+            base.OnClosing(_e);
+            if (Owner == null || m_ownerClosing) { return; }
+            _e.Cancel = true;
+            Hide();
         }
 
         private void SetState(string _step, OperationStates _state, string _text, string _note)

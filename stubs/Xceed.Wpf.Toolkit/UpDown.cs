@@ -15,6 +15,7 @@ namespace Xceed.Wpf.Toolkit
     public enum DateTimeFormat
     {
         Custom,
+        FullDateTime,
         LongTime
     }
 
@@ -126,7 +127,8 @@ namespace Xceed.Wpf.Toolkit
 
     public class DateTimeUpDown : UpDownBase<DateTime?>
     {
-        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(DateTimeFormat), typeof(DateTimeUpDown));
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(DateTimeFormat), typeof(DateTimeUpDown),
+            new PropertyMetadata(DateTimeFormat.FullDateTime));
         public static readonly DependencyProperty FormatStringProperty = DependencyProperty.Register("FormatString", typeof(string), typeof(DateTimeUpDown));
 
         public DateTimeFormat Format
@@ -141,9 +143,16 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(FormatStringProperty, value); }
         }
 
+        /// <summary>
+        /// Date and time by default (FullDateTime), the time alone on LongTime or a Custom format without its string.
+        /// </summary>
         private string Pattern
         {
-            get { return Format == DateTimeFormat.Custom && !string.IsNullOrEmpty(FormatString) ? FormatString : "T"; }
+            get
+            {
+                if (Format == DateTimeFormat.FullDateTime) { return "F"; }
+                return Format == DateTimeFormat.Custom && !string.IsNullOrEmpty(FormatString) ? FormatString : "T";
+            }
         }
 
         protected override DateTime? Clamp(DateTime? _value)
@@ -160,7 +169,7 @@ namespace Xceed.Wpf.Toolkit
         protected override DateTime? Step(DateTime? _value, int _direction)
         {
             DateTime value = _value ?? DateTime.Today;
-            return Pattern.Contains("s") || Pattern == "T" ? value.AddSeconds(_direction) : value.AddMinutes(_direction);
+            return Pattern.Contains("s") || Pattern.Length == 1 ? value.AddSeconds(_direction) : value.AddMinutes(_direction);
         }
 
         protected override string ToText(DateTime? _value)
@@ -171,7 +180,9 @@ namespace Xceed.Wpf.Toolkit
         protected override bool TryParse(string _text, out DateTime? _value)
         {
             bool ok = DateTime.TryParseExact(_text, Pattern, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime value);
-            _value = ok ? Value?.Date.Add(value.TimeOfDay) ?? value : Value;
+            // a typed date counts where the pattern shows one; else the time goes on the old date
+            bool showsDate = Pattern == "F" || Pattern.IndexOfAny(new[] { 'd', 'M', 'y' }) >= 0;
+            _value = ok ? (showsDate ? value : Value?.Date.Add(value.TimeOfDay) ?? value) : Value;
             return ok;
         }
     }

@@ -198,11 +198,10 @@ namespace EldeNex.TELIDProgram_WPF
 
         private void Button_Advanced_Click(object sender, RoutedEventArgs e)
         {
-            // The TELID's size: the largest log of its type (Log_Sizes), plus the user memory beside it on v2 TELIDs
+            // The TELID's size: the largest log of its type (Log_Sizes), the memory that log and user memory share
             SupportedTELID_Enum telid = m_UsedTelidSettings.LastUsedTELID;
             int maxSize = m_selectedLogSize;
             maxSize = LoggingMemSize(new TELIDTypeSizes(), telid, ref maxSize);
-            if (SupportedTELIDFunctions.GetTechnoFromEnum(telid) != TelidTechnologyType.Hf001_v1) { maxSize += m_settings.UserMemorySize; }
 
             AdvancedWindow window = new AdvancedWindow(m_settings, telid, maxSize) { Owner = this };
             if (window.ShowDialog() != true) { return; }

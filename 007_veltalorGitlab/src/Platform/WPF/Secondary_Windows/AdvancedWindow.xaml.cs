@@ -322,7 +322,7 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
                         LogsPerEvent = 0;
                     }
                     LEDSettings = _settings.LEDSettings;
-                    m_loggingMemSize_Blocks = _settings.LoggingMemSizes.T521;
+                    m_loggingMemSize_Blocks = _settings.LoggingMemSizes.TBast;
                     Tracer.WriteLine("TELID BAST parameters load");
                     break;
                 case SupportedTELID_Enum.T312nfc:
