@@ -43,7 +43,7 @@ namespace TELIDUploadCloud_WPF.Helpers
             return result;
         }
 
-        /// <summary>The first <paramref name="_quantities"/> values of one sample, each to its series</summary>
+        /// <summary>The first <paramref name="_quantities"/> values of one sample, each to its series; NaN and double.MaxValue stay out</summary>
         private void AddValues(List<UploadSeries> _series, DateTime _logTime, List<Value> _values, int _quantities)
         {
             long time = new DateTimeOffset(_logTime.ToUniversalTime()).ToUnixTimeMilliseconds();
@@ -53,6 +53,8 @@ namespace TELIDUploadCloud_WPF.Helpers
                 {
                     _series.Add(NewSeries(i, _values[i].unit));
                 }
+                // as the report's graph: a sensor error (NaN) and a missing value (double.MaxValue) are left out
+                if (double.IsNaN(_values[i].value) || _values[i].value == double.MaxValue) { continue; }
                 _series[i].values.Add(new List<double>() { time, _values[i].value });
                 _series[i].startTime = _series[i].values.Count == 1 ? time : Math.Min(_series[i].startTime, time);
                 _series[i].stopTime = _series[i].values.Count == 1 ? time : Math.Max(_series[i].stopTime, time);

@@ -2,7 +2,8 @@
 // windows (010) use, with the members they call. The plotter draws each visible line graph's points as a polyline
 // scaled to the viewport (the domain when one is set, else all data), and each marker graph's points as its markers.
 // The mouse wheel zooms the time axis around the cursor and dragging pans, setting the visible range (the range the
-// report buttons take). No axes drawing or legends.
+// report buttons take). The plotter takes keyboard focus, and the time axis is one of its children (it draws nothing),
+// as in the real library. No axes drawing or legends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,6 +129,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             Viewport = new Viewport2D(this);
             Background = Brushes.White;
             ClipToBounds = true;
+            Focusable = true;
         }
 
         public Viewport2D Viewport { get; }
@@ -204,7 +206,21 @@ namespace Microsoft.Research.DynamicDataDisplay
 
     public class ChartPlotter : Plotter2D
     {
-        public HorizontalDateTimeAxis HorizontalAxis { get; set; }
+        private HorizontalDateTimeAxis m_horizontalAxis;
+
+        /// <summary>
+        /// The time axis, held among the plotter's children from the start.
+        /// </summary>
+        public HorizontalDateTimeAxis HorizontalAxis
+        {
+            get { return m_horizontalAxis; }
+            set
+            {
+                if (m_horizontalAxis != null) { Children.Remove(m_horizontalAxis); }
+                m_horizontalAxis = value;
+                if (value != null) { Children.Add(value); }
+            }
+        }
     }
 
     /// <summary>

@@ -147,7 +147,7 @@ namespace TELIDUploadCloud_WPF.CustomControls
         }
 
         /// <summary>
-        /// Marks the chosen logs as uploaded with the order: they are no longer chosen and can't be chosen again
+        /// Marks the chosen logs as uploaded with the order: they are no longer chosen and can't be chosen again in this session
         /// </summary>
         internal void SetSelectedUploaded(string _orderID)
         {

@@ -145,6 +145,26 @@ namespace TELIDsoft6.Tests.Upload
         }
 
         [Fact]
+        public void SensorErrorSample_LeftOut_OrderSerialises()
+        {
+            // TELID.nfc keeps a sensor error sample as NaN, which JSON can't carry
+            DateTime start = new DateTime(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            TELIDLogContents log = new TELIDLogContents { T_SerialNum = "12345678", T_SampleTime = "00:01:00" };
+            log.Headers.Add(new TELIDHeader { DataFormat = DatasetFormats.Format_312, LoggedValues = new List<TELIDValue>
+            {
+                new TELIDValue(0, start, new Value(4.0, "°C")),
+                new TELIDValue(1, start.AddMinutes(1), new Value(double.NaN, "°C")),
+                new TELIDValue(2, start.AddMinutes(2), new Value(5.0, "°C"))
+            } });
+            UploadOrder order = new UploadOrder { deviceId = "D1", name = "Run 3" };
+            order.series.AddRange(new SelectedSeries { LogContents = log }.GetUploadSeries());
+
+            UploadOrder posted = JsonSerializer.Deserialize<UploadOrder>(JsonSerializer.Serialize(order));
+
+            Assert.Equal(new[] { 4.0, 5.0 }, Assert.Single(posted.series).values.ConvertAll(v => v[1]));
+        }
+
+        [Fact]
         public async Task FailedRequests_LogInThrows_StructureAndUploadAnswerEmpty()
         {
             using (new OneRequestServer(HttpStatusCode.Unauthorized, ""))
