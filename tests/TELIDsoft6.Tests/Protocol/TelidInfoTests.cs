@@ -4,6 +4,7 @@ using System.Linq;
 using caltatra.DevTools.Converter;
 using TELIDProtocol;
 using TELIDProtocol.TELID;
+using TELIDProtocol.TELID.Helpers;
 using TELIDProtocol.TELIDSensor;
 using Xunit;
 using static TELIDProtocol.SupportedTELIDConstants;
@@ -84,6 +85,32 @@ namespace TELIDsoft6.Tests.Protocol
             Assert.Equal(0, sensor.LimitMin);
             Assert.Equal(23, sensor.LimitMax);                                              // 1087 ohm: 22.6 °C
             Assert.Equal(TimeSpan.FromMinutes(5), info.SampleTime);
+        }
+
+        [Fact]
+        public void T311_Block0InFahrenheit_ShowsTheLimitsOnceConvertedAndWritesThemBack()
+        {
+            TelidInfo info = TelidInfo.InitFromTelid001(311);
+            info.SetPcPv001(0x11, 0x10, 0x00);
+            byte[] general = new byte[64];
+            TelidBlocks.Put(general, 48, 0x00, 0x00, 0x0C, 0x80);                            // 0 °C and 25 °C
+            general[31] = 5;
+
+            Calculations.ConfiguredUnit_Temperature = TemperatureUnits.GradFahrenheit;
+            try
+            {
+                info.SetHfv1_Block0General(new List<byte>(general));
+                TELID311_Parameters sensor = Assert.IsType<TELID311_Parameters>(info.Hfv1_Block0General.SensorParameters);
+                Assert.Equal(32, sensor.LimitMin);
+                Assert.Equal(77, sensor.LimitMax);
+
+                sensor.SetNewParameters(0, 5, 0, sensor.LimitMax, sensor.LimitMin);
+                Assert.Equal(new byte[] { 0x00, 0x00, 0x0C, 0x80 }, sensor.ToArray().Skip(48).Take(4));
+            }
+            finally
+            {
+                Calculations.ConfiguredUnit_Temperature = TemperatureUnits.GradCelsius;
+            }
         }
 
         [Fact]

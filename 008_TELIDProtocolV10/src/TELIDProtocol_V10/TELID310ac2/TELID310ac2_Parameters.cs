@@ -81,8 +81,6 @@ namespace TELIDProtocol.TELIDSensor
             }
             tmp_instance.LimitMin = Convert.ToInt16(Calculations.GetCalibratedValue311_tmp112(_readArray[48], _readArray[49], _calibDataset));
             tmp_instance.LimitMax = Convert.ToInt16(Calculations.GetCalibratedValue311_tmp112(_readArray[50], _readArray[51], _calibDataset));
-            tmp_instance.LimitMin = (short)Calculations.GetTemperatureNewUnit(tmp_instance.LimitMin, -1);
-            tmp_instance.LimitMax = (short)Calculations.GetTemperatureNewUnit(tmp_instance.LimitMax, -1);
 
             var tmp_sampleTimeMinutes = _readArray[31];
             var tmp_sampleTimeSeconds = _readArray[33];
@@ -117,8 +115,6 @@ namespace TELIDProtocol.TELIDSensor
             }
             instance.LimitMin = Convert.ToInt16(Calculations.GetCalibratedValue311_tmp112(_readArray[48], _readArray[49], _calibDataset));
             instance.LimitMax = Convert.ToInt16(Calculations.GetCalibratedValue311_tmp112(_readArray[50], _readArray[51], _calibDataset));
-            instance.LimitMin = (short)Calculations.GetTemperatureNewUnit(instance.LimitMin, -1);
-            instance.LimitMax = (short)Calculations.GetTemperatureNewUnit(instance.LimitMax, -1);
 
             var tmp_sampleTimeMinutes = _readArray[21];
             var tmp_sampleTimeSeconds = _readArray[23];

@@ -58,9 +58,6 @@ namespace TELIDProtocol.TELIDSensor
             result.LimitMax = Convert.ToInt16(
                 Calculations.GetCalibratedValue311(_readArray[50], _readArray[51], _calibDataset));
 
-            result.LimitMin = (short)Calculations.GetTemperatureNewUnit(result.LimitMin, -1);
-            result.LimitMax = (short)Calculations.GetTemperatureNewUnit(result.LimitMax, -1);
-
             var minutes = _readArray[31];
             var seconds = _readArray[33];
 
@@ -90,9 +87,6 @@ namespace TELIDProtocol.TELIDSensor
                 Calculations.GetCalibratedValue311(_readArray[48], _readArray[49], _calibDataset));
             result.LimitMax = Convert.ToInt16(
                 Calculations.GetCalibratedValue311(_readArray[50], _readArray[51], _calibDataset));
-
-            result.LimitMin = (short)Calculations.GetTemperatureNewUnit(result.LimitMin, -1);
-            result.LimitMax = (short)Calculations.GetTemperatureNewUnit(result.LimitMax, -1);
 
             var minutes = _readArray[21];
             var seconds = _readArray[23];

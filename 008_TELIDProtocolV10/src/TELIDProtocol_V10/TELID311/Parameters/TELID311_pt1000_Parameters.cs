@@ -74,8 +74,6 @@ namespace TELIDProtocol.TELIDSensor
             //PROPERTIES OF SENSOR
             instance.LimitMin = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[48], _readArray[49], _init, _calibDataset));
             instance.LimitMax = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[50], _readArray[51], _init, _calibDataset));
-            instance.LimitMin = (short)Calculations.GetTemperatureNewUnit(instance.LimitMin, -1);
-            instance.LimitMax = (short)Calculations.GetTemperatureNewUnit(instance.LimitMax, -1);
 
             var tmp_sampleTimeMinutes = _readArray[31];
             var tmp_sampleTimeSeconds = _readArray[33];
@@ -113,8 +111,6 @@ namespace TELIDProtocol.TELIDSensor
             //PROPERTIES OF SENSOR
             instance.LimitMin = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[48], _readArray[49], _init, _calibDataset));
             instance.LimitMax = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[50], _readArray[51], _init, _calibDataset));
-            instance.LimitMin = (short)Calculations.GetTemperatureNewUnit(instance.LimitMin, -1);
-            instance.LimitMax = (short)Calculations.GetTemperatureNewUnit(instance.LimitMax, -1);
 
             var tmp_sampleTimeMinutes = _readArray[21];
             var tmp_sampleTimeSeconds = _readArray[23];
@@ -147,8 +143,6 @@ namespace TELIDProtocol.TELIDSensor
             //PROPERTIES OF SENSOR
             LimitMin = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[48], _readArray[49], this.m_Init, this.m_Calibration));
             LimitMax = Convert.ToInt16(Calculations.GetCalibratedValue311_pt1000(_readArray[50], _readArray[51], this.m_Init, this.m_Calibration));
-            LimitMin = (short)Calculations.GetTemperatureNewUnit(LimitMin, -1);
-            LimitMax = (short)Calculations.GetTemperatureNewUnit(LimitMax, -1);
 
             var tmp_sampleTimeMinutes = _readArray[21];
             var tmp_sampleTimeSeconds = _readArray[23];
