@@ -1673,9 +1673,9 @@ namespace TELIDReport.PDF
                     case 0xAF:
                     case 0xB0:
                         addAverage = true;
-                        TimeSpan sampleTimespan = TimeSpan.Parse(_contents.T_SampleTime);
                         foreach (TELIDHeader header in _contents.Headers)
                         {
+                            TimeSpan sampleTimespan = TimeSpan.Parse(_contents.T_SampleTime);
                             TELIDValue firstTelidValueInDataset = header.LoggedValues[0];
                             Value[] valuesButFirst = header.LoggedValues[0].Values.GetRange(0, header.LoggedValues[0].Values.Count - 1).ToArray();
                             while (header.LoggedValues.Count < header.LoggedValues[0].Values[header.LoggedValues[0].Values.Count - 1].value)
@@ -1690,9 +1690,9 @@ namespace TELIDReport.PDF
                         addAverage = (_contents.Headers[0].RepeatCount != 0);
                         if (addAverage)
                         {
-                            TimeSpan repeatTimespan = TimeSpan.Parse(_contents.T_SampleTime);
                             foreach (TELIDHeader header in _contents.Headers)
                             {
+                                TimeSpan repeatTimespan = TimeSpan.Parse(_contents.T_SampleTime);
                                 if (header.LoggedValues.Count > 0)
                                 {
                                     TELIDValue firstTelidValueInDataset = header.LoggedValues[0];

@@ -712,7 +712,7 @@ namespace TELIDReport
 						valuesList.Last().SeriesList[0].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[0].value, header.LoggedValues[0].LogTime.ToLocalTime()));
 						// Now the end value....
 						sampleSpan = TimeSpan.Parse(_logContents.T_SampleTime);
-						DateTime newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[3].value));
+						DateTime newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[header.LoggedValues[0].Values.Count - 1].value));
 						valuesList.Last().SeriesList[0].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[0].value, newDate.ToLocalTime()));
 
 						if (header.LoggedValues[0].Values[0].value > (_max))
@@ -731,7 +731,7 @@ namespace TELIDReport
 						valuesList.Last().SeriesList[1].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[1].value, header.LoggedValues[0].LogTime.ToLocalTime()));
 						// Now the end values....
 						sampleSpan = TimeSpan.Parse(_logContents.T_SampleTime);
-						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[3].value));
+						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[header.LoggedValues[0].Values.Count - 1].value));
 						valuesList.Last().SeriesList[0].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[0].value, newDate.ToLocalTime()));
 						valuesList.Last().SeriesList[1].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[1].value, newDate.ToLocalTime()));
 
@@ -756,7 +756,7 @@ namespace TELIDReport
 						valuesList.Last().SeriesList[2].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[2].value, header.LoggedValues[0].LogTime.ToLocalTime()));
 						// Now the end values....
 						sampleSpan = TimeSpan.Parse(_logContents.T_SampleTime);
-						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[3].value));
+						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[header.LoggedValues[0].Values.Count - 1].value));
 
 						valuesList.Last().SeriesList[0].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[0].value, newDate.ToLocalTime()));
 						valuesList.Last().SeriesList[1].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[1].value, newDate.ToLocalTime()));
@@ -785,7 +785,7 @@ namespace TELIDReport
 						valuesList.Last().SeriesList[1].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[1].value, header.LoggedValues[0].LogTime.ToLocalTime()));
 						// Now the end values....
 						sampleSpan = TimeSpan.Parse(_logContents.T_SampleTime);
-						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[3].value));
+						newDate = header.LoggedValues[0].LogTime.AddMilliseconds((sampleSpan.TotalMilliseconds * header.LoggedValues[0].Values[header.LoggedValues[0].Values.Count - 1].value));
 						valuesList.Last().SeriesList[0].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[0].value, newDate.ToLocalTime()));
 						valuesList.Last().SeriesList[1].ValueList.Add(new ValuePoint(header.LoggedValues[0].Values[1].value, newDate.ToLocalTime()));
 						if (header.LoggedValues[0].Values[0].value > (_max))
