@@ -2285,7 +2285,7 @@ namespace EldeNex.TELIDReadLog_WPF
 
             try
             {
-                headerList1.AddRange(TELIDLogging.GetValues(m_TelidInfo, m_UnitSettings.TemperatureUnit, m_UnitSettings.PressureUnit, _dataToConvert.ToArray()));
+                headerList1.AddRange(TELIDLogging.GetValues(m_TelidInfo, m_UnitSettings.TemperatureUnit, m_UnitSettings.PressureUnit, _dataToConvert.ToArray(), aStartTime));
             }
             catch (ArgumentNullException)
             {
@@ -3267,6 +3267,7 @@ namespace EldeNex.TELIDReadLog_WPF
             button_StartRead.Focus();
             m_StartSearchTime = DateTime.Now;
             m_logDataRead.Clear();
+            m_nfcLastReadOffset = 0;
 
             Start_GetDataCommands();
 

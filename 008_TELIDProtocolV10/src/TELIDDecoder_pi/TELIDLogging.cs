@@ -31,14 +31,14 @@ namespace TELIDProtocol
 
         public static volatile bool StopConverting;
 
-        public static TELIDHeader[] GetValues(TelidInfo _telidProduct, TemperatureUnits _tempUnit, PressureUnits _pressUnit, byte[] _dataRead)
+        public static TELIDHeader[] GetValues(TelidInfo _telidProduct, TemperatureUnits _tempUnit, PressureUnits _pressUnit, byte[] _dataRead, DateTime? _startTime = null)
         {
             List<TELIDValue> loggedValues_temporary = new List<TELIDValue>();
             List<TELIDHeader> toReturn_Headers = new List<TELIDHeader>();
             Calculations.ConfiguredUnit_Temperature = _tempUnit;
             Calculations.ConfiguredUnit_Pressure = _pressUnit;
             TELIDHeader telidHeader;
-            DateTime logTime = _telidProduct.TimeStart;
+            DateTime logTime = _startTime ?? _telidProduct.TimeStart;
             TimeSpan loggingTimeElapsed;
             int presampleArraySize = 0;
             if (_telidProduct.EnumType == SupportedTELID_Enum.T382_LT || _telidProduct.EnumType == SupportedTELID_Enum.T322_BE || _telidProduct.EnumType == SupportedTELID_Enum.T521)
