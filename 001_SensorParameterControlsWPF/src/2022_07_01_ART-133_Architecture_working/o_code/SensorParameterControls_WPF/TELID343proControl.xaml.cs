@@ -45,6 +45,8 @@ namespace EldeNex.SensorParameterControls_WPF
         public TimeSpan SampleTime
         {
             get { 
+                if (!this.dateTimeUpDown_SampleTime.Value.HasValue)
+                    return TimeSpan.Zero;
                 return new TimeSpan(this.dateTimeUpDown_SampleTime.Value.Value.Hour, this.dateTimeUpDown_SampleTime.Value.Value.Minute, this.dateTimeUpDown_SampleTime.Value.Value.Second);
             }
             set 
