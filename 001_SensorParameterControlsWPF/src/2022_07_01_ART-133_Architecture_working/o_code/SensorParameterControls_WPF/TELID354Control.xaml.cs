@@ -44,7 +44,7 @@ namespace EldeNex.SensorParameterControls_WPF
         public TimeSpan SampleTime
         {
 
-            get { return new TimeSpan(this.dateTimeUpDown_SampleTime.Value.Value.Hour, this.dateTimeUpDown_SampleTime.Value.Value.Minute, this.dateTimeUpDown_SampleTime.Value.Value.Second); }
+            get { DateTime t = this.dateTimeUpDown_SampleTime.Value.GetValueOrDefault(); return new TimeSpan(t.Hour, t.Minute, t.Second); }
             set { this.dateTimeUpDown_SampleTime.Value = new DateTime(2017, 1, 1, value.Hours, value.Minutes, value.Seconds); }
         }
 
