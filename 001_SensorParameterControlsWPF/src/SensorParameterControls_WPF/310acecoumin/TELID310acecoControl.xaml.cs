@@ -20,7 +20,8 @@ namespace EldeNex.SensorParameterControls_WPF
         /// </summary>
         public TimeSpan SampleTime
         {
-            get => new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour,
+            get => dateTimeUpDown_SampleTime.Value == null ? TimeSpan.Zero :
+                   new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour,
                                 dateTimeUpDown_SampleTime.Value.Value.Minute,
                                 dateTimeUpDown_SampleTime.Value.Value.Second);
             set
