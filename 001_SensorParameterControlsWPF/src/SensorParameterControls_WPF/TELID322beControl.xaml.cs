@@ -72,7 +72,7 @@ namespace EldeNex.SensorParameterControls_WPF
         /// <param name="e">event args</param>
         private void dateTimeUpDown_Delay_ValueChanged(object sender, RoutedPropertyChangedEventArgs<Object> e)
         {
-            if ((sender as Xceed.Wpf.Toolkit.DateTimeUpDown).Value.Value.Hour == 0)
+            if ((sender as Xceed.Wpf.Toolkit.DateTimeUpDown).Value.HasValue && (sender as Xceed.Wpf.Toolkit.DateTimeUpDown).Value.Value.Hour == 0)
             {
                 if ((sender as Xceed.Wpf.Toolkit.DateTimeUpDown).Value.Value.Minute == 0)
                 {
