@@ -32,6 +32,8 @@ namespace EldeNex.SensorParameterControls_WPF {
         }
         
         private void DateTimeUpDown_SampleTime_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if (!this.dateTimeUpDown_SampleTime.Value.HasValue)
+                return;
             if (this.SampleTime.TotalSeconds < 10) {
                 if (Platform.IsLORREVEXComputer) {
                     if (this.textBlock_Internal.Visibility != Visibility.Visible)
