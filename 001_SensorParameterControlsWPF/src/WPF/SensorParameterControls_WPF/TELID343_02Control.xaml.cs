@@ -19,6 +19,10 @@ namespace EldeNex.SensorParameterControls_WPF
 		{
 			get
 			{
+				if (!dateTimeUpDown_SampleTime.Value.HasValue)
+				{
+					return TimeSpan.Zero;
+				}
 				return new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour, dateTimeUpDown_SampleTime.Value.Value.Minute, dateTimeUpDown_SampleTime.Value.Value.Second);
 			}
 			set
