@@ -7,7 +7,7 @@ namespace caltatra.DevTools.Communication.SerialPort
     /// </summary>
     public class COMSerialPort : BASESerialPort
     {
-        private readonly System.IO.Ports.SerialPort m_port = new System.IO.Ports.SerialPort();
+        private readonly System.IO.Ports.SerialPort m_port = new System.IO.Ports.SerialPort { BaudRate = InterfaceControl.Baudrates.Baud115200, ReadTimeout = 500, WriteTimeout = 500 };
 
         public override string PortName { get { return m_port.PortName; } set { if (!string.IsNullOrEmpty(value)) { m_port.PortName = value; } } }
         public override int BaudRate { get { return m_port.BaudRate; } set { m_port.BaudRate = value; } }
