@@ -12,7 +12,7 @@ namespace caltatra.DevTools.DataStructures.NFC.CCBlocks
 
         public byte[] CCBytes;
         /// <summary>
-        /// Bytes of the data area (the CC's size byte times 8).
+        /// Bytes of the data area (the CC's size field times 8).
         /// </summary>
         public int MemoryInBytes;
         public bool IsWriteDisabled;
@@ -60,6 +60,12 @@ namespace caltatra.DevTools.DataStructures.NFC.CCBlocks
                 throw new ArgumentException("No NDEF capability container");
             }
             IsWriteDisabled = (CCBytes[1] & 0x03) != 0x00;
+            if (CCBytes[2] == 0x00 && _ccBytes.Length >= 8)
+            {
+                CCBytes = new byte[8];
+                Array.Copy(_ccBytes, CCBytes, 8);
+                MemoryInBytes = ((CCBytes[6] << 8) | CCBytes[7]) * 8;
+            }
         }
 
         /// <param name="_referenceIC">IC reference of the tag (GetSystemInfo); not needed for the CC written here</param>
