@@ -368,10 +368,10 @@ namespace caltatra.DevTools.Communication.InterfaceControl
 						{
 							if (commands[0].Name.Equals("PORT OPEN", StringComparison.OrdinalIgnoreCase))
 							{
-								if (commands[commandIndex].Bytes != null)
+								if (commands[0].Bytes != null)
 								{
-									commands[commandIndex].Bytes.Clear();
-									commands[commandIndex].Bytes = null;
+									commands[0].Bytes.Clear();
+									commands[0].Bytes = null;
 								}
 								startTime = DateTime.Now;
 								if (!base.IsOpen && !OpenPort())
@@ -454,7 +454,6 @@ namespace caltatra.DevTools.Communication.InterfaceControl
 							failCounter++;
 							if (failCounter > m_maxFailCounter)
 							{
-								Dispose();
 								try
 								{
 									readerInformationChanged = this.ReaderInformationChanged;
@@ -463,6 +462,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl
 								catch
 								{
 								}
+								Dispose();
 								failCounter = 0;
 							}
 							Monitor.Exit(m_CommLock);
@@ -1402,7 +1402,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl
 				{
 					if (base.IsOpen)
 					{
-						Update_SeqNum_PcanAddress_IPs_I2CAddr(_cmdToSend, ConnectionSettings.RemotePCanAddr, ConnectionSettings.LocalPCanAddr, ConnectionSettings.RemoteIpAddr, m_localIP, ConnectionSettings.RemotePort.ToString(), m_localUdpTcpPort.ToString(), ConnectionSettings.I2C_Address);
+						Update_SeqNum_PcanAddress_IPs_I2CAddr(_cmdToSend, _remotePCanAddr, ConnectionSettings.LocalPCanAddr, _remoteIp, m_localIP, _remotePort.ToString(), m_localUdpTcpPort.ToString(), ConnectionSettings.I2C_Address);
 						ClearBuffer();
 						sent = SendData(_cmdToSend.Bytes.ToArray());
 						if (!sent)
