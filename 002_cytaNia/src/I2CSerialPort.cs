@@ -161,7 +161,10 @@ namespace caltatra.DevTools.Communication.SerialPort
 
         #endregion
 
-        public override int BytesToRead => m_ReceiveBuffer.Count;
+        public override int BytesToRead
+        {
+            get { lock (m_ReceiveBuffer) { return m_ReceiveBuffer.Count; } }
+        }
 
         public override bool IsOpen => m_HCom != INVALID_HANDLE_VALUE;
 
@@ -221,7 +224,8 @@ namespace caltatra.DevTools.Communication.SerialPort
 
         private class I2CReceiveThread
         {
-            private bool rt_Dispose = false;
+            private volatile bool rt_Dispose = false;
+            private readonly Thread rt_Thread;
 
             private readonly UIntPtr rt_Handle;
             private readonly byte rt_I2CAddr;
@@ -233,8 +237,8 @@ namespace caltatra.DevTools.Communication.SerialPort
                 rt_I2CAddr = _i2CAddr;
                 rt_RootReceiveBuffer = _receiveBuffer;
 
-                Thread r_thread = new Thread(() => { ReadThread(); });
-                r_thread.Start();
+                rt_Thread = new Thread(() => { ReadThread(); });
+                rt_Thread.Start();
             }
 
             ~I2CReceiveThread()
@@ -245,6 +249,10 @@ namespace caltatra.DevTools.Communication.SerialPort
             public void Dispose()
             {
                 rt_Dispose = true;
+                if (rt_Thread != null && rt_Thread != Thread.CurrentThread && rt_Thread.IsAlive)
+                {
+                    rt_Thread.Join();
+                }
             }
 
             public void ReadThread()
@@ -305,7 +313,7 @@ namespace caltatra.DevTools.Communication.SerialPort
                         if (t_totalNeedToReceiveBytes < t_buffer.Length)
                         {
                             FT4222_I2CMaster_ReadEx(rt_Handle, (UInt16)(rt_I2CAddr >> 1), (byte)FT422_I2Cstate.STOP, new byte[1], 1, ref t_transferedBytes);
-                            rt_RootReceiveBuffer.AddRange(t_totalReceivedBuffer.ToArray());
+                            lock (rt_RootReceiveBuffer) { rt_RootReceiveBuffer.AddRange(t_totalReceivedBuffer.ToArray()); }
                             break;
                         }
 
@@ -335,7 +343,7 @@ namespace caltatra.DevTools.Communication.SerialPort
                             continue;
                         }
 
-                        rt_RootReceiveBuffer.AddRange(t_totalReceivedBuffer.ToArray());
+                        lock (rt_RootReceiveBuffer) { rt_RootReceiveBuffer.AddRange(t_totalReceivedBuffer.ToArray()); }
                         break;
                     }
                     catch
@@ -439,13 +447,16 @@ namespace caltatra.DevTools.Communication.SerialPort
                 return 0;
             }
 
-            if (count > m_ReceiveBuffer.Count)
+            lock (m_ReceiveBuffer)
             {
-                count = m_ReceiveBuffer.Count;
-            }
+                if (count > m_ReceiveBuffer.Count)
+                {
+                    count = m_ReceiveBuffer.Count;
+                }
 
-            Array.Copy(m_ReceiveBuffer.ToArray(), 0, buffer, offset, count);
-            m_ReceiveBuffer.RemoveRange(0, count);
+                Array.Copy(m_ReceiveBuffer.ToArray(), 0, buffer, offset, count);
+                m_ReceiveBuffer.RemoveRange(0, count);
+            }
             return count;
         }
 
