@@ -289,6 +289,10 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
                                 {
                                     OperationFailed_NoNDEF();
                                 }
+                                else
+                                {
+                                    OperationFailed_NoTAG();
+                                }
 
                                 try
                                 {
@@ -579,7 +583,6 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
                 newTlvBlocks.Add(m_NfcTlvManager.NfcTlvList[i]);
             }
 
-            newTlvBlocks = RemoveRepeatedNullTlvs(newTlvBlocks, tagBlockLength);
             var tlvBytesToAdd = new List<byte>();
             tlvBytesToAdd.AddRange(GetTlvBytesToWrite(newTlvBlocks));
 
