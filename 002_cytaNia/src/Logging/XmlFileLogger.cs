@@ -639,7 +639,10 @@ namespace caltatra.DevTools.Logging
                 {
                     _tempListClosings.Add(_tmpClose);
                 }
-                _tempListClosings.Add(this.m_documentClose);
+                if (this.m_documentStarted)
+                {
+                    _tempListClosings.Add(this.m_documentClose);
+                }
 
                 string _endingBytes = string.Empty;
                 foreach (string _tmpClose in _tempListClosings)
@@ -1086,7 +1089,7 @@ namespace caltatra.DevTools.Logging
 
                                 try
                                 {
-                                    this.m_fileWriter.Write(_starting);
+                                    this.m_fileWriter.Write(_firstTime ? Encoding.Unicode.GetBytes(this.m_documentStart + "\n") : _starting);
                                     this.m_fileWriter.Flush();
                                     _positionWritten = true;
                                     _previousFileWritten = true;
@@ -1362,6 +1365,20 @@ namespace caltatra.DevTools.Logging
                 {
                     _loggingAttemptCount = 0;
                     bool _positionWritten = false;
+                    lock (this.lockObjectTempList)
+                    {
+                        lock (this.lockObjectResultList)
+                        {
+                            this.m_resultList.AddRange(this.m_tempList);
+                            this.m_tempList.Clear();
+                            if (this.m_resultList.Count > 0)
+                            {
+                                _data.AddRange(this.GetBytes());
+                                _ending = this.GetEndingBytes();
+                                this.m_resultList.Clear();
+                            }
+                        }
+                    }
                     if (_ending != null)
                     {
                         _data.AddRange(_ending);
