@@ -366,7 +366,7 @@ namespace caltatra.DevTools.DataStructures.NFC
                 case T_NullTLV:
                 case T_TerminatorTLV:
                     {
-                        return 2;
+                        return 1;
                     }
 
                 case T_LockControlTLV:
