@@ -231,13 +231,12 @@ namespace caltatra.DevTools.Communication.SerialPort
                 }
                 try
                 {
-                    m_serialPort.Read(buffer, 0, buffer.Length);
+                    _bytesRead = m_serialPort.Read(buffer, 0, buffer.Length);
                 }
                 catch
                 {
                     return new byte[1];
                 }
-                _bytesRead = buffer.Length;
                 return buffer;
             }
             return null;
