@@ -6,8 +6,10 @@ namespace caltatra.DevTools.Communication.SerialPort
 {
     internal class TCPSerialPort : BASESerialPort
     {
-        private readonly TcpClient m_tcpClient;
+        private TcpClient m_tcpClient;
         private readonly IPEndPoint m_remoteEndPoint;
+        private readonly IPEndPoint m_localEndPoint;
+        private bool m_closed;
 
         public TcpClient TcpClient => m_tcpClient;
 
@@ -44,11 +46,17 @@ namespace caltatra.DevTools.Communication.SerialPort
         public TCPSerialPort(IPEndPoint _localEndPoint, IPEndPoint _remoteEndPoint)
         {
             m_remoteEndPoint = _remoteEndPoint;
+            m_localEndPoint = _localEndPoint;
             m_tcpClient = new TcpClient(_localEndPoint);
         }
 
         public override void Open()
         {
+            if (m_closed)
+            {
+                m_tcpClient = m_localEndPoint != null ? new TcpClient(m_localEndPoint) : new TcpClient();
+                m_closed = false;
+            }
             m_tcpClient.Connect(m_remoteEndPoint);
         }
 
@@ -57,6 +65,7 @@ namespace caltatra.DevTools.Communication.SerialPort
             if (m_tcpClient != null && m_tcpClient.Client != null && m_tcpClient.Client.Connected)
             {
                 m_tcpClient.Close();
+                m_closed = true;
             }
         }
 
