@@ -309,7 +309,8 @@ namespace caltatra.DevTools.DataStructures
 				{
 					try
 					{
-						ret.Add(LorrevexUdpMessage.FromPacketString(s));
+						var msg = LorrevexUdpMessage.FromPacketString(s);
+						if (msg != null) ret.Add(msg);
 					}
 					catch (Exception)
 					{
