@@ -521,6 +521,7 @@ namespace caltatra.DevTools.Logging
                                 if (m_localAddress != null)
                                 {
                                     #region SendTextFile
+                                    bool sendFailed = false;
                                     while (messagesToSend.Count > 0)
                                     {
                                         if (m_dispose == true)
@@ -538,7 +539,11 @@ namespace caltatra.DevTools.Logging
                                             {
                                                 strToSend = messagesToSend[0].Text;
                                             }
-                                            Send(strToSend, m_remoteAddresses[i]);
+                                            if (Send(strToSend, m_remoteAddresses[i]) == false)
+                                            {
+                                                numLoggingErrors++;
+                                                sendFailed = true;
+                                            }
 
                                             try
                                             {
@@ -553,8 +558,11 @@ namespace caltatra.DevTools.Logging
                                         }
                                         messagesToSend.RemoveAt(0);
                                     }
-                                    numLoggingErrors = 0;
-                                    if (raisedLogFailingEvent == true)
+                                    if (sendFailed == false)
+                                    {
+                                        numLoggingErrors = 0;
+                                    }
+                                    if (raisedLogFailingEvent == true && sendFailed == false)
                                     {
                                         #region LogFailingEvent
                                         try
