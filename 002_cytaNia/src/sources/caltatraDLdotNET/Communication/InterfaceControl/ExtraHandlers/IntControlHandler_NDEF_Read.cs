@@ -82,6 +82,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
     public void StartReading()
     {
       
+      this.m_NumSearchCycles = 0;
       List<Command> commandList = new List<Command>();
         // Reset automatic field on/off, restart timer
         commandList.Add(new Command(IntControlHandler_NDEF_Read.CmdNameSetAutoOff, this.m_IntControl.get3000Command(0xF5, new byte[] { this.AutoOffToPerform })));  
@@ -245,7 +246,7 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
             }
             catch
             {
-              if (this.m_NfcTlvManager.CC_Block == null) this.OperationFailed();
+              this.OperationFailed();
               break;
             }
             if (!this.m_TagFoundRaised && this.m_NfcTlvManager != null && this.m_NfcTlvManager.CC_Block != null)
