@@ -29,6 +29,7 @@ namespace GlobalSettings
             {
                 CultureInfo.CurrentUICulture = new CultureInfo("en");
             }
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture;
         }
 
         #region Load LanguageSettings
