@@ -223,6 +223,7 @@ namespace TELIDUploadCloud_WPF.CustomControls
                         if(!caltatra.DevTools.Serializer.XML.LoadFromXML(series.FullFilePath, out TELIDLogContents logContents))
                         {
                             Tracer.WriteLine("Error loading XML file");
+                            continue;
                         }
                         Tracer.WriteLine("Log contents successfully loaded from XML");
 
