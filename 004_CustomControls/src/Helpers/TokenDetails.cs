@@ -10,7 +10,7 @@ namespace TELIDUploadCloud_WPF.Helpers
         public string LastName { get; private set; } = null;
         public DateTime ValidFrom { get; private set; }
         public DateTime ValidUntil { get; private set; }
-        public bool IsValid { get { return (ValidFrom.CompareTo(DateTime.Now) <= 0 && ValidUntil.CompareTo(DateTime.Now) > 0); } }
+        public bool IsValid { get { return (ValidFrom.CompareTo(DateTime.UtcNow) <= 0 && ValidUntil.CompareTo(DateTime.UtcNow) > 0); } }
 
         public TokenDetails(string tokenStr)
         {
