@@ -46,7 +46,10 @@ namespace VelriRa
         public List<byte[]> toArrays()
         {
             List<byte[]> arrays = new List<byte[]>();
-            arrays.Add(ProductCodeData.toArray()); // ProductCode
+            if (ProductCodeData != null)
+            {
+                arrays.Add(ProductCodeData.toArray()); // ProductCode
+            }
             if (InitialValue != null)
             {
                 arrays.AddRange(InitialValue.toArrays());
@@ -308,29 +311,29 @@ namespace VelriRa
             List<byte[]> arrays = new List<byte[]>();
             List<byte> tmp = new List<byte>();
 
-            Int16 offsetX = (Int16)(X_offset * 1000.0);
+            Int16 offsetX = (Int16)Math.Round(X_offset * 1000.0);
             tmp.Add((byte)((offsetX & (uint)0xFF00) >> 8));
             tmp.Add((byte)(offsetX & (uint)0xFF));
-            Int16 offsetY = (Int16)(Y_offset * 1000.0);
+            Int16 offsetY = (Int16)Math.Round(Y_offset * 1000.0);
             tmp.Add((byte)((offsetY & (uint)0xFF00) >> 8));
             tmp.Add((byte)(offsetY & (uint)0xFF));
             arrays.Add(tmp.ToArray());
             tmp.Clear();
 
-            Int16 offsetZ = (Int16)(Z_offset * 1000.0);
+            Int16 offsetZ = (Int16)Math.Round(Z_offset * 1000.0);
             tmp.Add((byte)((offsetZ & (uint)0xFF00) >> 8));
             tmp.Add((byte)(offsetZ & (uint)0xFF));
 
-            Int16 slopeX = (Int16)(X_slope * 10000.0);
+            Int16 slopeX = (Int16)Math.Round(X_slope * 10000.0);
             tmp.Add((byte)((slopeX & (uint)0xFF00) >> 8));
             tmp.Add((byte)(slopeX & (uint)0xFF));
             arrays.Add(tmp.ToArray());
             tmp.Clear();
 
-            Int16 slopeY = (Int16)(Y_slope * 10000.0);
+            Int16 slopeY = (Int16)Math.Round(Y_slope * 10000.0);
             tmp.Add((byte)((slopeY & (uint)0xFF00) >> 8));
             tmp.Add((byte)(slopeY & (uint)0xFF));
-            Int16 slopeZ = (Int16)(Z_slope * 10000.0);
+            Int16 slopeZ = (Int16)Math.Round(Z_slope * 10000.0);
             tmp.Add((byte)((slopeZ & (uint)0xFF00) >> 8));
             tmp.Add((byte)(slopeZ & (uint)0xFF));
             arrays.Add(tmp.ToArray());
