@@ -12,9 +12,11 @@ namespace TELIDMain_WPF.CustomControls
     {
         public event EventHandler ButtonClicked;
         public static readonly DependencyProperty Button_TitleProperty =
-          DependencyProperty.Register("Button_Title", typeof(string), typeof(ButtonWithDescription));
+          DependencyProperty.Register("Button_Title", typeof(string), typeof(ButtonWithDescription),
+            new PropertyMetadata(null, (d, e) => ((ButtonWithDescription)d).label_Title.Text = (string)e.NewValue));
         public static readonly DependencyProperty Button_DescriptionProperty =
-          DependencyProperty.Register("Button_Description", typeof(string), typeof(ButtonWithDescription));
+          DependencyProperty.Register("Button_Description", typeof(string), typeof(ButtonWithDescription),
+            new PropertyMetadata(null, (d, e) => ((ButtonWithDescription)d).label_Description.Text = (string)e.NewValue));
         public ButtonWithDescription()
         {
             InitializeComponent();
@@ -29,13 +31,13 @@ namespace TELIDMain_WPF.CustomControls
         public string Button_Title
         {
             get { return label_Title.Text; }
-            set { label_Title.Text = value; }
+            set { SetValue(Button_TitleProperty, value); }
         }
 
         public string Button_Description
         {
             get { return label_Description.Text; }
-            set { label_Description.Text = value; }
+            set { SetValue(Button_DescriptionProperty, value); }
         }
 
         public ImageSource Image_Source
