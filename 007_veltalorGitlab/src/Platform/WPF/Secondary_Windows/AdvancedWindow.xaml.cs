@@ -770,6 +770,10 @@ namespace EldeNex.TELIDProgram_WPF.SecondaryWindows
         {
             get
             {
+                if (!dateTimeUpDown_T3xxnfcSampleTime.Value.HasValue)
+                {
+                    return TimeSpan.Zero;
+                }
                 return new TimeSpan(dateTimeUpDown_T3xxnfcSampleTime.Value.Value.Hour,
                         dateTimeUpDown_T3xxnfcSampleTime.Value.Value.Minute,
                         dateTimeUpDown_T3xxnfcSampleTime.Value.Value.Second);
