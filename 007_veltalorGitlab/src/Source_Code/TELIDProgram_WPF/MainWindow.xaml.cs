@@ -64,7 +64,7 @@ namespace EldeNex.TELIDProgram_WPF
 					{
 						TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block5Status status = _product.Hfv2_Block5Status;
 						status.IsRunEnabled = false;
-						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 1,
+						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 5,
 																	   status.ToArray(),
 																	   "TELID set to sleep"));
 						Tracer.WriteLine("Program write CMD added");
