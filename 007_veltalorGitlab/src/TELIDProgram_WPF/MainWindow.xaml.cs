@@ -87,7 +87,7 @@ namespace EldeNex.TELIDProgram_WPF
                                         if (m_settings.OutOfLimitsMode)
                                         {
                                             TELID312_Parameters nfcSenstmp = p_sens as TELID312_Parameters;
-                                            if (!nfcSenstmp.LimitMaxEnabled && !nfcSenstmp.LimitMinEnabled)
+                                            if (nfcSenstmp != null && !nfcSenstmp.LimitMaxEnabled && !nfcSenstmp.LimitMinEnabled)
                                             {
                                                 b_limitsError = true;
                                             }
