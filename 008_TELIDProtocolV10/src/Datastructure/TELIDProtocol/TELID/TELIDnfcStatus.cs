@@ -353,7 +353,6 @@ namespace TELIDProtocol.TELID
                     default:
                         break;
                 }
-                m_MaxNumMeasurements = m_MaxNumMeasurements / m_NumValuesProMeasurement;
             }
 
         #endregion
