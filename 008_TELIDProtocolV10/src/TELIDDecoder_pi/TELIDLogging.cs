@@ -120,7 +120,7 @@ namespace TELIDProtocol
                                 telidHeader.LoggedValues.AddRange(loggedValues_temporary);
                                 telidHeader.DataProEvent = (uint)loggedValues_temporary.Count;
                                 toReturn_Headers.Add(telidHeader);
-                                telidHeader = new TELIDHeader(telidHeader.DatasetNumber + 1, telidHeader.DatasetType, telidHeader.Time.Add(loggingTimeElapsed), telidHeader.DataSize, telidHeader.DataFormat, telidHeader.MeasurementsProDataset, dataTotal_eventsTotal - (uint)telidHeader.DataProEvent, telidHeader.Status, telidHeader.BatteryStatus, telidHeader.ReaderID, telidHeader.RepeatCount, null);
+                                telidHeader = new TELIDHeader(telidHeader.DatasetNumber + 1, telidHeader.DatasetType, telidHeader.Time.Add(loggingTimeElapsed), telidHeader.DataSize, telidHeader.DataFormat, telidHeader.MeasurementsProDataset, dataTotal_eventsTotal - (uint)toReturn_Headers.Sum(h => h.LoggedValues.Count), telidHeader.Status, telidHeader.BatteryStatus, telidHeader.ReaderID, telidHeader.RepeatCount, null);
                                 loggingTimeElapsed = new TimeSpan(0, 0, 0);
                                 loggedValues_temporary.Clear();
                                 T392nfc_ShockEvents.RemoveAt(0);
@@ -150,7 +150,7 @@ namespace TELIDProtocol
                                                 datasetNum = telidHeader.DatasetNumber + 1;
                                             }
                                             DateTime newlogTime = telidHeader.Time.Add(loggingTimeElapsed);
-                                            telidHeader = new TELIDHeader(datasetNum, telidHeader.DatasetType, newlogTime, telidHeader.DataSize, telidHeader.DataFormat, telidHeader.MeasurementsProDataset, dataTotal_eventsTotal - (uint)telidHeader.DataProEvent, telidHeader.Status, telidHeader.BatteryStatus, telidHeader.ReaderID, telidHeader.RepeatCount, null);
+                                            telidHeader = new TELIDHeader(datasetNum, telidHeader.DatasetType, newlogTime, telidHeader.DataSize, telidHeader.DataFormat, telidHeader.MeasurementsProDataset, dataTotal_eventsTotal - (uint)toReturn_Headers.Sum(h => h.LoggedValues.Count), telidHeader.Status, telidHeader.BatteryStatus, telidHeader.ReaderID, telidHeader.RepeatCount, null);
                                             loggingTimeElapsed = new TimeSpan(0, 0, 0);
                                             loggedValues_temporary.Clear();
                                             shockEventRemove = false;
