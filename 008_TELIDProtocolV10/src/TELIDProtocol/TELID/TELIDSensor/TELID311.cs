@@ -145,7 +145,7 @@ namespace TELIDProtocol.TELIDSensor
             if (SampleTime.Seconds == 0)
             {
                 if (SampleTime.TotalMinutes > 255)
-                    m_blockBytes[31] = Convert.ToByte(SampleTime.Minutes);
+                    m_blockBytes[31] = byte.MaxValue;
                 else
                     m_blockBytes[31] = Convert.ToByte(SampleTime.TotalMinutes);
                 m_blockBytes[33] = 0;
