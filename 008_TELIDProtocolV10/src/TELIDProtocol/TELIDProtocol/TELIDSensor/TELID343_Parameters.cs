@@ -99,7 +99,7 @@ namespace TELIDProtocol.TELIDSensor
             {
                 if (SampleTime.TotalMinutes > 0xFF)
                 {
-                    m_blockBytes[31] = Convert.ToByte(SampleTime.Minutes);
+                    m_blockBytes[31] = 0xFF;
                 }
                 else
                 {
