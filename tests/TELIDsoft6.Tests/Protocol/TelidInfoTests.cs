@@ -159,6 +159,8 @@ namespace TELIDsoft6.Tests.Protocol
             byte[] sensor = new byte[128];
             TelidBlocks.Put(sensor, 0x1B, BCD.TimeSpanToArray(TimeSpan.FromSeconds(30)));
             sensor[0x70] = 0x01;
+            TelidBlocks.Put(sensor, 0x01, 0, 0, 0, 29);                                         // limit min 0.29 (two decimals)
+            sensor[0x73] = 2;
             byte[] status = new byte[128];
             TelidBlocks.Put(status, 3, BCD.DateTimeToArray(TelidBlocks.Start, true));
             TelidBlocks.Put(status, 106, 0, 0, 7);
@@ -180,6 +182,7 @@ namespace TELIDsoft6.Tests.Protocol
             Assert.Equal(256u, info.ByteCounter);
             Assert.Equal(3u, info.NumberOfDataBlocksToRead);
             Assert.Equal(TimeSpan.FromSeconds(30), info.SampleTime);
+            Assert.Equal(new byte[] { 0, 0, 0, 29 }, info.Hfpro_Block2Sensor.ToArray().Skip(1).Take(4));
 
             info.Hfpro_Block1Program.SetProgramParameters(true, true);
             byte[] written = info.Hfpro_Block1Program.ToArray();

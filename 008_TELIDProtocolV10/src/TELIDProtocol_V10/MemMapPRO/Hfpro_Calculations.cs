@@ -59,7 +59,7 @@ namespace TELIDProtocol.TELID.MemMapPRO
             {
                 throw new ArgumentException("int supports up to 32 bits = 4 bytes");
             }
-            int meas = (int)(_value * Math.Pow(10, _numDecimals));
+            int meas = (int)Math.Round(_value * Math.Pow(10, _numDecimals), MidpointRounding.AwayFromZero);
             byte[] retVal = new byte[_bytesPerMeas];
             for (int i = 0; i < retVal.Length; i++)
             {
