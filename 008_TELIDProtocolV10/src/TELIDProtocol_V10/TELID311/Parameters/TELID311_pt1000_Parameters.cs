@@ -196,7 +196,7 @@ namespace TELIDProtocol.TELIDSensor
             {
                 if (SampleTime.TotalMinutes > 255)
                 {//overflow
-                    m_blockBytes[31] = Convert.ToByte(SampleTime.Minutes);
+                    m_blockBytes[31] = byte.MaxValue;
                 }
                 else
                 {
