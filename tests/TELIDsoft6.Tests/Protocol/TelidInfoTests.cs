@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using caltatra.DevTools.Converter;
+using caltatra.DevTools.DataStructures.NFC.TLV_Blocks;
 using TELIDProtocol;
 using TELIDProtocol.TELID;
 using TELIDProtocol.TELID.Helpers;
@@ -206,6 +207,12 @@ namespace TELIDsoft6.Tests.Protocol
             Assert.Equal(9u, info.DataSets_TotalNumber);
             Assert.Equal(2.0, info.Hfnfc_Status.LimitMin);
             Assert.Equal(25.0, info.Hfnfc_Status.LimitMax);
+
+            TelidInfo firmware01 = TelidInfo.InitFromTelidDinSerial("25SQCMICSNL000000043");   // T312nfc_3T: 3 values a dataset
+            NdefMessageTlv.NDEF_Record[] records = TelidBlocks.NfcStatus(9);
+            records[0] = NdefMessageTlv.NDEF_Record.GetExternalTypeRecord("caltatra.de:25SQCMICSN", new byte[] { 0x02, 0x01, 0, 0, 0, 0, 0, 0, 0x01, 0x00, 0x01, 0x00 });
+            firmware01.SetHfnfc_Status(records);
+            Assert.Equal(741, firmware01.Hfnfc_Status.MaxNumDatasets);                            // 2224 values / 3
         }
     }
 }

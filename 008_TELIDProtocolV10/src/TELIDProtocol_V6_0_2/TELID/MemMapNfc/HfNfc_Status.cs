@@ -69,7 +69,7 @@ namespace TELIDProtocol.TELID.MemMapNfc
                 }
 
                 m_MaxNumMeasurements /= m_NumValuesProMeasurement;
-                m_MaxNumMeasurements = (int)GetMeasurementNumber(m_MaxNumMeasurements);
+                m_MaxNumMeasurements *= m_NumValuesProMeasurement;
             }
         }
 
@@ -564,7 +564,7 @@ namespace TELIDProtocol.TELID.MemMapNfc
                 {
                     return m_NdefPayloadBytes[38] + m_NdefPayloadBytes[39] * 256;
                 }
-                else if (m_TelidInfo.HfNfc_IsFwVersion02) // FW version 02
+                else if (m_TelidInfo.HfNfc_IsFwVersion02 && m_NdefPayloadBytes.Length >= 38) // FW version 02
                 {
                     return m_NdefPayloadBytes[36] + m_NdefPayloadBytes[37] * 256;
                 }
