@@ -60,6 +60,7 @@ namespace TELIDProtocol
 
             m_userText = _userText;
             m_crcEnable = _crcEnable;
+            m_dataRead = new List<byte>();
 
             Tracer.WriteLine("TELIDUserMem initialized");
         }
