@@ -1010,9 +1010,10 @@ namespace TELIDProtocol.TELID.Helpers
                         }
                         if (_telidInfo.CalibrationDecoded != null && _telidInfo.CalibrationDecoded is TELID352CalibrationDataset)
                         {
+                            bool negativeValue = (rawValue & 0x8000) != 0;
                             rawValue = rawValue & 0x7fff; //get rid of sign and positiv bit
                             double Diff = rawValue * 0.125;
-                            if ((_data[0] & 0x80) != 0) { Diff = Diff * -1; }
+                            if (negativeValue) { Diff = Diff * -1; }
                             TELID352CalibrationDataset calibrationDataset = (TELID352CalibrationDataset)_telidInfo.CalibrationDecoded;
                             rtnValue = Diff * calibrationDataset.Rx;
                             rtnValue = rtnValue / (calibrationDataset.Vo - Diff);
