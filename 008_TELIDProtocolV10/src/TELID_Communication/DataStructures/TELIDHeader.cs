@@ -419,6 +419,7 @@ namespace TELIDProtocol.TELID.DataStructures
             {
                 case 0:  //hfv2
                 case 1:  //hf300pro
+                case 2:
                     return TELIDHeader.InitializeFromLogBytesHfv2(_number, _headerInfoBytes);
 
                 default:
@@ -448,7 +449,7 @@ namespace TELIDProtocol.TELID.DataStructures
 
             for (int i = 0; i < _measProDataset; i++)
             {
-                returnValues.Add(new Value(GetHeaderv1MagnitudeFromBytes(_bytesPerMeas, _dataBytes.GetRange(0, _bytesPerMeas), _numDecimals[i]), Hfpro_Units.GetUnitString(_units[i])));
+                returnValues.Add(new Value(GetHeaderv1MagnitudeFromBytes(_bytesPerMeas, _dataBytes.GetRange(i * _bytesPerMeas, _bytesPerMeas), _numDecimals[i]), Hfpro_Units.GetUnitString(_units[i])));
 
             }
 
@@ -472,8 +473,8 @@ namespace TELIDProtocol.TELID.DataStructures
             }
 
             //this means that there is a negative value (two's complement)
-            int valueEncode = 0x80 << ((_bytesPerMeas - 1) * 8);
-            if ((_dataBytes[0] & 0x80) != 0)
+            int valueEncode = 0x100 << ((_bytesPerMeas - 1) * 8);
+            if ((_dataBytes[_bytesPerMeas - 1] & 0x80) != 0)
                 value -= valueEncode;
 
             return (((double)value) / Math.Pow(10, _numDecimals));
