@@ -97,6 +97,10 @@ namespace TELIDProtocol.TELID
         data.Add(0x00);                 // Not programmed
       }
       data.AddRange(getArrayFromTime(ProgrammedTime));
+      while (data.Count < 16)
+      {
+        data.Add(0x00);                 // Reserved bytes before counters
+      }
       // -------------------------------------------------------
       data.Add((byte)((Counter_10s & 0xFF000000) >> 24));       // MSByte TELID32 counter
       data.Add((byte)((Counter_10s & 0x00FF0000) >> 16));
