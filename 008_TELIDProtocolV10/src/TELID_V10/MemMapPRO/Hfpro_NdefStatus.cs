@@ -18,9 +18,9 @@ namespace TELIDProtocol.TELID.MemMapPRO
 
         public string Remarks { get; private set; }
 
-        private readonly string LogStatus;
-        private readonly string LogMode;
-        private readonly string BatState;
+        private readonly string LogStatus = string.Empty;
+        private readonly string LogMode = string.Empty;
+        private readonly string BatState = string.Empty;
 
         public bool IsLogging { get { return LogStatus.CompareTo("Sleep") != 0; } }
         public bool IsLoggingContinuousEnabled { get { return LogMode.CompareTo("Continuous") == 0; } }
