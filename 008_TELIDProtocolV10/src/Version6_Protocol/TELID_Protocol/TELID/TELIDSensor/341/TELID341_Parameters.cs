@@ -103,7 +103,7 @@ namespace TELIDProtocol.TELIDSensor
 			{
 				if (SampleTime.TotalMinutes > 255)
 				{
-					m_blockBytes[31] = Convert.ToByte(SampleTime.Minutes);
+					m_blockBytes[31] = byte.MaxValue;
 				}
 				else
 				{
