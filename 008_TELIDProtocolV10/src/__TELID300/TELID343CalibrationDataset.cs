@@ -29,7 +29,7 @@ namespace TELIDProtocol
             this.CalibrationCompanyCoded = 0;
 
             int tmp_yy = (int)((0xF8 & temp[0]) >> 3) + 2000;
-            int tmp_mm = (int)(((0x03 & temp[0]) << 1) + ((0x80 & temp[1]) >> 7));
+            int tmp_mm = (int)(((0x07 & temp[0]) << 1) + ((0x80 & temp[1]) >> 7));
             int tmp_dd = ((0x7C & temp[1]) >> 2);
             try { CalibrationDate = new DateTime(tmp_yy, tmp_mm, tmp_dd); }
             catch { CalibrationDate = new DateTime(); }
