@@ -104,7 +104,16 @@ namespace TELIDProtocol
             Garviza_Database = string.Format("E{0:d2}F{1:d5}P{2:d4}", Database_F, Database_E, Database_P);
 
             UInt16 tmp = (UInt16)(_data[14] * 256 + _data[15]);
-            Garviza_CalibTime = new DateTime(((tmp & 0xF800) >> 11) + 2010, (tmp & 0x0780) >> 7, (tmp & 0x007C) >> 2);
+            try
+            {
+                Garviza_CalibTime = new DateTime(((tmp & 0xF800) >> 11) + 2010, (tmp & 0x0780) >> 7, (tmp & 0x007C) >> 2);
+            }
+            catch (Exception ex)
+            {
+                Garviza_CalibTime = new DateTime(2000, 1, 1);
+                caltatra.DevTools.Tracer.WriteLine(ex.ToString());
+                caltatra.DevTools.Tracer.WriteLine(ex.Message);
+            }
 
             switch (tmp & 0x03)
             {
