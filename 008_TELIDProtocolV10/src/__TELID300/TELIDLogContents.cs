@@ -59,6 +59,7 @@ namespace TELIDProtocol
             T_LoggerType = _contentsToCopy.T_LoggerType;
             T_CompressBand = _contentsToCopy.T_CompressBand;
             T_SampleTime = _contentsToCopy.T_SampleTime;
+            T_BatStatus = _contentsToCopy.T_BatStatus;
             this.LogValues = new List<TELIDValue>();
             foreach (TELIDValue vol in _contentsToCopy.LogValues)
             {
