@@ -27,7 +27,7 @@ namespace TELIDProtocol.TELIDSensor
                     case 2: sampletime = 20; break;
                     case 3: sampletime = 10; break;
                     case 4: sampletime = 5; break;
-                    case 5: sampletime = 2; break;
+                    case 5: sampletime = 2.5; break;
                 }
 
                 return TimeSpan.FromMilliseconds(sampletime);
