@@ -551,7 +551,7 @@ namespace TELIDReport
             int indexOfDot = _filename.LastIndexOf(".");
             try
             {
-                TELIDReportPDF.SaveReport(_logContents, m_LogSettings.ReportPath + _filename.Remove(indexOfDot) + ".pdf", null, null); 
+                TELIDReportPDF.SaveReport(_logContents, m_LogSettings.ReportPath + (indexOfDot >= 0 ? _filename.Remove(indexOfDot) : _filename) + ".pdf", null, null); 
             }
             catch(Exception e)
             {
@@ -640,7 +640,8 @@ namespace TELIDReport
                         sw.WriteLine(StringHelper.GetCsvFieldText(FindResource("strCSV_GeneralParameters").ToString() + ":", csvListSeparator));
                         sw.Write(ReplaceFirstLineSeparators(_logContents.ProgramParams, csvListSeparator));
                         sw.WriteLine(StringHelper.GetCsvFieldText(FindResource("strCSV_SensorParameters").ToString() + ":", csvListSeparator));
-                        sw.Write(ReplaceLineSeparatorSensor(_logContents.SensorParams, csvListSeparator));
+                        if (_logContents.SensorParams != null)
+                            sw.Write(ReplaceLineSeparatorSensor(_logContents.SensorParams, csvListSeparator));
                         
                         Tracer.WriteLine("TELID parameters written");
 
