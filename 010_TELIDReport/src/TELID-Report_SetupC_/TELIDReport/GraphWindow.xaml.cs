@@ -1895,7 +1895,7 @@ namespace TELIDReport
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(this, e.Message, FindResource("MessageBoxCaption_ErrorGenerate").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning);
+				Dispatcher.Invoke(new Action(() => MessageBox.Show(this, e.Message, FindResource("MessageBoxCaption_ErrorGenerate").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning)));
 				Tracer.WriteLine("Thread_PDF function of GraphWindow");
 				Tracer.WriteLine(e.ToString());
 				Tracer.WriteLine(e.Message);
