@@ -616,7 +616,7 @@ namespace TELIDReport
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, this.FindResource("MessageBoxCaption_ErrorGenerate").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning);
+                this.Dispatcher.Invoke(new Action(() => MessageBox.Show(ex.Message, this.FindResource("MessageBoxCaption_ErrorGenerate").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning)));
                 Tracer.WriteLine("Thread_PDF function of GraphWindow");
                 Tracer.WriteLine(ex.ToString());
                 Tracer.WriteLine(ex.Message);
