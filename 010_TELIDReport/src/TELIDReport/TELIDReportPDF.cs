@@ -368,6 +368,7 @@ namespace TELIDReport.PDF
             for (int j = 0; j < valueList[0].Values.Count; j++)
             {
                 double average = 0;
+                int validCount = 0;
                 double max = double.MinValue;
                 double min = double.MaxValue;
                 string unit;
@@ -380,12 +381,13 @@ namespace TELIDReport.PDF
                         if (valueList[i].Values[j].value != double.MaxValue)
                         {
                             average += valueList[i].Values[j].value;
+                            validCount++;
                             if (valueList[i].Values[j].value > max) { max = valueList[i].Values[j].value; }
                             if (valueList[i].Values[j].value < min) { min = valueList[i].Values[j].value; }
                         }
                     }
                 }
-                average = average / (double)valueList.Count;
+                if (validCount > 0) { average = average / (double)validCount; }
                 string axisStr = "";
                 bool dataWritten = false;
                 switch (_contents.T_LoggerType)
@@ -1675,6 +1677,7 @@ namespace TELIDReport.PDF
                         addAverage = true;
                         foreach (TELIDHeader header in _contents.Headers)
                         {
+                            if (header.LoggedValues.Count == 0) { continue; }
                             TimeSpan sampleTimespan = TimeSpan.Parse(_contents.T_SampleTime);
                             TELIDValue firstTelidValueInDataset = header.LoggedValues[0];
                             Value[] valuesButFirst = header.LoggedValues[0].Values.GetRange(0, header.LoggedValues[0].Values.Count - 1).ToArray();
