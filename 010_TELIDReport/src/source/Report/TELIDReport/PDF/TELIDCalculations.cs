@@ -210,7 +210,7 @@ namespace TELIDReport.PDF
         public static double CalculateEquivalentTime(List<TELIDValue> _list, double _z, double _targetValue, double _minTemp, double _maxTemp)
         {
             double l_result = 0;
-            double l_logInterval = (_list[1].LogTime - _list[0].LogTime).TotalMinutes;
+            double l_logInterval = (_list.Count > 1) ? (_list[1].LogTime - _list[0].LogTime).TotalMinutes : 0.0;
 
             for (int i = 0; i < _list.Count; i++)
             {
