@@ -453,6 +453,7 @@ namespace EldeNex.TELIDState_WPF
             {
                 this.Dispatcher.Invoke(new Action(() => { MessageBox.Show(this, FindResource("strMessageBox_TelidNotSupported").ToString(), "", MessageBoxButton.OK, MessageBoxImage.Information); }));
                 Cmds.SearchFailCounter++;
+                this.m_RFIDReader.StartSendingCommands(Cmds.Get_TELID_Search(m_RFIDReader));
                 return;
             }
 
@@ -460,6 +461,7 @@ namespace EldeNex.TELIDState_WPF
             {
                 this.Dispatcher.Invoke(new Action(() => { MessageBox.Show(this, FindResource("strMessageBox_TelidProActivationMissing").ToString(), "", MessageBoxButton.OK, MessageBoxImage.Information); }));
                 Cmds.SearchFailCounter++;
+                this.m_RFIDReader.StartSendingCommands(Cmds.Get_TELID_Search(m_RFIDReader));
                 return;
             }
 
