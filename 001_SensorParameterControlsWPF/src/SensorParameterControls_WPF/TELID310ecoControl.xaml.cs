@@ -17,7 +17,7 @@ namespace EldeNex.SensorParameterControls_WPF
 		{
 			get
 			{
-				DateTime TheTime = dateTimeUpDown_SampleTime.Value.Value;
+				DateTime TheTime = dateTimeUpDown_SampleTime.Value.GetValueOrDefault();
 				return new TimeSpan(TheTime.Hour, TheTime.Minute, TheTime.Second);
 			}
 			set

@@ -13,7 +13,7 @@ namespace EldeNex.SensorParameterControls_WPF {
     {
         // -- Properties --
         public TimeSpan SampleTime {
-            get => new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour, dateTimeUpDown_SampleTime.Value.Value.Minute, dateTimeUpDown_SampleTime.Value.Value.Second);
+            get => new TimeSpan(dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Hour, dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Minute, dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Second);
             set => dateTimeUpDown_SampleTime.Value = new DateTime(2017, 01, 01, value.Hours, value.Minutes, value.Seconds);
         }
         

@@ -11,7 +11,7 @@ namespace EldeNex.SensorParameterControls_WPF
     {
         public TimeSpan EventSampleTime
         {
-            get { return new TimeSpan(dateTimeUpDown_EventSampleTime.Value.Value.Hour, (dateTimeUpDown_EventSampleTime.Value.Value).Minute, (dateTimeUpDown_EventSampleTime.Value.Value).Second); }
+            get { return new TimeSpan(dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault().Hour, (dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault()).Minute, (dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault()).Second); }
             set { dateTimeUpDown_EventSampleTime.Value = new DateTime(2017, 01, 01, value.Hours, value.Minutes, value.Seconds); }
         }
 

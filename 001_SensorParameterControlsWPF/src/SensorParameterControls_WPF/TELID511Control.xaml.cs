@@ -16,7 +16,7 @@ namespace EldeNex.SensorParameterControls_WPF
         /// </summary>
         public TimeSpan SampleTime
         {
-            get { return new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour, dateTimeUpDown_SampleTime.Value.Value.Minute, dateTimeUpDown_SampleTime.Value.Value.Second); }
+            get { return new TimeSpan(dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Hour, dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Minute, dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Second); }
             set { dateTimeUpDown_SampleTime.Value = new DateTime(2017, 1, 1, value.Hours, value.Minutes, value.Seconds); }
         }
 

@@ -20,9 +20,9 @@ namespace EldeNex.SensorParameterControls_WPF
         /// </summary>
         public TimeSpan SampleTime
         {
-            get => new TimeSpan(dateTimeUpDown_SampleTime.Value.Value.Hour,
-                                dateTimeUpDown_SampleTime.Value.Value.Minute,
-                                dateTimeUpDown_SampleTime.Value.Value.Second);
+            get => new TimeSpan(dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Hour,
+                                dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Minute,
+                                dateTimeUpDown_SampleTime.Value.GetValueOrDefault().Second);
             set
             {
                 DateTime dt = new DateTime(2025, 4, 1, value.Hours, value.Minutes, value.Seconds);

@@ -17,7 +17,7 @@ namespace EldeNex.SensorParameterControls_WPF
 		{
 			get
 			{
-				return new TimeSpan(dateTimeUpDown_EventSampleTime.Value.Value.Hour, dateTimeUpDown_EventSampleTime.Value.Value.Minute, dateTimeUpDown_EventSampleTime.Value.Value.Second);
+				return new TimeSpan(dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault().Hour, dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault().Minute, dateTimeUpDown_EventSampleTime.Value.GetValueOrDefault().Second);
 			}
 			set
 			{
