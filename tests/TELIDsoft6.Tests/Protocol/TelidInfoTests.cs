@@ -89,7 +89,7 @@ namespace TELIDsoft6.Tests.Protocol
         }
 
         [Fact]
-        public void T311_Block0InFahrenheit_ShowsTheLimitsOnceConvertedAndWritesThemBack()
+        public void T311_Block0InFahrenheit_ShowsTheLimitsOnceConvertedAndWritesThemAndTheSampleTimeBack()
         {
             TelidInfo info = TelidInfo.InitFromTelid001(311);
             info.SetPcPv001(0x11, 0x10, 0x00);
@@ -107,6 +107,9 @@ namespace TELIDsoft6.Tests.Protocol
 
                 sensor.SetNewParameters(0, 5, 0, sensor.LimitMax, sensor.LimitMin);
                 Assert.Equal(new byte[] { 0x00, 0x00, 0x0C, 0x80 }, sensor.ToArray().Skip(48).Take(4));
+
+                sensor.SetNewParameters(0, 1, 30, sensor.LimitMax, sensor.LimitMin);
+                Assert.Equal(new byte[] { 0, 0, 90 }, sensor.ToArray().Skip(31).Take(3));           // minutes byte 0, 90 seconds
             }
             finally
             {

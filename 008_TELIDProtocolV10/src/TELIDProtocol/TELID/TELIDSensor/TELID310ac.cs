@@ -150,7 +150,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.Seconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
             }
 
             Tracer.WriteLine("TELID 310ac Sensor parameters ToArray");

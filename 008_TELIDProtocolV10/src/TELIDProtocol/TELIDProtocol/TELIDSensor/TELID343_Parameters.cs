@@ -110,7 +110,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0x00;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.Seconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
             }
             caltatra.DevTools.Tracer.WriteLine("TELID 343 Sensor parameters ToArray");
             return m_blockBytes.ToArray();

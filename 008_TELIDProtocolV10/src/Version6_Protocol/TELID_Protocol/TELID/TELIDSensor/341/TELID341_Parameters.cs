@@ -115,7 +115,7 @@ namespace TELIDProtocol.TELIDSensor
 			else
 			{
 				m_blockBytes[31] = 0x00;
-				m_blockBytes[33] = Convert.ToByte(SampleTime.Seconds);
+				m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
 			}
 
 			Tracer.WriteLine("TELID 341 Sensor parameters ToArray");
