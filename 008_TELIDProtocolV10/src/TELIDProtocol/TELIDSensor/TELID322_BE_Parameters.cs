@@ -29,9 +29,9 @@ namespace TELIDProtocol.TELIDSensor
                     case 2: _time = 20;	break;
                     case 3: _time = 10; break;
                     case 4: _time = 5;	break;
-                    case 5: _time = 2;	break;
+                    case 5: _time = 2.5;	break;
                 }
-                return new TimeSpan(0, 0, 0, 0, (int)_time);
+                return TimeSpan.FromMilliseconds(_time);
             }
         }
 

@@ -125,10 +125,10 @@ namespace TELIDProtocol.TELIDSensor
                         _time = 5;
                         break;
                     case 5:
-                        _time = 2;
+                        _time = 2.5;
                         break;
                 }
-                return new TimeSpan(0, 0, 0, 0, (int)_time);
+                return TimeSpan.FromMilliseconds(_time);
             }
         }
 
