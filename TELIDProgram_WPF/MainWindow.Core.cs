@@ -489,7 +489,7 @@ namespace EldeNex.TELIDProgram_WPF
                             break;
                     }
                     cmds.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0x00, "Read Block: TELIDv1 general block"));
-                    cmds.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 0xFE, "Read Block: TELIDv1 status block"));
+                    cmds.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, Const001.STATUS_BLOCK_NUMBER, "Read Block: TELIDv1 status block"));
                 }
                 else
                 {

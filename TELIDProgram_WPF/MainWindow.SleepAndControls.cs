@@ -64,7 +64,7 @@ namespace EldeNex.TELIDProgram_WPF
 					{
 						TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block5Status status = _product.Hfv2_Block5Status;
 						status.IsRunEnabled = false;
-						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 5,
+						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, TELID128_Blocks.Hfv2_Block5Status,
 																	   status.ToArray(),
 																	   "TELID set to sleep"));
 						Tracer.WriteLine("Program write CMD added");
@@ -72,7 +72,7 @@ namespace EldeNex.TELIDProgram_WPF
 						TELIDProtocol.TELID.MemMapHf001v2.Hf001v2_Block0General general = _product.Hfv2_Block0General;
 						general.UpdateFlag = 1;
 						general.UpdateFlagRTCC = 1;
-						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 0,
+						commands.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, TELID128_Blocks.Hfv2_Block0General,
 																	   general.ToArray(ReaderID.ReaderIDInt),
 																	   "TELID set to sleep", false, true));
 						Tracer.WriteLine("General write CMD added");
@@ -88,12 +88,12 @@ namespace EldeNex.TELIDProgram_WPF
 				switch (_product.TelidTechno)
 				{
 					case TelidTechnologyType.Hf001_v1:
-						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 254, "TELIDv1 status block sleep"));
+						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, Const001.STATUS_BLOCK_NUMBER, "TELIDv1 status block sleep"));
 						Tracer.WriteLine("OLD TELID read program (check sleep) CMD added");
 						break;
 					case TelidTechnologyType.Hf001_v2:
 					case TelidTechnologyType.Uhf:
-						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, 5, "TELIDv2 status block sleep"));
+						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, TELID128_Blocks.Hfv2_Block5Status, "TELIDv2 status block sleep"));
 						break;
 				}
 
@@ -126,14 +126,14 @@ namespace EldeNex.TELIDProgram_WPF
 					case TelidTechnologyType.Hf001_v1:
 						commands.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 						commands.Add(new Command("WAIT", null, new FixedWaitTime(1000)));
-						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, 254, "TELIDv1 check programm"));
+						commands.AddRange(Cmds.Get_TELID64_ReadBlock(m_RFIDReader, Const001.STATUS_BLOCK_NUMBER, "TELIDv1 check programm"));
 						Tracer.WriteLine("OLD TELID read program (check start) CMD added");
 						break;
 					case TelidTechnologyType.Hf001_v2:
 					case TelidTechnologyType.Uhf:
 						commands.AddRange(Cmds.Get_ReaderTurnOffAntenna(m_RFIDReader));
 						commands.Add(new Command("WAIT", null, new FixedWaitTime(800)));
-						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, 5, "TELIDv2 check programm"));
+						commands.AddRange(Cmds.Get_TELID128_ReadBlock(m_RFIDReader, _product, TELID128_Blocks.Hfv2_Block5Status, "TELIDv2 check programm"));
 						Tracer.WriteLine("NEW TELID read program (check start) CMD added");
 						break;
 					case TelidTechnologyType.HfPro:

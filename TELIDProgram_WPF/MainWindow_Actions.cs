@@ -164,7 +164,7 @@ namespace EldeNex.TELIDProgram_WPF
                             //Write general TELID configuration
                             m_loggingForm.AddControl("TELID WRITE_GENERAL", this.FindResource("strLF_DescriptionWriteGeneralParameters").ToString());
                             ProgressBarIncrementMax(1);
-                            cmds.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, 0, generalCfg.ToArray(ReaderID.ReaderIDInt), "Write Block: TELID general", false, true));
+                            cmds.AddRange(Cmds.Get_TELID128_WriteBlock(m_RFIDReader, _product, TELID128_Blocks.Hfv2_Block0General, generalCfg.ToArray(ReaderID.ReaderIDInt), "Write Block: TELID general", false, true));
                             Tracer.WriteLine("General write CMD added");
                         }
 
