@@ -86,8 +86,8 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         if (m_settings.OutOfLimitsMode)
                                         {
-                                            TELID312_Parameters nfcSenstmp = p_sens as TELID312_Parameters;
-                                            if (nfcSenstmp != null && !nfcSenstmp.LimitMaxEnabled && !nfcSenstmp.LimitMinEnabled)
+                                            TELID312_Parameters sensorParams = p_sens as TELID312_Parameters;
+                                            if (sensorParams != null && !sensorParams.LimitMaxEnabled && !sensorParams.LimitMinEnabled)
                                             {
                                                 b_limitsError = true;
                                             }
@@ -105,8 +105,8 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         if (m_settings.OutOfLimitsMode)
                                         {
-                                            TELID332_Parameters nfcSenstmp = p_sens as TELID332_Parameters;
-                                            if (!nfcSenstmp.LimitMaxEnabled && !nfcSenstmp.LimitMinEnabled)
+                                            TELID332_Parameters sensorParams = p_sens as TELID332_Parameters;
+                                            if (!sensorParams.LimitMaxEnabled && !sensorParams.LimitMinEnabled)
                                             {
                                                 b_limitsError = true;
                                             }
@@ -124,8 +124,8 @@ namespace EldeNex.TELIDProgram_WPF
                                         }
                                         if (m_settings.OutOfLimitsMode)
                                         {
-                                            TELID343_02_Parameters nfcSenstmp = p_sens as TELID343_02_Parameters;
-                                            if (!nfcSenstmp.LimitMaxEnabled && !nfcSenstmp.LimitMinEnabled)
+                                            TELID343_02_Parameters sensorParams = p_sens as TELID343_02_Parameters;
+                                            if (!sensorParams.LimitMaxEnabled && !sensorParams.LimitMinEnabled)
                                             {
                                                 b_limitsError = true;
                                             }

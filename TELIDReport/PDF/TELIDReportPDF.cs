@@ -387,7 +387,7 @@ namespace TELIDReport.PDF
                         }
                     }
                 }
-                if (validCount > 0) { average = average / (double)validCount; }
+                if (validCount > 0) { average = average / validCount; }
                 string axisStr = "";
                 bool dataWritten = false;
                 switch (_contents.T_LoggerType)
