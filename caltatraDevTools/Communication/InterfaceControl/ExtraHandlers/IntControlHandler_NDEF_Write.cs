@@ -737,33 +737,6 @@ namespace caltatra.DevTools.Communication.InterfaceControl.ExtraHandlers
             m_IntControl.StartSendingCommands(newIntControlColl);
         }
 
-        private List<NFC_TLV> RemoveRepeatedNullTlvs(List<NFC_TLV> _tlvList, int _blockSize)
-        {
-            int nullTlvCount = 0;
-
-            for (int i = 0; i < _tlvList.Count; i++)
-            {
-                if (_tlvList[i].IsNullTLV)
-                {
-                    nullTlvCount++;
-                }
-                else
-                {
-                    nullTlvCount = 0;
-                }
-
-                if (nullTlvCount == _blockSize)
-                {
-                    for (; nullTlvCount > 0; nullTlvCount--)
-                    {
-                        _tlvList.RemoveAt(i);
-                        i--; //so that it checks the next element as well due to the ++ on the for!
-                    }
-                }
-            }
-            return _tlvList;
-        }
-
         private byte[] GetTlvBytesToWrite(List<NFC_TLV> _tlvToWrite)
         {
             if (m_NfcTlvManager.CC_Block != null)
