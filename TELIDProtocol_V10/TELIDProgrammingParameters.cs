@@ -991,9 +991,9 @@ namespace TELIDProtocol
                     throw new Exception("ProductCode Error");
                 }
 
-                if (this.T311SampleTime.TotalSeconds >= 60)
+                if (this.T311SampleTime.Seconds == 0 || this.T311SampleTime.TotalSeconds > 255)
                 {
-                    this.m_T311sampleTime1 = Convert.ToByte(this.T311SampleTime.TotalMinutes);
+                    this.m_T311sampleTime1 = Convert.ToByte(Math.Min(this.T311SampleTime.TotalMinutes, byte.MaxValue));
                     this.m_T311sampleTime2 = 0x00;
                 }
                 else

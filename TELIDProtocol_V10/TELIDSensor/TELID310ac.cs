@@ -139,7 +139,7 @@ namespace TELIDProtocol.TELIDSensor
             m_blockBytes[50] = (byte)((compUpLimit & 0xFF00) >> 8);
             m_blockBytes[51] = (byte)(compUpLimit & 0x00FF);
 
-            if (SampleTime.Seconds == 0)
+            if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
             {
                 if (SampleTime.TotalMinutes > 255)
                     m_blockBytes[31] = byte.MaxValue;
@@ -150,7 +150,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
             }
 
             Tracer.WriteLine("TELID 310ac Sensor parameters ToArray");

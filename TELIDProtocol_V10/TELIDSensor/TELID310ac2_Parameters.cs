@@ -163,7 +163,7 @@ namespace TELIDProtocol.TELIDSensor
             m_blockBytes[50] = (byte)((tmp_rawValueLimitMax & 0xFF00) >> 8);
             m_blockBytes[51] = (byte)(tmp_rawValueLimitMax & 0xFF);
 
-            if (SampleTime.Seconds == 0)
+            if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
             {
                 if (SampleTime.TotalMinutes > 255)
                 {//overflow
@@ -178,7 +178,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
             }
 
             Tracer.WriteLine("TELID 310ac Sensor parameters ToArray");

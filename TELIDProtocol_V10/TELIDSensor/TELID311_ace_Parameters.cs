@@ -123,11 +123,11 @@ namespace TELIDProtocol.TELIDSensor
             m_blockBytes[51] = (byte)((HL & 0x00FF));
 
             //Sample time
-            if (SampleTime.Seconds == 0)
+            if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
             {
                 if (SampleTime.TotalMinutes > 255)
                 {
-                    m_blockBytes[31] = Convert.ToByte(SampleTime.Minutes);
+                    m_blockBytes[31] = byte.MaxValue;
                 }
                 else
                 {
@@ -138,7 +138,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0x00;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
             }
 
             Tracer.WriteLine("TELID 311 Sensor parameters ToArray");

@@ -192,7 +192,7 @@ namespace TELIDProtocol.TELIDSensor
             m_blockBytes[50] = (byte)((tmp_rawValueLimitMax & 0xff00) >> 8);
             m_blockBytes[51] = (byte)(tmp_rawValueLimitMax & 0xff);
 
-            if (SampleTime.Seconds == 0)
+            if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
             {
                 if (SampleTime.TotalMinutes > 255)
                 {//overflow
@@ -207,7 +207,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
             }
 
             Tracer.WriteLine("TELID 311 Sensor parameters ToArray");

@@ -99,7 +99,7 @@ namespace TELIDProtocol.TELIDSensor
 				m_blockBytes.Add(0x00);
 			}
 
-			if (SampleTime.Seconds == 0)
+			if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
 			{
 				if (SampleTime.TotalMinutes > 255)
 				{
@@ -115,7 +115,7 @@ namespace TELIDProtocol.TELIDSensor
 			else
 			{
 				m_blockBytes[31] = 0x00;
-				m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+				m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
 			}
 
 			Tracer.WriteLine("TELID 341 Sensor parameters ToArray");

@@ -95,7 +95,7 @@ namespace TELIDProtocol.TELIDSensor
             {
                 m_blockBytes.Add(0);
             }
-            if (SampleTime.Seconds == 0)
+            if (SampleTime.Seconds == 0 || SampleTime.TotalSeconds > 255)
             {
                 if (SampleTime.TotalMinutes > 0xFF)
                 {
@@ -110,7 +110,7 @@ namespace TELIDProtocol.TELIDSensor
             else
             {
                 m_blockBytes[31] = 0x00;
-                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds > 255 ? SampleTime.Seconds : SampleTime.TotalSeconds);
+                m_blockBytes[33] = Convert.ToByte(SampleTime.TotalSeconds);
             }
             caltatra.DevTools.Tracer.WriteLine("TELID 343 Sensor parameters ToArray");
             return m_blockBytes.ToArray();

@@ -32,8 +32,8 @@ namespace TELIDProtocol.TELIDSensor
                 }
                 SampleTime = TimeSpan.FromMinutes(BCD.ToByte(_readArray[28])); //Basisclicknr (Xc) = sampletime (min)
                 Threshold = _readArray[33] * 256 + _readArray[34]; //(grenswaarde = mT * 90/1.755)
-                Counter = _readArray[48] * 16777216u + _readArray[49] * 65536u + _readArray[50] * 256u + _readArray[51];
-                SensorType = _readArray[63];
+                Counter = _readArray[112] * 16777216u + _readArray[113] * 65536u + _readArray[114] * 256u + _readArray[115];
+                SensorType = _readArray[127];
             }
             else
             {

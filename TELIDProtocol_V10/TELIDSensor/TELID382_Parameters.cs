@@ -80,7 +80,7 @@ namespace TELIDProtocol.TELIDSensor
                 Bandwith = _readArray[29];
                 Range = _readArray[31];
 
-                SensorType = _readArray[63];
+                SensorType = _readArray[127];
 
                 caltatra.DevTools.Tracer.WriteLine("TELID 382 Sensor parameters initialized");
             }

@@ -181,9 +181,9 @@ namespace TELIDProtocol.TELID.MemMapHf001v1
 
             byte SampleTime_Minutes;
             byte SampleTime_Seconds;
-            if (this.SampleTime.TotalSeconds >= 60)
+            if (this.SampleTime.Seconds == 0 || this.SampleTime.TotalSeconds > 255)
             {
-                SampleTime_Minutes = System.Convert.ToByte(this.SampleTime.TotalMinutes);
+                SampleTime_Minutes = System.Convert.ToByte(Math.Min(this.SampleTime.TotalMinutes, byte.MaxValue));
                 SampleTime_Seconds = 0x00;
             }
             else

@@ -110,6 +110,13 @@ namespace TELIDsoft6.Tests.Protocol
 
                 sensor.SetNewParameters(0, 1, 30, sensor.LimitMax, sensor.LimitMin);
                 Assert.Equal(new byte[] { 0, 0, 90 }, sensor.ToArray().Skip(31).Take(3));           // minutes byte 0, 90 seconds
+                Assert.Equal(new byte[] { 0, 0, 90 }, info.Hfv1_Block0General.ToArray(0).Skip(31).Take(3));
+
+                sensor.SetNewParameters(0, 10, 20, sensor.LimitMax, sensor.LimitMin);
+                Assert.Equal(new byte[] { 10, 0, 0 }, sensor.ToArray().Skip(31).Take(3));           // 620 s fit no seconds byte: minutes
+
+                sensor.SetNewParameters(5, 0, 0, sensor.LimitMax, sensor.LimitMin);
+                Assert.Equal(255, info.Hfv1_Block0General.ToArray(0)[31]);                          // 300 min: the longest, 255 min
             }
             finally
             {
@@ -139,6 +146,20 @@ namespace TELIDsoft6.Tests.Protocol
             TELID312_Parameters sensor = Assert.IsType<TELID312_Parameters>(info.Hfv2_Block6Sensor);
             Assert.Equal(2, sensor.LimitMin);
             Assert.Equal(8, sensor.LimitMax);
+        }
+
+        [Fact]
+        public void V2SensorBlock_ReadForDiagnose_TakesTheSensorTypeAndCounterOfTheBlock()
+        {
+            byte[] block = TelidBlocks.Block128(6, 6);
+            block[63] = 0x11;
+            TelidBlocks.Put(block, 112, 0, 0, 1, 0);
+            block[127] = 0x22;
+
+            Assert.Equal(0x22, new TELID382_Parameters(block, true).SensorType);
+            TELID371use_Parameters use = new TELID371use_Parameters(block, true);
+            Assert.Equal(0x22, use.SensorType);
+            Assert.Equal(256u, use.Counter);
         }
 
         /// <summary>
